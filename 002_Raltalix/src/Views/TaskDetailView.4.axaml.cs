@@ -1,0 +1,5 @@
+using Avalonia.Controls;
+
+namespace Raltalix.Views;
+
+public partial class TaskDetailView : UserControl;

@@ -1,0 +1,6 @@
+/*
+ * Request body carrying the new profile name.
+ */
+namespace Raltalix.Core.Api;
+
+public record UpdateProfileRequest(string Name);

@@ -1,0 +1,13 @@
+/*
+ * Sets how often something recurs, from daily up to yearly.
+ */
+namespace Raltalix.Core.Enums;
+
+public enum RecurrenceFrequency
+{
+    Daily,
+    Weekdays,
+    Weekly,
+    Monthly,
+    Yearly
+}
