@@ -67,7 +67,7 @@ public class WebhookService(
         // não pode instalar sozinho um bot num canal onde não está (webhooks.md).
         var board = await boards.GetByIdAsync(boardId)
             ?? throw new DomainException(L.T("Quadro não encontrado."));
-        if (board.Access != Enums.BoardAccess.Owner)
+        if (board.Access != Models.AccessLevel.Owner)
             throw new UnauthorizedAccessException(L.T("Só o dono do quadro configura as integrações."));
     }
 }

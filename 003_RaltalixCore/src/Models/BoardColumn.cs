@@ -1,3 +1,5 @@
+using Raltalix.Core.Enums;
+
 namespace Raltalix.Core.Models;
 
 public class BoardColumn
@@ -14,10 +16,23 @@ public class BoardColumn
     /// Orders the columns on their board.
     /// </summary>
     public int Position { get; set; }
+    public ColumnKind Kind { get; set; }
     /// <summary>
     /// Marks a column whose tasks count as finished.
     /// </summary>
-    public bool IsDone { get; set; }
+    public bool IsDone
+    {
+        get => Kind == ColumnKind.Done;
+        set
+        {
+            if (value) Kind = ColumnKind.Done;
+            else if (Kind == ColumnKind.Done) Kind = ColumnKind.Normal;
+        }
+    }
+    public bool IsNotes => Kind == ColumnKind.Notes;
+    /// <summary>The work-in-progress limit; null for none.</summary>
+    public int? MaxTasks { get; set; }
+    public DateTime? ArchivedAt { get; set; }
     public DateTime CreatedAt { get; set; }
     public DateTime UpdatedAt { get; set; }
 }

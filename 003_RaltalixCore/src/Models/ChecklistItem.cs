@@ -14,5 +14,6 @@ public class ChecklistItem
     /// </summary>
     public DateTime? DoneAt { get; set; }
     public Guid? DoneByUserId { get; set; }
+    public bool IsDone => DoneAt is not null;
     public DateTime CreatedAt { get; set; }
 }

@@ -26,6 +26,8 @@ public record CompanyDomain(string Domain, string VerificationToken, DateTime? V
     /// "raltalix-verificacao=abc".
     /// </summary>
     public string TxtRecord => "raltalix-verificacao=" + VerificationToken;
+
+    public bool IsVerified => VerifiedAt is not null;
 }
 
 public record CompanyMember(

@@ -4,7 +4,6 @@ using Raltalix.Core.Integrations;
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
-using Raltalix.Core.Security;
 using System.Net.Mail;
 
 namespace Raltalix.Core.Services;
@@ -64,7 +63,7 @@ public class PeopleService : IPeopleService
 
             if (isNew)
             {
-                await _notifier.TaskToAsync(taskId, userId, NotificationType.AddedToTask, new Localized("{{actor}} incluiu você em {{task}}"));
+                await _notifier.TaskToAsync(taskId, [userId], NotificationType.AddedToTask, new Localized("{{actor}} incluiu você em {{task}}"));
                 if (_webhooks is not null)
                     await _webhooks.PublishAsync(taskId, WebhookEvent.PersonAdded, user.Name);
             }

@@ -133,7 +133,7 @@ public class TaskBulkService : ITaskBulkService
                     ShareResourceType.Task, copy.Id, p.UserId,
                     p.Access == AccessLevel.Edit
                         ? SharePermission.Edit
-                        : SharePermission.Read);
+                        : SharePermission.View);
             }
         }
         // The people list is read after the shares above are added. That order lets an assignee
@@ -333,7 +333,7 @@ public class TaskBulkService : ITaskBulkService
                 // stay as they are. For example, card {X:"1",Y:"2"} with request {X:"",Z:"3"}
                 // becomes {Y:"2",Z:"3"}.
                 var values = new Dictionary<Guid, string>(task.FieldValues);
-                foreach (var (fieldId, value) in request.FieldValues ?? [])
+                foreach (var (fieldId, value) in request.FieldValues ?? new Dictionary<Guid, string?>())
                 {
                     if (string.IsNullOrWhiteSpace(value))
                         values.Remove(fieldId);

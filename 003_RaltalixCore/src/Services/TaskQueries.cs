@@ -33,9 +33,9 @@ public class TaskQueries : ITaskQueries
     {
       TaskListFilter.DueToday => await tasks.GetDueOnAsync(today, scope),
       TaskListFilter.Overdue => await tasks.GetOverdueAsync(today, scope),
-      TaskListFilter.Archived => (await tasks.GetByScopeAsync(scope, includeArchived: true))
+      TaskListFilter.Archived => (await tasks.GetByScopeAsync(scope, includeDeleted: true))
           .Where(t => t.DeletedAt.HasValue).ToList(),
-      _ => await tasks.GetByScopeAsync(scope, includeArchived: false),
+      _ => await tasks.GetByScopeAsync(scope, includeDeleted: false),
     };
   }
 
