@@ -52,6 +52,9 @@ public sealed class ApiClient
     /// <summary>O endereço para onde este cliente aponta.</summary>
     public Uri? ServerUri => http.BaseAddress;
 
+    /// <summary>O HttpClient da conexão, para os bytes dos anexos, que vão a endereços assinados sem o token.</summary>
+    internal HttpClient Http => http;
+
 
 
 
