@@ -1,6 +1,7 @@
 /*
  * Stand-in for the app's API server: the signed-in person's own account routes that the profile
- * and the plan read. The plan status comes from Core's PlanService on the free plan. There is no
+ * and the plan read; the role in me is the one held in the person's workspace (Admin in a company
+ * they administer). The plan status comes from Core's PlanService on the free plan. There is no
  * billing here: the status says unpaid and nothing can be subscribed to, so checkout, the portal
  * and a store purchase are all refused.
  */
@@ -20,19 +21,21 @@ public static class Account
     {
         var v1 = app.MapGroup("v1");
 
-        v1.MapGet("me", async (IUserRepository users, ICurrentUserContext current) =>
+        v1.MapGet("me", async (IUserRepository users, ICurrentUserContext current, Store store) =>
         {
             var user = (await users.GetByIdAsync(current.UserId))!;
-            return new MeResponse(user.Id, user.Name, user.Email, user.TenantId, nameof(UserRole.Member), user.PersonalBoardName);
+            lock (store.Gate)
+                return new MeResponse(user.Id, user.Name, user.Email, user.TenantId, store.RoleOf(user.Id).ToString(), user.PersonalBoardName);
         });
 
         v1.MapPut("me/language", (LanguageRequest body, IUserRepository users, ICurrentUserContext current) =>
             users.SetLanguageAsync(current.UserId, L.Resolve(body.Language)));
 
-        v1.MapGet("me/profile", async (IUserRepository users, ICurrentUserContext current) =>
+        v1.MapGet("me/profile", async (IUserRepository users, ICurrentUserContext current, Store store) =>
         {
             var user = (await users.GetByIdAsync(current.UserId))!;
-            return new UserProfile(user.Id, user.Name, user.Email, user.Language, null);
+            lock (store.Gate)
+                return new UserProfile(user.Id, user.Name, user.Email, user.Language, store.Photos.GetValueOrDefault(user.Id)?.UpdatedAt);
         });
 
         v1.MapPut("me/profile", (UpdateProfileRequest body, Store store, ICurrentUserContext current) =>

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the app's API server: users and plans over the in-memory store. Every account has
  * its own personal workspace on the free plan, and nothing here can change that: there is no
- * billing, so no workspace is ever paid or complimentary.
+ * billing, so no workspace is ever paid or complimentary (only a test's own code sets Store.Plans).
+ * The storage used is the bytes of the workspace's confirmed attachments.
  */
 using Raltalix.Core.Enums;
 using Raltalix.Core.Interfaces;
@@ -54,7 +55,11 @@ public sealed class UserRepository(Store store) : IUserRepository
 
 public sealed class PlanRepository(Store store) : IPlanRepository
 {
-    public Task<TenantPlan> GetAsync(Guid tenantId) => Task.FromResult(new TenantPlan(PlanKind.Free, null));
+    public Task<TenantPlan> GetAsync(Guid tenantId)
+    {
+        lock (store.Gate)
+            return Task.FromResult(store.Plans.GetValueOrDefault(tenantId) ?? new TenantPlan(PlanKind.Free, null));
+    }
 
     public Task<Guid> TenantOfUserAsync(Guid userId)
     {
@@ -90,8 +95,14 @@ public sealed class PlanRepository(Store store) : IPlanRepository
             return Task.FromResult(store.Boards.Count(b => b.DeletedAt is null && store.TenantOf(b.OwnerUserId) == tenantId));
     }
 
-    /// <summary>Nothing is stored as files yet, so nothing is used.</summary>
-    public Task<long> StorageUsedAsync(Guid tenantId) => Task.FromResult(0L);
+    public Task<long> StorageUsedAsync(Guid tenantId)
+    {
+        lock (store.Gate)
+            return Task.FromResult(store.Attachments
+                .Where(a => a.Available && a.DeletedAt is null
+                    && store.Tasks.FirstOrDefault(t => t.Id == a.Attachment.TaskId) is { } task && store.TenantOfTask(task) == tenantId)
+                .Sum(a => a.Attachment.SizeBytes));
+    }
 
     public Task<TenantKind> KindAsync(Guid tenantId)
     {

@@ -5,8 +5,12 @@
  * check gets 400 invalid_grant. connect/authorize plays the external provider: it signs in (or
  * creates) that provider's stand-in account and goes straight back to the loopback redirect with a
  * one-time code and the same state. Registration creates the account at once, already confirmed,
- * with the default personal columns and the welcome board. Every v1 route outside v1/auth needs a
- * live access token (401 without). Passwords are kept as salted SHA-256 hashes.
+ * with the default personal columns and the welcome board, and takes up the invitations sent to
+ * its e-mail. Every v1 route outside v1/auth needs a live access token (401 without), or an API
+ * token (frg_...) of a plan that includes the API, a read-only one for GET and HEAD only. An app
+ * other than Raltalix's own that signs in with a code is one of the person's connected apps; once
+ * disconnected, its refresh token no longer works. A member deactivated by their company gets no
+ * tokens. Passwords are kept as salted SHA-256 hashes.
  */
 using System.Buffers.Text;
 using System.Security.Cryptography;
@@ -16,9 +20,11 @@ using Raltalix.Core.Api;
 using Raltalix.Core.Enums;
 using Raltalix.Core.Exceptions;
 using Raltalix.Core.Import;
+using Raltalix.Core.Integrations;
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
+using Raltalix.Core.Plans;
 using Raltalix.Core.Templates;
 
 namespace Raltalix.Server;
@@ -28,7 +34,7 @@ public static class Auth
     public static readonly string[] Providers = ["google", "github", "microsoft", "apple"];
 
     private const int AccessTokenSeconds = 3600;
-    private const int MinPasswordLength = 8;
+    internal const int MinPasswordLength = 8;
 
     /// <summary>The subject every provider's stand-in account is linked with.</summary>
     private const string StandInSubject = "stand-in";
@@ -47,6 +53,8 @@ public static class Auth
                     if (store.AccessTokens.TryGetValue(header[7..].Trim(), out var token)
                         && token.ExpiresAt > DateTime.UtcNow && store.User(token.UserId) is not null)
                         userId = token.UserId;
+            if (userId is null && header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && ApiTokens.LooksLikeToken(header[7..].Trim()))
+                userId = await ApiTokenUserAsync(context, header[7..].Trim());
             if (userId is not { } id)
             {
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
@@ -57,6 +65,21 @@ public static class Auth
         }
         await next(context);
     });
+
+    /// <summary>Whom an API token acts for: a live token, used within its access, on a plan that includes the API.</summary>
+    private static async Task<Guid?> ApiTokenUserAsync(HttpContext context, string token)
+    {
+        var services = context.RequestServices;
+        var tokens = services.GetRequiredService<IApiTokenRepository>();
+        var now = services.GetRequiredService<IClock>().UtcNow;
+        if (await tokens.FindOwnerAsync(ApiTokens.Hash(token), now) is not { } owner)
+            return null;
+        if (!ApiTokens.Allows(owner.Access, context.Request.Method))
+            throw new UnauthorizedAccessException(L.T("Este token só permite leitura."));
+        await services.GetRequiredService<PlanService>().RequireApiAsync(owner.TenantId);
+        await tokens.TouchAsync(owner.TokenId, now);
+        return owner.UserId;
+    }
 
     public static void MapAuth(this WebApplication app)
     {
@@ -114,6 +137,7 @@ public static class Auth
 
                 case "refresh_token":
                     return store.RefreshTokens.Remove(Value("refresh_token"), out var userId) && store.User(userId) is not null
+                        && store.IsConnected(userId, Value("client_id"))
                         ? Issue(store, clock, userId)
                         : InvalidGrant(L.T("A sessão expirou. Entre de novo."));
 
@@ -123,7 +147,7 @@ public static class Auth
                         && code.ClientId == Value("client_id")
                         && code.RedirectUri == Value("redirect_uri")
                         && Challenge(Value("code_verifier")) == code.Challenge
-                        ? Issue(store, clock, code.UserId)
+                        ? Issue(store, clock, code.UserId, code.ClientId)
                         : InvalidGrant(L.T("O login não foi concluído. Tente de novo."));
 
                 default:
@@ -178,6 +202,7 @@ public static class Auth
                 throw new DomainException(L.T("Já existe uma conta com este e-mail."));
             store.Tenants[user.TenantId] = new Tenant { Id = user.TenantId, Name = name, Kind = TenantKind.Personal, CreatedAt = now };
             store.Users.Add(user);
+            store.TakeInvites(user, now);
             if (password is not null)
             {
                 var salt = RandomNumberGenerator.GetBytes(16);
@@ -195,8 +220,13 @@ public static class Auth
         return Store.Copy(user);
     }
 
-    private static IResult Issue(Store store, IClock clock, Guid userId)
+    /// <summary>Tokens for the person; an app signing in with a code becomes one of their connected apps.</summary>
+    private static IResult Issue(Store store, IClock clock, Guid userId, string? clientId = null)
     {
+        if (store.Deactivated.Contains(userId))
+            return InvalidGrant(L.T("Esta conta foi desativada pela empresa."));
+        if (clientId is not null)
+            store.Connect(userId, clientId, clock.UtcNow);
         var access = Store.NewToken();
         var refresh = Store.NewToken();
         store.AccessTokens[access] = (userId, clock.UtcNow.AddSeconds(AccessTokenSeconds));
@@ -207,9 +237,9 @@ public static class Auth
     private static IResult InvalidGrant(string description) =>
         Results.Json(new { error = "invalid_grant", error_description = description }, statusCode: StatusCodes.Status400BadRequest);
 
-    private static byte[] Hash(byte[] salt, string password) => SHA256.HashData([.. salt, .. Encoding.UTF8.GetBytes(password)]);
+    internal static byte[] Hash(byte[] salt, string password) => SHA256.HashData([.. salt, .. Encoding.UTF8.GetBytes(password)]);
 
-    private static bool Matches(PasswordHash stored, string password) =>
+    internal static bool Matches(PasswordHash stored, string password) =>
         CryptographicOperations.FixedTimeEquals(stored.Hash, Hash(stored.Salt, password));
 
     /// <summary>BASE64URL(SHA256(ascii(verifier))), as the client sent it in code_challenge.</summary>

@@ -79,7 +79,7 @@ public sealed class BoardRepository(Store store, ICurrentUserContext user, ICloc
         return Task.CompletedTask;
     }
 
-    /// <summary>Removes the board with everything on it; the people who lose it are its owner.</summary>
+    /// <summary>Removes the board with everything on it; the people who lose it are its owner and those it was shared with.</summary>
     public Task<List<Guid>> DeleteAsync(Guid id)
     {
         lock (store.Gate)
@@ -90,11 +90,16 @@ public sealed class BoardRepository(Store store, ICurrentUserContext user, ICloc
             store.ChecklistItems.RemoveAll(i => taskIds.Contains(i.TaskId));
             store.Comments.RemoveAll(c => taskIds.Contains(c.TaskId));
             store.Activity.RemoveAll(e => taskIds.Contains(e.TaskId));
+            store.ForgetTasks(taskIds);
+            var people = store.BoardPeople(board).Select(p => p.UserId).ToList();
+            store.Shares.RemoveAll(s => s.ResourceType == ShareResourceType.Board && s.ResourceId == id);
+            store.Invites.RemoveAll(i => i.ResourceType == ShareResourceType.Board && i.ResourceId == id);
+            store.Automations.RemoveAll(a => a.BoardId == id);
             store.Columns.RemoveAll(c => c.BoardId == id);
             store.Labels.RemoveAll(l => l.BoardId == id);
             store.Fields.RemoveAll(f => f.BoardId == id);
             store.Boards.Remove(board);
-            return Task.FromResult(new List<Guid> { board.OwnerUserId });
+            return Task.FromResult(people);
         }
     }
 

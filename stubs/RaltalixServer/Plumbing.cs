@@ -1,10 +1,10 @@
 /*
  * Stand-in for the app's API server: the small contexts Core's services are built with. The
  * acting person comes from the bearer token (set per request by UseBearer); the unit of work just
- * runs the work, as the store has no transactions; the change feed and the webhook outbox have
- * nobody listening, so they do nothing. The activity log fills in who, when and whose task.
+ * runs the work, as the store has no transactions; the change feed has nobody listening, so it does
+ * nothing (the webhook outbox is WebhookRepository). The activity log fills in who, when and whose
+ * task.
  */
-using Raltalix.Core.Integrations;
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Models;
 
@@ -28,12 +28,6 @@ public sealed class ChangeFeed : IChangeFeed
     public Task BoardChangedAsync(Guid? boardId) => Task.CompletedTask;
     public Task AccessChangedAsync(Guid userId) => Task.CompletedTask;
     public Task TypingAsync(Guid taskId) => Task.CompletedTask;
-}
-
-public sealed class WebhookOutbox : IWebhookOutbox
-{
-    public Task PublishBoardAsync(Guid boardId, WebhookEvent ev, string? detail = null) => Task.CompletedTask;
-    public Task PublishAsync(Guid taskId, WebhookEvent ev, string? detail = null) => Task.CompletedTask;
 }
 
 public sealed class ActivityLogRepository(Store store, ICurrentUserContext user, IClock clock) : IActivityLogRepository

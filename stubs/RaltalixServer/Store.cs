@@ -2,12 +2,13 @@
  * Stand-in for the app's API server: everything it keeps, in plain lists and dictionaries guarded
  * by one lock. The repositories read and write here under Gate and hand out copies, so nothing
  * outside the lock holds a stored object. What a person may see is decided in one place
- * (CanSee), and a task's counted fields are filled in on every read (Populate).
+ * (CanSee), and a task's counted fields, blockers and people are filled in on every read (Populate).
  */
 using System.Buffers.Text;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Raltalix.Core.Api;
+using Raltalix.Core.Enums;
 using Raltalix.Core.Models;
 using Raltalix.Core.Templates;
 
@@ -56,18 +57,21 @@ public sealed partial class Store
 
     public Guid TenantOf(Guid userId) => User(userId)?.TenantId ?? Guid.Empty;
 
-    /// <summary>Who may see a board: its owner.</summary>
-    public bool CanSee(Guid userId, Board board) => board.OwnerUserId == userId;
+    /// <summary>Who may see a board: its owner and whoever it is shared with.</summary>
+    public bool CanSee(Guid userId, Board board) =>
+        board.OwnerUserId == userId || SharedWith(userId, ShareResourceType.Board, board.Id) is not null;
 
     /// <summary>How someone may use a board they can see.</summary>
     public AccessLevel AccessTo(Guid userId, Board board) =>
-        board.OwnerUserId == userId ? AccessLevel.Owner : AccessLevel.None;
+        board.OwnerUserId == userId ? AccessLevel.Owner
+            : SharedWith(userId, ShareResourceType.Board, board.Id) is { } permission ? Level(permission) : AccessLevel.None;
 
-    /// <summary>Who may see a task: whoever sees its board, or its owner for the personal board.</summary>
+    /// <summary>Who may see a task: whoever sees its board, or its owner for the personal board, and whoever it is shared with.</summary>
     public bool CanSee(Guid userId, TaskItem task) =>
-        task.BoardId is { } boardId
+        (task.BoardId is { } boardId
             ? Boards.FirstOrDefault(b => b.Id == boardId) is { } board && CanSee(userId, board)
-            : task.OwnerUserId == userId;
+            : task.OwnerUserId == userId)
+        || SharedWith(userId, ShareResourceType.Task, task.Id) is not null;
 
     /// <summary>A column is seen through its board, or by its owner on the personal board.</summary>
     public bool CanSee(Guid userId, BoardColumn column) =>
@@ -98,6 +102,9 @@ public sealed partial class Store
         var subtasks = Tasks.Where(t => t.ParentTaskId == task.Id && t.DeletedAt is null).ToList();
         task.SubtaskTotal = subtasks.Count;
         task.SubtaskDone = subtasks.Count(t => t.CompletedAt is not null);
+        task.BlockedByIds = Dependencies.Where(d => d.TaskId == task.Id).Select(d => d.BlockedByTaskId).ToList();
+        task.OpenBlockers = Tasks.Count(t => task.BlockedByIds.Contains(t.Id) && t.CompletedAt is null && t.DeletedAt is null);
+        task.People = TaskPeople(stored).Where(p => p.Access != AccessLevel.Owner).Select(p => new PersonSummary(p.UserId, p.Name, p.ViaBoard)).ToList();
         return task;
     }
 

@@ -69,8 +69,12 @@ public sealed class TaskRepository(Store store, ICurrentUserContext user, IClock
             return Task.FromResult(Read(store.Tasks.Where(t => store.CanSee(user.UserId, t) && t.UpdatedAt > since)));
     }
 
-    /// <summary>No task is shared with anyone here, so there is none.</summary>
-    public Task<List<TaskItem>> GetSharedWithMeAsync() => Task.FromResult(new List<TaskItem>());
+    public Task<List<TaskItem>> GetSharedWithMeAsync()
+    {
+        lock (store.Gate)
+            return Task.FromResult(Read(store.Tasks.Where(t => t.DeletedAt is null
+                && store.SharedWith(user.UserId, ShareResourceType.Task, t.Id) is not null)));
+    }
 
     public Task RestoreAsync(Guid id) => Change(id, t => t.DeletedAt = null);
 
@@ -129,7 +133,7 @@ public sealed class TaskRepository(Store store, ICurrentUserContext user, IClock
                 .Select(t => t.Id).ToList());
     }
 
-    /// <summary>Removes the task with its checklist, comments and history; its subtasks lose their parent.</summary>
+    /// <summary>Removes the task with its checklist, comments, history, links, shares and files; its subtasks lose their parent.</summary>
     public Task<List<Guid>> DeleteAsync(Guid id)
     {
         lock (store.Gate)
@@ -145,6 +149,7 @@ public sealed class TaskRepository(Store store, ICurrentUserContext user, IClock
             store.ChecklistItems.RemoveAll(i => i.TaskId == id);
             store.Comments.RemoveAll(c => c.TaskId == id);
             store.Activity.RemoveAll(e => e.TaskId == id);
+            store.ForgetTasks(new HashSet<Guid> { id });
             store.Tasks.Remove(task);
             return Task.FromResult(affected);
         }

@@ -4,8 +4,10 @@
  * the columns: moving into a done column completes a task and moving out reopens it; Complete puts
  * the task at the start of the board's last column and Reopen at the start of the column before
  * it. Completing a repeating task adds its next occurrence. Each change is written to the task's
- * history and announced to the change feed and the webhook outbox.
+ * history and announced to the change feed and the webhook outbox. The board's automations run on a
+ * created, moved and completed task, and the person a task is given to is notified.
  */
+using Raltalix.Core.Automations;
 using Raltalix.Core.Enums;
 using Raltalix.Core.Exceptions;
 using Raltalix.Core.Integrations;
@@ -23,6 +25,8 @@ public sealed class TaskService(
     IActivityLogRepository activityLog,
     IChangeFeed changeFeed,
     IWebhookOutbox webhooks,
+    INotifier notifier,
+    AutomationRunner automations,
     Store store,
     IClock clock) : ITaskService
 {
@@ -56,6 +60,7 @@ public sealed class TaskService(
         if (task.BoardId is not null)
             await webhooks.PublishAsync(task.Id, WebhookEvent.TaskCreated);
         await changeFeed.TaskChangedAsync(task.Id);
+        await automations.RunAsync((await tasks.GetByIdAsync(task.Id))!, AutomationTrigger.TaskCreated);
         return (await tasks.GetByIdAsync(task.Id))!;
     }
 
@@ -113,6 +118,8 @@ public sealed class TaskService(
         await tasks.UpdateAsync(task);
         await LogAsync(taskId, "Assigned", name is null ? L.T("Responsável removido") : L.T("Atribuída a {0}", name));
         await webhooks.PublishAsync(taskId, WebhookEvent.AssigneeChanged);
+        if (userId is { } assignee)
+            await notifier.TaskToAsync(taskId, [assignee], NotificationType.Assigned, new Localized("{{actor}} atribuiu {{task}} a você"));
         await changeFeed.TaskChangedAsync(taskId);
     }
 
@@ -236,6 +243,7 @@ public sealed class TaskService(
             await CompletedAsync(task);
         else if (!column.IsDone && task.CompletedAt is not null)
             await ReopenedAsync(task.Id);
+        await automations.RunAsync((await tasks.GetByIdAsync(task.Id))!, AutomationTrigger.MovedToColumn);
         await changeFeed.TaskChangedAsync(task.Id);
     }
 
@@ -249,6 +257,7 @@ public sealed class TaskService(
             var next = NextDue(task.DueDate ?? clock.Today, recurrence);
             await changeFeed.TaskChangedAsync(await tasks.AddOccurrenceAsync(task.Id, next));
         }
+        await automations.RunAsync((await tasks.GetByIdAsync(task.Id))!, AutomationTrigger.Completed);
     }
 
     private async Task ReopenedAsync(Guid taskId)
