@@ -1,0 +1,64 @@
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Raltalix.Client;
+using Raltalix.Server;
+using Raltalix.Services;
+
+[assembly: AvaloniaTestApplication(typeof(Raltalix.Tests.App.AppTestPlatform))]
+
+namespace Raltalix.Tests.App;
+
+/// <summary>
+/// The app's platform hooks pointed at memory (settings and refresh tokens), so tests never touch
+/// the person's data folder; and the app itself on the headless platform, with a desktop lifetime
+/// so that it opens its main window as on a desktop.
+/// </summary>
+public static class AppTestPlatform
+{
+    public static string? Settings { get; set; }
+
+    public static Dictionary<Uri, Tokens> TokenStores { get; } = [];
+
+    /// <summary>Empty settings (the language pinned, so the system's does not leak into other tests) and no tokens.</summary>
+    public static void Reset()
+    {
+        Settings = "{\"Language\":\"pt\"}";
+        TokenStores.Clear();
+        AppPlatform.ReadSettings = () => Settings;
+        AppPlatform.WriteSettings = json => Settings = json;
+        AppPlatform.CreateTokenStore = server => TokenStores.TryGetValue(server, out var store) ? store : TokenStores[server] = new Tokens();
+        AppPlatform.CreateLoginBrowser = () => new LoopbackLoginBrowser(new SystemBrowser());
+    }
+
+    /// <summary>An account on the stand-in, made through the app's signup client.</summary>
+    public static async Task RegisterAsync(StandIn server, string email = "ana@example.com", string password = "segredo123")
+    {
+        using var http = new HttpClient { BaseAddress = server.Address };
+        await new AccountSignup(http).RegisterAsync("Ana", email, password);
+    }
+
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        Reset();
+        var builder = AppBuilder.Configure<global::Raltalix.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        // The headless session sets the app up without a lifetime; the desktop one is handed to the
+        // builder the way SetupWithLifetime would, so App.OnFrameworkInitializationCompleted sees it.
+        typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(builder, new ClassicDesktopStyleApplicationLifetime());
+        return builder;
+    }
+
+    public sealed class Tokens : ITokenStore
+    {
+        public string? Token { get; set; }
+        public string? Load() => Token;
+        public void Save(string refreshToken) => Token = refreshToken;
+        public void Clear() => Token = null;
+    }
+}
+
+/// <summary>The app tests share the platform hooks above, so they run one at a time.</summary>
+[CollectionDefinition(nameof(AppTestPlatform), DisableParallelization = true)]
+public sealed class AppCollection;

@@ -1,0 +1,80 @@
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Raltalix.Client;
+using Raltalix.Server;
+using Raltalix.Services;
+using Raltalix.ViewModels;
+
+namespace Raltalix.Tests.App;
+
+[Collection(nameof(AppTestPlatform))]
+public class ShellTests
+{
+    public ShellTests() => AppTestPlatform.Reset();
+
+    private static async Task<ShellViewModel> SignedInShellAsync(StandIn server)
+    {
+        await AppTestPlatform.RegisterAsync(server);
+        var shell = new ShellViewModel();
+        await shell.StartAsync();
+        var form = Assert.IsType<LoginViewModel>(shell.CurrentPage);
+        form.ServerUrl = server.Address.AbsoluteUri;
+        form.Email = "ana@example.com";
+        form.Password = "segredo123";
+        await form.SubmitCommand.ExecuteAsync(null);
+        return shell;
+    }
+
+    [Fact]
+    public async Task SignIn_OpensTheMainPage_AndSignOutReturnsToSignIn()
+    {
+        await using var server = StandIn.Start();
+        var shell = await SignedInShellAsync(server);
+
+        Assert.True(shell.Connection!.Session.IsSignedIn);
+        Assert.IsNotType<LoginViewModel>(shell.CurrentPage);
+
+        await shell.LogoutCommand.ExecuteAsync(null);
+
+        var form = Assert.IsType<LoginViewModel>(shell.CurrentPage);
+        Assert.Null(form.Error);
+        Assert.Null(shell.Connection);
+        Assert.Null(AppTestPlatform.TokenStores[server.Address].Token);
+    }
+
+    [Fact]
+    public async Task Start_ResumesTheStoredSession_WhileItStillRenews()
+    {
+        await using var server = StandIn.Start();
+        await SignedInShellAsync(server);
+
+        var again = new ShellViewModel();
+        await again.StartAsync();
+        Assert.True(again.Connection!.Session.IsSignedIn);
+        Assert.IsNotType<LoginViewModel>(again.CurrentPage);
+
+        AppTestPlatform.TokenStores[server.Address].Token = "gasto";
+        var stale = new ShellViewModel();
+        await stale.StartAsync();
+        Assert.Null(stale.Connection);
+        Assert.Equal(server.Address.AbsoluteUri, Assert.IsType<LoginViewModel>(stale.CurrentPage).ServerUrl);
+    }
+
+    [AvaloniaFact]
+    public async Task SessionEnd_ReturnsToSignInWithTheMessage()
+    {
+        await using var server = StandIn.Start();
+        var shell = await SignedInShellAsync(server);
+        using var http = new HttpClient { BaseAddress = server.Address };
+        await http.PostAsync("connect/revoke", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["token"] = AppTestPlatform.TokenStores[server.Address].Token!,
+        }));
+
+        await Assert.ThrowsAsync<SessionExpiredException>(() => shell.Connection!.Session.RenewAccessTokenAsync());
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal("Sua sessão expirou. Entre de novo para continuar.", Assert.IsType<LoginViewModel>(shell.CurrentPage).Error);
+        Assert.Null(shell.Connection);
+    }
+}
