@@ -285,7 +285,7 @@ public partial class BoardColumnViewModel : ObservableObject
     {
         // Takes the first matching field in task order; every card is then summed on that field's
         // Id.
-        BoardField? field = tasks.SelectMany(t => t.BoardFields).FirstOrDefault(f => f.Type == FieldType.Value && f.ShowOnCard);
+        BoardField? field = tasks.SelectMany(t => t.BoardFields).FirstOrDefault(f => f.Type is FieldType.Money or FieldType.Number && f.ShowOnCard);
         if (field is null)
         {
             return null;

@@ -67,7 +67,7 @@ public class BoardOption : ObservableObject
     public string SharedBy => IsShared ? L.T("Compartilhado por {0}", _ownerName) : string.Empty;
 
     /// <summary>Editor cria tarefa; vizualizador não.</summary>
-    public bool CanCreateTasks => Access != AccessLevel.Viewer;
+    public bool CanCreateTasks => Access != AccessLevel.View;
 
     public bool IsOwner => Access == AccessLevel.Owner;
 

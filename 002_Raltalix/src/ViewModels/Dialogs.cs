@@ -7,19 +7,11 @@
  * delete or create, because the fallbacks rely on Templates[0] being Blank.
  */
 using Raltalix.Core.Models;
-using Raltalix.Core.Teams;
 using Raltalix.Core.Templates;
-using Raltalix.Core.Users;
-using Raltalix.Core.Workspace;
-using Raltalix.Logic;
 using Raltalix.Services;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Raltalix.Core.Assistants;
-using Raltalix.Core.Boards;
 using Raltalix.Core.Interfaces;
-using Raltalix.Core.Preferences;
-using Raltalix.Core.Repositories;
 using CommunityToolkit.Mvvm.Input;
 using Raltalix.Core.Localization;
 

@@ -104,7 +104,7 @@ public partial class ListSortState : ObservableObject
             ListSortKey.Column => ThenBy(cards.OrderBy(c => c.BoardName, ci), c => c.ColumnPosition),
             ListSortKey.Owner => EmptyLast(cards, c => c.OwnerName is null, c => c.OwnerName ?? "", ci),
             ListSortKey.People => EmptyLast(cards, c => c.PeopleCount == 0, c => c.PeopleCount, Comparer<int>.Default),
-            ListSortKey.Priority => EmptyLast(cards, c => c.Task.Priority is null, c => -(int)(c.Task.Priority ?? 0), Comparer<int>.Default),
+            ListSortKey.Priority => By(cards, c => -(int)c.Task.Priority, Comparer<int>.Default),
             _ => EmptyLast(cards, c => c.Task.DueDate is null, c => c.Task.DueDate ?? DateOnly.MaxValue, Comparer<DateOnly>.Default),
         };
 

@@ -60,9 +60,9 @@ public sealed record ListColumnOption(string Id, string Header, ListColumnKind K
         ListColumnKind.Parent => card.Task.ParentTaskId is { } p ? titleOf(p) ?? "" : "",
         ListColumnKind.Subtasks => card.HasSubtasks ? card.SubtaskText : "",
         ListColumnKind.Checklist => card.HasChecklist ? card.ChecklistText : "",
-        ListColumnKind.Start => card.Task.StartDate is { } s ? s.ShortDate() : "",
-        ListColumnKind.Created => DateOnly.FromDateTime(card.Task.CreatedAt.ToLocalTime()).ShortDate(),
-        _ => card.CompletedOn is { } d ? d.ShortDate() : "",
+        ListColumnKind.Start => card.Task.StartDate is { } s ? ShortDate(s) : "",
+        ListColumnKind.Created => ShortDate(DateOnly.FromDateTime(card.Task.CreatedAt.ToLocalTime())),
+        _ => card.CompletedOn is { } d ? ShortDate(d) : "",
     };
 
     /// <summary>O valor que a célula ordena, tipado pelo formato da coluna.</summary>
@@ -80,10 +80,10 @@ public sealed record ListColumnOption(string Id, string Header, ListColumnKind K
                 // Check gives 1 only for "true" and 0 for anything else.
                 return field.Type switch
                 {
-                    FieldType.Number or FieldType.Currency =>
+                    Core.Models.FieldType.Number or Core.Models.FieldType.Money =>
                         decimal.TryParse(raw.Split(' ')[0], NumberStyles.Number, CultureInfo.InvariantCulture, out var n) ? n : null,
-                    FieldType.Link => raw,
-                    FieldType.Check => raw == "true" ? 1 : 0,
+                    Core.Models.FieldType.Link => raw,
+                    Core.Models.FieldType.Checkbox => raw == "true" ? 1 : 0,
                     _ => NullIfEmpty(Text(card, titleOf)),
                 };
             case ListColumnKind.Subtasks:

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Raltalix.Client.Services;
 using Raltalix.Core.Enums;
 using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
@@ -35,6 +34,9 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
     private static readonly TimeSpan NoticeDuration = TimeSpan.FromSeconds(5);
     private static readonly TimeSpan WidgetInterval = TimeSpan.FromSeconds(30);
 
+    // The bulk commands below are a repeat from another version of the ones in MainViewModel.cs
+    // and are not built: nothing defines MAIN_BULK_REPEAT (see the README).
+#if MAIN_BULK_REPEAT
     /// <summary>
     /// Every command passes RunBulkAsync four arguments in the same order: a first argument, a
     /// second argument, a message builder that ignores its input, and the per-task action.
@@ -106,4 +108,5 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
     /// </summary>
     [RelayCommand]
     private async Task PrepareBulkPeopleAsync() { await PopulateFieldTargetsAsync(); BulkPeople = _people.Where(p => !p.IsNone).Select(p => new PersonChoice(p.Id, p.Name)).ToList(); SelectedBulkPerson = null; }
+#endif
 }

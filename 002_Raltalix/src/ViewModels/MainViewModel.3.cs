@@ -32,19 +32,19 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
         // The loop exits only when the page closes without asking for a template.
         while (true)
         {
-            newBoard = new NewBoardViewModel(_boards, _templates, _dialogs)
+            newBoard = new NewBoardViewModel(_boardService, _templates, _dialogService)
             {
                 BoardName = boardName,
                 PreselectTemplateId = preselectTemplateId,
             };
             newBoard.LoadCommand.Execute(null);
-            await ShowPageAsync(newBoard);
+            await ShowSheetAsync(newBoard);
             if (!newBoard.CreateTemplateRequested) break;
 
             boardName = newBoard.BoardName;
-            var editor = new TemplateEditorViewModel(_templates, _columns, _dialogs);
+            var editor = new TemplateEditorViewModel(_templates, _companies, _dialogService);
             editor.LoadCommand.Execute(null);
-            await ShowPageAsync(editor);
+            await ShowSheetAsync(editor);
             // When the editor created nothing, this falls back to the board page's current
             // template selection, so the earlier choice survives a cancelled editor.
             preselectTemplateId = editor.Created?.Id ?? newBoard.Selected?.Template?.Id;
@@ -52,12 +52,13 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
 
         // A missing id means no board was created, so the view stays as it was.
         if (newBoard.CreatedBoardId is not { } boardId) return;
-        await LoadBoardsAsync(boardId, false, null, false);
+        await LoadBoardsAsync(boardId, false);
         SetViewMode(ViewMode.Kanban);
     }
 
     /// <summary>
-    /// Load the open and completed tasks of <paramref name="scope"/> together with the board's archived columns.
+    /// Load the active tasks of <paramref name="scope"/> (the completed ones among them) and the archived ones, together with
+    /// the board's archived columns.
     /// Results are dropped if the user switched boards in the meantime.
     /// </summary>
     private async Task LoadDashboardAsync(TaskScope scope)
@@ -66,7 +67,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
         try
         {
             var open = _taskQueries.GetTasksAsync(scope, TaskListFilter.Active, today);
-            var completed = _taskQueries.GetTasksAsync(scope, TaskListFilter.Completed, today);
+            var completed = _taskQueries.GetTasksAsync(scope, TaskListFilter.Archived, today);
             var board = SelectedBoard;
             // The all-boards view has no archived columns, so an already completed empty list is
             // awaited instead.
@@ -100,7 +101,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
     /// Place a task in a column, locally first and then on the server. The tasks are reloaded once the last
     /// pending placement has finished.
     /// </summary>
-    private async Task PlaceTaskAsync(Guid taskId, Guid columnId, Guid? beforeTaskId)
+    public async Task PlaceTaskAsync(Guid taskId, Guid columnId, Guid? beforeTaskId)
     {
         var card = _loadedCards.FirstOrDefault(c => c.Task.Id == taskId);
         // This is computed before PlaceLocally moves the card, and an unknown card counts as a
@@ -112,7 +113,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
         _placing++;
         try
         {
-            await _workspace.PlaceAsync(taskId, columnId, beforeTaskId);
+            await _taskService.PlaceAsync(taskId, columnId, beforeTaskId);
         }
         finally
         {

@@ -9,13 +9,11 @@
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Raltalix.ViewModels.Contracts;
 using System.Collections.ObjectModel;
 using Avalonia.Threading;
 using Raltalix.Core.Enums;
 using Raltalix.Client;
 using Raltalix.Core;
-using Raltalix.Views.Shared;
 using BulkAction = Raltalix.Core.Services.BulkAction;
 
 namespace Raltalix.ViewModels;
@@ -100,7 +98,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
     public IReadOnlyList<BulkChoice> BulkBlockerCandidates =>
         BulkTargets().Select(c => TaskChoice(c, BulkAddBlockerCommand)).ToList();
     private static BulkChoice TaskChoice(TaskCardViewModel card, System.Windows.Input.ICommand command) =>
-        new(card.Task.Title, card.ColumnColor, command, card, card.ColumnName);
+        new(card.Task.Title, card.ColColor, command, card, card.ColumnName);
 
     public IReadOnlyList<BulkChoice> BulkMoveChoices => BulkColumns
         .Select(c => new BulkChoice(c.Name, c.Color, BulkMoveCommand, c)).ToList();
@@ -231,9 +229,9 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
     [RelayCommand] private Task BulkPriorityAsync(TaskPriority? priority) =>
         ApplyBulkAsync(BulkAction.SetPriority, r => r with { Priority = priority });
     [RelayCommand] private Task BulkAddLabelAsync(Core.Models.Label label) =>
-        ApplyBulkAsync(BulkAction.AddLabel, r => r with { LabelIds = new[] { label.Id } });
+        ApplyBulkAsync(BulkAction.AddLabels, r => r with { LabelIds = new[] { label.Id } });
     [RelayCommand] private Task BulkRemoveLabelAsync(Core.Models.Label label) =>
-        ApplyBulkAsync(BulkAction.RemoveLabel, r => r with { LabelIds = new[] { label.Id } });
+        ApplyBulkAsync(BulkAction.RemoveLabels, r => r with { LabelIds = new[] { label.Id } });
     [RelayCommand] private Task BulkAssignAsync(PersonChoice person) =>
         ApplyBulkAsync(BulkAction.Assign, r => r with { UserId = person.UserId });
     /// <summary>
@@ -370,7 +368,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
             // With no board id, for example on the all-boards view, the result is an empty list
             // rather than null, so callers show only the "nobody" entry.
             return SelectedBoard?.BoardId is not { } boardId ? []
-                : (await _boardService.GetBoardPeopleAsync(boardId)).Select(p => new PersonChoice(p.UserId, p.Name)).ToList();
+                : (await _peopleService.GetBoardPeopleAsync(boardId)).Select(p => new PersonChoice(p.UserId, p.Name)).ToList();
         }
         catch (Exception ex) when (Services.ErrorReporter.IsUserFacing(ex))
         {
@@ -392,7 +390,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
             request = configure(request);
         // Leaving cards drop out at once; bumping the load version keeps a
         // load already in flight from bringing them back.
-        if (action == BulkAction.Delete || (action == BulkAction.Archive && SelectedFilter != TaskFilter.Arquivados))
+        if (action == BulkAction.Delete || (action == BulkAction.Archive && SelectedFilter != TaskListFilter.Archived))
         {
             _loadVersion++;
             var leaving = request.TaskIds.ToHashSet();

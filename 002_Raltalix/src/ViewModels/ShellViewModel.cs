@@ -83,8 +83,18 @@ public partial class ShellViewModel : ViewModelBase, IDialogService
     /// (answered with SignOutAsync) and flags AccountDeleted (answered with AccountDeletedAsync),
     /// and shows its sheets with ShowSheetAsync and its dialogs through this shell.
     /// </summary>
-    private ViewModelBase? CreateMainPage(ServerConnection connection) =>
-        null; // ISSUE 7: return the MainViewModel built from connection and this shell (MainViewModel does not compile yet).
+    private ViewModelBase? CreateMainPage(ServerConnection connection)
+    {
+        var main = new MainViewModel(connection, this, ShowSheetAsync);
+        main.SignOutRequested += (_, _) => _ = SignOutAsync();
+        main.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(MainViewModel.AccountDeleted) && main.AccountDeleted)
+                _ = AccountDeletedAsync();
+        };
+        _ = main.LoadAsync();
+        return main;
+    }
 
     /// <summary>The server refused to renew the session: back to sign-in, saying so.</summary>
     private void OnSessionEnded(object? sender, EventArgs e) =>

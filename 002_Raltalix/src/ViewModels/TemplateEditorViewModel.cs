@@ -42,7 +42,7 @@ public partial class TemplateEditorViewModel : BoardStructureViewModel
 
         // Default: as colunas de um quadro novo.
         foreach (var (name, done) in DefaultBoardTemplate.Columns)
-            Columns.Add(new EditableColumn { Name = name, Kind = ColumnKindOption.For(done ? ColumnKind.Done : ColumnKind.Regular) });
+            Columns.Add(new EditableColumn { Name = name, Kind = ColumnKindOption.For(done ? ColumnKind.Done : ColumnKind.Normal) });
     }
 
     public override string Title => L.T("Criar modelo");

@@ -2,8 +2,7 @@
  * Builds the visual tree for one calendar day cell in code, with every part bound to the cell's
  * data context rather than to fixed values. A bordered cell holds a dock panel: its top header
  * carries the task count badge on the right and the day number on the left, and the remaining
- * space holds the task cards and the "more" line. The constructor only loads the markup, and the
- * builder returns a fresh tree on each call.
+ * space holds the task cards and the "more" line. The builder returns a fresh tree on each call.
  */
 using Avalonia;
 using Avalonia.Automation;
@@ -21,11 +20,6 @@ namespace Raltalix.Views;
 
 public partial class MainView : UserControl
 {
-    public MainView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private Control BuildCalendarDay()
     {
         var day = new Border();

@@ -18,11 +18,10 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
-using Raltalix.Client.Services;
 using Raltalix.Localization;
 using Raltalix.Services;
 using Raltalix.ViewModels;
-using Microsoft.Extensions.DependencyInjection;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 
@@ -90,9 +89,8 @@ public partial class MainView : UserControl
                 LineHeight = 20
             };
             titleRow.Children.Add(title);
-            // This nested path reads Title from the Card object on the data context. The done
-            // class is set while IsDone is true.
-            title.Bind(TextBlock.TextProperty, new Binding("Card.Title"));
+            // The done class is set while IsDone is true.
+            title.Bind(TextBlock.TextProperty, new Binding("Title"));
             title.BindClass("done", new Binding("IsDone"), null);
 
             // Top alignment keeps the chip level with the first line when a long title wraps.
@@ -210,7 +208,7 @@ public partial class MainView : UserControl
             var checklistText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             checklist.Children.Add(checklistText);
             checklistText.Classes.Add("mono");
-            checklistText.Bind(TextBlock.TextProperty, new Binding("ChecklistProgress"));
+            checklistText.Bind(TextBlock.TextProperty, new Binding("ChecklistText"));
 
             var subtasks = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 4 };
             badges.Children.Add(subtasks);
@@ -223,7 +221,7 @@ public partial class MainView : UserControl
             var subtasksText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             subtasks.Children.Add(subtasksText);
             subtasksText.Classes.Add("mono");
-            subtasksText.Bind(TextBlock.TextProperty, new Binding("SubtaskProgress"));
+            subtasksText.Bind(TextBlock.TextProperty, new Binding("SubtaskText"));
 
             var lockIcon = CreateIcon(services, "IconLock");
             badges.Children.Add(lockIcon);

@@ -19,6 +19,7 @@ using Avalonia.Media.Immutable;
 using Raltalix.Converters;
 using Raltalix.Localization;
 using Raltalix.ViewModels;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 
@@ -183,7 +184,7 @@ public partial class MainView : UserControl
         // The markup extension is called directly. A binding result keeps the text live, and any
         // other result is set once as a string.
         var value = new TExtension(key).ProvideValue(null!);
-        if (value is IBinding binding)
+        if (value is BindingBase binding)
         {
             target.Bind(TextBlock.TextProperty, binding);
         }

@@ -1,8 +1,8 @@
 /*
  * Builds the task board's cards in code. Each card is a Button wrapping a bordered body that holds
  * a column tag and the task details, both drawn from named resources. Clicking a card runs the
- * view model's SelectTaskCmd with the card's own view model. Press-and-hold sets CurrentTask and
- * runs ShowTaskPropertiesCmd, and a right-click opens the button's context menu. Every handler
+ * view model's SelectTaskCommand with the card's own view model. Press-and-hold sets CurrentTask and
+ * runs ShowTaskPropertiesCommand, and a right-click opens the button's context menu. Every handler
  * needs the UserControl's DataContext to be a MainViewModel and does nothing otherwise.
  */
 using Avalonia;
@@ -24,6 +24,7 @@ public partial class MainView : UserControl
 {
     public MainView()
     {
+        RegisterTemplates();
         InitializeComponent();
     }
 
@@ -76,7 +77,7 @@ public partial class MainView : UserControl
         button.AddHandler(Button.ContextRequestedEvent, OnCardContextRequested, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         // The card's DataContext is a TaskCardViewModel, so the command is found by climbing to
         // the nearest UserControl.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.SelectTaskCmd")
+        button.Bind(Button.CommandProperty, new Binding("DataContext.SelectTaskCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -117,7 +118,7 @@ public partial class MainView : UserControl
 
     private IDataTemplate CreateTaskRowTemplate()
     {
-        return new FuncDataTemplate<TaskCardViewModel>((_, _) => BuildTaskRow());
+        return new FuncDataTemplate<TaskCardViewModel>((_, _) => BuildListRow(Services));
     }
 
     private void OnCardHolding(object? sender, HoldingRoutedEventArgs e)
@@ -128,7 +129,7 @@ public partial class MainView : UserControl
         // The command is run with null, so it reaches the held card only through CurrentTask,
         // which must be set first.
         viewModel.CurrentTask = card;
-        viewModel.ShowTaskPropertiesCmd.Execute(null);
+        viewModel.ShowTaskPropertiesCommand.Execute(null);
         // Marking the event handled stops it from bubbling further.
         e.Handled = true;
     }
@@ -144,6 +145,9 @@ public partial class MainView : UserControl
         e.Handled = true;
     }
 
+    // The epic cards come from another version: EpicGroupViewModel and Epic exist nowhere, and
+    // nothing builds an epic card. Nothing defines MAIN_EPICS (see the README).
+#if MAIN_EPICS
     private void OnEpicCardHolding(object? sender, HoldingRoutedEventArgs e)
     {
         if (DataContext is not MainViewModel viewModel) return;
@@ -172,4 +176,5 @@ public partial class MainView : UserControl
     {
         return null;
     }
+#endif
 }

@@ -38,7 +38,7 @@ public partial class MainView : UserControl
         row.AddHandler(ContextRequestedEvent, OnCardContextRequested, RoutingStrategies.Direct | RoutingStrategies.Bubble);
         // The row's DataContext is the item, so the command is read from the enclosing
         // UserControl's view model instead.
-        row.Bind(Button.CommandProperty, AncestorViewModel("OpenCellCommand"));
+        row.Bind(Button.CommandProperty, AncestorViewModel("OpenTaskCommand"));
         // A Binding with no path yields the DataContext itself, so the command receives the row's
         // item as its parameter.
         row.Bind(Button.CommandParameterProperty, new Binding());
@@ -82,7 +82,7 @@ public partial class MainView : UserControl
 
         var title = new TextBlock();
         titleLine.Children.Add(title);
-        title.Bind(TextBlock.TextProperty, new Binding("Card.Title"));
+        title.Bind(TextBlock.TextProperty, new Binding("Title"));
         title.FontWeight = FontWeight.Medium;
         title.TextWrapping = TextWrapping.Wrap;
         // The "done" class follows IsDone so styles can mark finished tasks.
@@ -142,7 +142,7 @@ public partial class MainView : UserControl
         var checklistText = new TextBlock();
         checklist.Children.Add(checklistText);
         checklistText.Classes.Add("mono");
-        checklistText.Bind(TextBlock.TextProperty, new Binding("ChecklistProgress"));
+        checklistText.Bind(TextBlock.TextProperty, new Binding("ChecklistText"));
         checklistText.VerticalAlignment = VerticalAlignment.Center;
 
         // Column 1: list name, only when the view shows it.
@@ -151,16 +151,16 @@ public partial class MainView : UserControl
         Grid.SetColumn(listName, 1);
         listName.Classes.Add("meta");
         listName.VerticalAlignment = VerticalAlignment.Center;
-        listName.Bind(TextBlock.TextProperty, new Binding("ListName"));
+        listName.Bind(TextBlock.TextProperty, new Binding("BoardName"));
         // The fixed width sets the Auto column to 150 while the name is visible. When it is
         // hidden, the column has no content to size to.
         listName.Width = 150;
-        // ShowListColumn is read from the ancestor view model, so all rows show or hide this
+        // ShowListBoardColumn is read from the ancestor view model, so all rows show or hide this
         // column together.
-        listName.Bind(IsVisibleProperty, AncestorViewModel("ShowListColumn"));
+        listName.Bind(IsVisibleProperty, AncestorViewModel("ShowListBoardColumn"));
         listName.TextTrimming = TextTrimming.CharacterEllipsis;
         // The tooltip repeats the full name, which the ellipsis may have cut.
-        listName.Bind(ToolTip.TipProperty, new Binding("ListName"));
+        listName.Bind(ToolTip.TipProperty, new Binding("BoardName"));
 
         // Column 2: status dot and name.
         var status = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, VerticalAlignment = VerticalAlignment.Center };
@@ -169,15 +169,15 @@ public partial class MainView : UserControl
 
         var statusDot = new Ellipse { Width = 8, Height = 8, VerticalAlignment = VerticalAlignment.Center };
         status.Children.Add(statusDot);
-        // The dot is shown only when StatusColor is not null. HexToBrush then turns that value
+        // The dot is shown only when ColColor is not null. HexToBrush then turns that value
         // into the fill.
-        statusDot.Bind(IsVisibleProperty, new Binding("StatusColor") { Converter = ObjectConverters.IsNotNull });
-        statusDot.Bind(Shape.FillProperty, new Binding("StatusColor") { Converter = this.FindResource("HexToBrush") as IValueConverter });
+        statusDot.Bind(IsVisibleProperty, new Binding("ColColor") { Converter = ObjectConverters.IsNotNull });
+        statusDot.Bind(Shape.FillProperty, new Binding("ColColor") { Converter = this.FindResource("HexToBrush") as IValueConverter });
 
         var statusName = new TextBlock();
         status.Children.Add(statusName);
         statusName.Classes.Add("meta");
-        statusName.Bind(TextBlock.TextProperty, new Binding("StatusName"));
+        statusName.Bind(TextBlock.TextProperty, new Binding("ColumnName"));
         statusName.Bind(TextBlock.ForegroundProperty, statusName.GetResourceObservable("TextBrush"));
         statusName.TextTrimming = TextTrimming.CharacterEllipsis;
         // 136 is the 150-wide column minus the 8 px dot and the 6 px spacing, so a trimmed name
@@ -233,15 +233,15 @@ public partial class MainView : UserControl
 
         var extraAssignees = new ItemsControl();
         assignees.Children.Add(extraAssignees);
-        extraAssignees.Bind(ItemsControl.ItemsSourceProperty, new Binding("ExtraAssignees"));
-        extraAssignees.Bind(IsVisibleProperty, new Binding("HasExtraAssignees"));
+        extraAssignees.Bind(ItemsControl.ItemsSourceProperty, new Binding("Members"));
+        extraAssignees.Bind(IsVisibleProperty, new Binding("HasMembers"));
         extraAssignees.Margin = new Thickness(6, 0, 0, 0);
         // FuncTemplate calls BuildAssigneeItemsPanel each time a panel is needed, so every row
         // gets its own panel instance.
-        extraAssignees.ItemsPanel = new FuncTemplate<Panel>(() => BuildAssigneeItemsPanel(services));
+        extraAssignees.ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildHorizontalItemsPanel());
         // Both template arguments are ignored. The built avatar takes the item as its DataContext
         // from the item container, and its inner bindings resolve against that.
-        extraAssignees.ItemTemplate = new FuncDataTemplate<AvatarViewModel>((_, _) => BuildAssigneeAvatar(services));
+        extraAssignees.ItemTemplate = new FuncDataTemplate<AvatarViewModel>((_, _) => BuildStackedAvatar());
 
         var hiddenAssignees = new Border();
         assignees.Children.Add(hiddenAssignees);
@@ -249,13 +249,13 @@ public partial class MainView : UserControl
         hiddenAssignees.Classes.Add("stacked");
         hiddenAssignees.Width = 24;
         hiddenAssignees.Height = 24;
-        // This badge uses the subtle background and shows HiddenAssigneesText in place of avatars
+        // This badge uses the subtle background and shows MoreMembersLabel in place of avatars
         // for the assignees that are not drawn.
         hiddenAssignees.Bind(Border.BackgroundProperty, hiddenAssignees.GetResourceObservable("SubtleBrush"));
-        hiddenAssignees.Bind(IsVisibleProperty, new Binding("HasHiddenAssignees"));
+        hiddenAssignees.Bind(IsVisibleProperty, new Binding("HasMoreMembers"));
         var hiddenAssigneesText = new TextBlock();
         hiddenAssignees.Child = hiddenAssigneesText;
-        hiddenAssigneesText.Bind(TextBlock.TextProperty, new Binding("HiddenAssigneesText"));
+        hiddenAssigneesText.Bind(TextBlock.TextProperty, new Binding("MoreMembersLabel"));
         hiddenAssigneesText.Bind(TextBlock.ForegroundProperty, hiddenAssigneesText.GetResourceObservable("MutedBrush"));
 
         var noAssignee = new TextBlock();
@@ -307,7 +307,7 @@ public partial class MainView : UserControl
         // dates.
         dueText.BindClass("danger", new Binding("IsOverdue"), null!);
         dueText.VerticalAlignment = VerticalAlignment.Center;
-        dueText.Bind(TextBlock.TextProperty, new Binding("DueLabel"));
+        dueText.Bind(TextBlock.TextProperty, new Binding("DueDateLabel"));
 
         // Column 7: stage cells, then room for the row actions.
         var stages = new StackPanel { Orientation = Orientation.Horizontal, Spacing = KanbanColumnSpacing, VerticalAlignment = VerticalAlignment.Center };
@@ -316,8 +316,8 @@ public partial class MainView : UserControl
 
         var stageCells = new ItemsControl();
         stages.Children.Add(stageCells);
-        stageCells.Bind(ItemsControl.ItemsSourceProperty, new Binding("StageCells"));
-        stageCells.ItemsPanel = new FuncTemplate<Panel>(() => BuildStageItemsPanel(services));
+        stageCells.Bind(ItemsControl.ItemsSourceProperty, new Binding("ExtraCells"));
+        stageCells.ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildSingleRowPanel());
         // This template is typed to ListCell, so it builds a cell with BuildStageCell only for
         // items of that type.
         stageCells.ItemTemplate = new FuncDataTemplate<ListCell>((_, _) => BuildStageCell(services));

@@ -2,7 +2,7 @@
  * Builds, in code, the item templates for a column's kind list and its row of colour swatches.
  * Each item is a Button whose DataContext is one choice exposing IsSelected; the "selected" class,
  * the check mark's visibility and the kind name's weight all follow that flag. A click runs
- * SelectKindCommand or SelectColorCommand from the DataContext of the nearest ancestor
+ * SetKindCommand or SetColorCommand from the DataContext of the nearest ancestor
  * ItemsControl, passing the choice itself. BuildSwatchItemsPanel supplies the wrapping panel that
  * lays out the swatches.
  */
@@ -37,11 +37,11 @@ public partial class MainView : UserControl
         button.HorizontalAlignment = HorizontalAlignment.Stretch;
         button.HorizontalContentAlignment = HorizontalAlignment.Left;
         button.Margin = new Thickness(0, 0, 0, 2);
-        button.Bind(Button.CommandProperty, new Binding("DataContext.SelectKindCommand") { RelativeSource = ColumnItemsControl });
+        button.Bind(Button.CommandProperty, new Binding("DataContext.SetKindCommand") { RelativeSource = ColumnItemsControl });
         // An empty path binds the item's own DataContext, so the command receives the whole
         // choice.
         button.Bind(Button.CommandParameterProperty, new Binding());
-        button.Bind(ToolTip.TipProperty, new Binding("Kind.Description"));
+        button.Bind(ToolTip.TipProperty, new Binding("Option.Hint"));
 
         var dock = new DockPanel();
         button.Content = dock;
@@ -64,14 +64,14 @@ public partial class MainView : UserControl
 
         var name = new TextBlock();
         texts.Children.Add(name);
-        name.Bind(TextBlock.TextProperty, new Binding("Kind.Name"));
+        name.Bind(TextBlock.TextProperty, new Binding("Option.Label"));
         name.Bind(TextBlock.FontWeightProperty, new Binding("IsSelected") { Converter = UiConverters.SemiBoldIfTrue });
 
         var description = new TextBlock();
         texts.Children.Add(description);
         description.Classes.Add("meta");
         description.FontSize = 11;
-        description.Bind(TextBlock.TextProperty, new Binding("Kind.Description"));
+        description.Bind(TextBlock.TextProperty, new Binding("Option.Hint"));
         description.TextWrapping = TextWrapping.Wrap;
 
         return button;
@@ -92,12 +92,12 @@ public partial class MainView : UserControl
         button.Classes.Add("swatch");
         button.BindClass("selected", new Binding("IsSelected"), null);
         // The converter is looked up once, when the item is built.
-        button.Bind(Button.BackgroundProperty, new Binding("Hex") { Converter = this.FindResource("HexToBrush") as IValueConverter });
-        button.Bind(Button.CommandProperty, new Binding("DataContext.SelectColorCommand") { RelativeSource = ColumnItemsControl });
+        button.Bind(Button.BackgroundProperty, new Binding("Color") { Converter = this.FindResource("HexToBrush") as IValueConverter });
+        button.Bind(Button.CommandProperty, new Binding("DataContext.SetColorCommand") { RelativeSource = ColumnItemsControl });
         button.Bind(Button.CommandParameterProperty, new Binding());
         // The swatch shows no text besides the tick, so its hex value serves as its accessible
         // name.
-        button.Bind(AutomationProperties.NameProperty, new Binding("Hex"));
+        button.Bind(AutomationProperties.NameProperty, new Binding("Color"));
 
         var check = new TextBlock();
         button.Content = check;

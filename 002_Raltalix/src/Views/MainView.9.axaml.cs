@@ -51,7 +51,7 @@ public partial class MainView : UserControl
     /// <summary>
     /// Lays cards out side by side in one row.
     /// </summary>
-    private ITemplate<Panel?> CreateHorizontalItemsPanel() =>
+    private ITemplate<Panel?> CreateHorizontalItemsPanelTemplate() =>
         new FuncTemplate<Panel?>(() => new StackPanel { Orientation = Orientation.Horizontal });
 
     // Column tab header: colour dot, name, card count and a selection underline.

@@ -69,7 +69,7 @@ namespace Raltalix.Views
                 button.Padding = new Thickness(CardSpacing, 0, CardSpacing, 0);
                 button.MinHeight = 36;
                 button.Bind(Button.CommandProperty, new Binding("Command"));
-                button.Bind(Button.CommandParameterProperty, new Binding("CommandArg"));
+                button.Bind(Button.CommandParameterProperty, new Binding("Parameter"));
                 var root = (MainView)((IRootObjectProvider)prov.GetService(typeof(IRootObjectProvider))).RootObject;
                 button.Click += root.OnBulkChoiceClick;
 
@@ -92,7 +92,7 @@ namespace Raltalix.Views
                 var labelText = new TextBlock();
                 grid.Children.Add(labelText);
                 Grid.SetColumn(labelText, 1);
-                labelText.Bind(TextBlock.TextProperty, new Binding("Label"));
+                labelText.Bind(TextBlock.TextProperty, new Binding("Name"));
                 labelText.TextTrimming = TextTrimming.CharacterEllipsis;
                 labelText.VerticalAlignment = VerticalAlignment.Center;
                 labelText.Bind(TextBlock.ForegroundProperty, labelText.GetResourceObservable("TextBrush"));
@@ -102,8 +102,8 @@ namespace Raltalix.Views
                 grid.Children.Add(shortcutText);
                 Grid.SetColumn(shortcutText, 2);
                 shortcutText.Classes.Add("meta");
-                shortcutText.Bind(TextBlock.TextProperty, new Binding("ShortcutText"));
-                shortcutText.Bind(Visual.IsVisibleProperty, new Binding("HasShortcut"));
+                shortcutText.Bind(TextBlock.TextProperty, new Binding("Detail"));
+                shortcutText.Bind(Visual.IsVisibleProperty, new Binding("HasDetail"));
                 shortcutText.VerticalAlignment = VerticalAlignment.Center;
 
                 return button;
@@ -112,6 +112,19 @@ namespace Raltalix.Views
             public static global::System.Object Build_13(global::System.IServiceProvider prov)
             {
                 return new FuncDataTemplate<TaskCardViewModel>((_, _) => (Control)Build_14(prov));
+            }
+
+            /// <summary>The panel of a card's member avatars: one row.</summary>
+            public static global::System.Object Build_15(global::System.IServiceProvider prov)
+            {
+                return BuildHorizontalItemsPanel();
+            }
+
+            /// <summary>One member avatar on a card, stacked over the one before.</summary>
+            public static global::System.Object Build_16(global::System.IServiceProvider prov)
+            {
+                var root = (MainView)((IRootObjectProvider)prov.GetService(typeof(IRootObjectProvider))).RootObject;
+                return root.BuildStackedAvatar();
             }
         }
     }

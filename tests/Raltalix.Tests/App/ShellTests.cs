@@ -32,7 +32,7 @@ public class ShellTests
         var shell = await SignedInShellAsync(server);
 
         Assert.True(shell.Connection!.Session.IsSignedIn);
-        Assert.IsNotType<LoginViewModel>(shell.CurrentPage);
+        Assert.IsType<MainViewModel>(shell.CurrentPage);
 
         await shell.LogoutCommand.ExecuteAsync(null);
 
@@ -51,7 +51,7 @@ public class ShellTests
         var again = new ShellViewModel();
         await again.StartAsync();
         Assert.True(again.Connection!.Session.IsSignedIn);
-        Assert.IsNotType<LoginViewModel>(again.CurrentPage);
+        Assert.IsType<MainViewModel>(again.CurrentPage);
 
         AppTestPlatform.TokenStores[server.Address].Token = "gasto";
         var stale = new ShellViewModel();

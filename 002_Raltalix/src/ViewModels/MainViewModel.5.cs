@@ -1,0 +1,596 @@
+/*
+ * The main screen's core: the services of the signed-in connection, the boards to switch between
+ * (the personal board, each board, and the all-boards, My Day and shared-with-me cards), and the
+ * selected board's columns, labels, fields and tasks, shown as BoardColumnViewModels holding
+ * TaskCardViewModels. LoadAsync fills the screen; choosing a board reloads its contents and every
+ * change reloads the tasks from the server. As IColumnEditor it runs quick add (the title read by
+ * QuickTaskParser) and the column menu (a change to a copy of the columns, saved with the board's
+ * settings); as ITaskActions it runs the task changes the task sheet hands back. Sheets go through
+ * the show-sheet function and dialogs through the dialog service the shell passes in.
+ */
+using System.Collections.ObjectModel;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Raltalix.Client;
+using Raltalix.Core.Api;
+using Raltalix.Core.Enums;
+using Raltalix.Core.Interfaces;
+using Raltalix.Core.Localization;
+using Raltalix.Core.Models;
+using Raltalix.Core.Plans;
+using Raltalix.Core.Services;
+using Raltalix.Core.Stats;
+using Raltalix.Services;
+using Raltalix.Services.Offline;
+
+namespace Raltalix.ViewModels;
+
+public partial class MainViewModel
+{
+    private readonly HttpAccount _api;
+    private readonly IBoardService _boardService;
+    private readonly IBoardQueries _boardQueries;
+    private readonly ITaskService _taskService;
+    private readonly ITaskQueries _taskQueries;
+    private readonly ITaskBulkService _bulkTaskService;
+    private readonly IPeopleService _peopleService;
+    private readonly ITemplateService _templates;
+    private readonly ICompanyService _companies;
+    private readonly INotificationService _notifications;
+    private readonly IDialogService _dialogService;
+    private readonly Func<SheetViewModel, Task> _showSheet;
+    private readonly OfflineState _status = new();
+    private readonly UserPhotos _photos = new();
+    private readonly StoredPeople _apiClient = new();
+
+    private Guid _currentUserId;
+    private string _userName = string.Empty;
+    private string? _personalBoardName;
+    private PlanStatus? _plan;
+    private List<Board> _boardList = [];
+    private List<BoardColumn> _loadedColumns = [];
+    private Dictionary<Guid, Label> _loadedLabels = [];
+    private List<BoardField> _loadedFields = [];
+    /// <summary>The loaded cards in board order: by column, then by place in the column.</summary>
+    private List<TaskCardViewModel> _loadedCards = [];
+    /// <summary>Each task's last copy and its card, so an unchanged task keeps its card between loads.</summary>
+    private readonly Dictionary<Guid, (TaskItem Task, TaskCardViewModel Card)> _cardCache = [];
+    private readonly List<ListColumnOption> _listExtra = [];
+    private readonly HashSet<Guid> _selected = [];
+    private (Guid, DateTime)? _justHeld;
+    private int _loadVersion;
+    private Avalonia.Threading.DispatcherTimer? _noticeTimer;
+    private List<TaskItem> _dashboardTasks = [];
+    private List<BoardColumn> _dashboardArchivedColumns = [];
+    private int _placing;
+
+    public MainViewModel(ServerConnection connection, IDialogService dialogs, Func<SheetViewModel, Task> showSheet)
+    {
+        _api = connection.Account;
+        _boardService = connection.Boards;
+        _boardQueries = connection.BoardQueries;
+        _taskService = connection.Tasks;
+        _taskQueries = connection.TaskQueries;
+        _bulkTaskService = connection.TaskBulk;
+        _peopleService = connection.People;
+        _templates = connection.Templates;
+        _companies = connection.Companies;
+        _notifications = connection.Notifications;
+        _dialogService = dialogs;
+        _showSheet = showSheet;
+    }
+
+    /// <summary>Raised when the person asks to sign out; the shell ends the session.</summary>
+    public event EventHandler? SignOutRequested;
+
+    /// <summary>Set once the account is deleted; the shell then returns to sign-in.</summary>
+    [ObservableProperty] private bool _accountDeleted;
+
+    [ObservableProperty] private bool _isSelecting;
+
+    [ObservableProperty] private bool _isApplyingBulk;
+
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(BulkParentCandidates), nameof(BulkBlockerCandidates))]
+    private string _bulkTargetQuery = string.Empty;
+
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasNotice))] private ActionNotice? _notice;
+
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(ShowListBoardColumn), nameof(ListMinWidth), nameof(SelectedBoardName))]
+    private BoardOption? _selectedBoard;
+
+    /// <summary>Which of the board's tasks load: the active ones, or those due today, overdue or archived.</summary>
+    [ObservableProperty] private TaskListFilter _selectedFilter = TaskListFilter.Active;
+
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(IsKanban))] private ViewMode _viewMode = ViewMode.Kanban;
+
+    /// <summary>The task last opened or held; the task sheet shows it.</summary>
+    [ObservableProperty] private TaskCardViewModel? _currentTask;
+
+    /// <summary>The search box: the cards shown hold every word of it.</summary>
+    [ObservableProperty] private string _searchQuery = string.Empty;
+
+    /// <summary>Why the boards or tasks could not be read; null when they were.</summary>
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(HasError))] private string? _error;
+
+    /// <summary>The unread notifications, for the bell.</summary>
+    [ObservableProperty] private int _unreadCount;
+
+    public bool HasError => Error is not null;
+
+    public bool IsKanban => ViewMode == ViewMode.Kanban;
+
+    public string SelectedBoardName => SelectedBoard?.Name ?? string.Empty;
+
+    /// <summary>Every entry of the board switcher.</summary>
+    public ObservableCollection<BoardOption> Boards { get; } = [];
+
+    /// <summary>The kanban's columns, each with its visible cards.</summary>
+    public ObservableCollection<BoardColumnViewModel> Columns { get; } = [];
+
+    /// <summary>The visible cards: the loaded ones that pass the search.</summary>
+    public IReadOnlyList<TaskCardViewModel> Tasks { get; private set; } = [];
+
+    public ObservableCollection<ListColumnHeader> ListExtraHeaders { get; } = [];
+
+    public ListSortState ListSort { get; } = new();
+
+    /// <summary>The statistics of the selected board (RefreshDashboard fills them).</summary>
+    public DashboardViewModel Dashboard { get; } = new();
+
+    /// <summary>
+    /// The free plan's limit, in the server's words, once no more boards can be created; null while
+    /// they can. The board picker shows it and turns off new boards and imports.
+    /// </summary>
+    public string? BoardLimitText => _plan is { CanCreateBoard: false } plan
+        ? PlanService.BoardLimitMessage(plan.BoardsAllowed ?? 0, plan.ManagedByAdmin)
+        : null;
+
+    private static DateOnly Today => DateOnly.FromDateTime(DateTime.Now);
+
+    /// <summary>Who is signed in, the plan and the boards; then the personal board's contents.</summary>
+    public async Task LoadAsync()
+    {
+        try
+        {
+            var me = await _api.GetMeAsync();
+            _currentUserId = me.Id;
+            _userName = me.Name;
+            _personalBoardName = me.PersonalBoardName;
+            await LoadBoardsAsync(null, false);
+            await RefreshUnreadAsync();
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            Error = ex.Message;
+        }
+    }
+
+    /// <summary>
+    /// Reads the boards and the plan again and selects the board <paramref name="selectBoardId"/>
+    /// (null for the personal board), or the all-boards card; a board that is gone falls back to
+    /// the personal one. The selected board's contents load with it.
+    /// </summary>
+    private async Task LoadBoardsAsync(Guid? selectBoardId, bool selectAllBoards)
+    {
+        try
+        {
+            _boardList = await _boardQueries.GetBoardsAsync();
+            _plan = await _api.GetPlanAsync();
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            Error = ex.Message;
+            return;
+        }
+        OnPropertyChanged(nameof(BoardLimitText));
+
+        var personal = BoardOption.Personal(_personalBoardName);
+        var options = new List<BoardOption> { BoardOption.AllBoards(), BoardOption.MyDay(), BoardOption.SharedTasks(), personal };
+        options.AddRange(_boardList.Select(b => new BoardOption(b.Id, b.Name, access: b.Access, ownerName: b.OwnerName)));
+        Boards.Clear();
+        foreach (var option in options) Boards.Add(option);
+
+        var selected = selectAllBoards
+            ? options[0]
+            : options.FirstOrDefault(o => !o.IsAllBoards && o.BoardId == selectBoardId) ?? personal;
+        await SelectBoardAsync(selected);
+    }
+
+    /// <summary>Shows <paramref name="board"/>: its columns, labels, fields and tasks.</summary>
+    public async Task SelectBoardAsync(BoardOption board)
+    {
+        SelectedBoard = board;
+        await LoadBoardContentsAsync();
+    }
+
+    /// <summary>The selected board's columns, labels and fields, then its tasks.</summary>
+    private async Task LoadBoardContentsAsync()
+    {
+        if (SelectedBoard is not { } board) return;
+        var scope = board.Scope;
+        try
+        {
+            var columns = _boardQueries.GetColumnsAsync(scope);
+            var labels = _boardQueries.GetLabelsAsync(scope);
+            var fields = _boardQueries.GetFieldsAsync(scope);
+            await Task.WhenAll(columns, labels, fields);
+            if (board != SelectedBoard) return;
+            // Several boards' columns go in switcher order, each board's in its own order.
+            var order = Boards.Where(b => !b.IsAllBoards).Select(b => b.BoardId).ToList();
+            _loadedColumns = columns.Result.OrderBy(c => order.IndexOf(c.BoardId)).ThenBy(c => c.Position).ToList();
+            _loadedLabels = labels.Result.ToDictionary(l => l.Id);
+            _loadedFields = fields.Result;
+            Error = null;
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            if (ex is ServerUnavailableException offline) _status.ReportOffline(offline);
+            Error = ex.Message;
+            return;
+        }
+        // Cards show column and label names, so none is kept across a structure change.
+        _cardCache.Clear();
+        await LoadTasksAsync();
+    }
+
+    /// <summary>
+    /// Reads the selected board's tasks under the selected filter and shows them. A load that a
+    /// later load, a board change or a bulk removal overtook is dropped.
+    /// </summary>
+    private async Task LoadTasksAsync()
+    {
+        if (SelectedBoard is not { } board) return;
+        var version = ++_loadVersion;
+        var today = Today;
+        List<TaskItem> tasks;
+        try
+        {
+            tasks = await _taskQueries.GetTasksAsync(board.Scope, SelectedFilter, today);
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            if (ex is ServerUnavailableException offline) _status.ReportOffline(offline);
+            Error = ex.Message;
+            return;
+        }
+        if (version != _loadVersion || board != SelectedBoard) return;
+
+        if (board.IsMyDay) tasks = OnlyMyDay(tasks, _loadedColumns, today);
+        else if (board.IsSharedTasks) tasks = OnlySharedWithMe(tasks);
+        var columnOrder = _loadedColumns.Select(c => c.Id).ToList();
+        _loadedCards = tasks
+            .OrderBy(t => columnOrder.IndexOf(t.ColumnId)).ThenBy(t => t.Position)
+            .Select(t => CardFor(t, board, today))
+            .ToList();
+        ApplySearch();
+        SyncSelection();
+    }
+
+    private Task RefreshTasksAsync() => LoadTasksAsync();
+
+    private async Task RefreshUnreadAsync()
+    {
+        try
+        {
+            UnreadCount = await _notifications.GetUnreadCountAsync();
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            // The bell keeps the count it had.
+        }
+    }
+
+    /// <summary>The task's card: the one it had when the task is unchanged, a new one otherwise.</summary>
+    private TaskCardViewModel CardFor(TaskItem task, BoardOption board, DateOnly today)
+    {
+        if (_cardCache.TryGetValue(task.Id, out var cached) && CollectionSync.SameData(cached.Task, task))
+            return cached.Card;
+
+        var column = _loadedColumns.FirstOrDefault(c => c.Id == task.ColumnId);
+        var people = task.People.ToDictionary(p => p.UserId, p => p.Name);
+        people[_currentUserId] = _userName;
+        var assignee = task.AssignedToUserId is { } assigneeId && people.TryGetValue(assigneeId, out var assigneeName)
+            ? _photos.Avatar(assigneeId, assigneeName, null)
+            : null;
+        var members = task.People
+            .Where(p => !p.ViaBoard && p.UserId != task.AssignedToUserId)
+            .Select(p => _photos.Avatar(p.UserId, p.Name, null))
+            .ToList();
+        var card = new TaskCardViewModel(
+            task,
+            column,
+            BoardFor(task.BoardId)?.Name ?? string.Empty,
+            task.LabelIds.Select(id => _loadedLabels.GetValueOrDefault(id)).OfType<Label>().ToList(),
+            _loadedFields.Where(f => f.BoardId == task.BoardId).ToList(),
+            assignee,
+            members,
+            people.TryGetValue(task.OwnerUserId, out var ownerName) ? _photos.Avatar(task.OwnerUserId, ownerName, null) : null,
+            showColumnTag: board.IsAllBoards,
+            today);
+        _cardCache[task.Id] = (task, card);
+        return card;
+    }
+
+    /// <summary>The switcher's entry of one board (null for the personal board).</summary>
+    private BoardOption? BoardFor(Guid? boardId) => Boards.FirstOrDefault(b => !b.IsAllBoards && b.BoardId == boardId);
+
+    partial void OnSearchQueryChanged(string value) => ApplySearch();
+
+    /// <summary>Shows the loaded cards that pass the search, and sorts them into their columns.</summary>
+    private void ApplySearch()
+    {
+        var terms = TaskSearch.Terms(SearchQuery);
+        Tasks = _loadedCards.Where(c => terms.All(c.SearchText.Contains)).ToList();
+        OnPropertyChanged(nameof(Tasks));
+        FillColumns();
+    }
+
+    /// <summary>
+    /// One column view per loaded column, each holding its visible cards in board order. Where
+    /// several boards meet (all boards, My Day, shared) only the columns with cards show.
+    /// </summary>
+    private void FillColumns()
+    {
+        var board = SelectedBoard;
+        var editable = board is { IsAllBoards: false, IsOwner: true };
+        var shown = _loadedColumns
+            .Select(c => (Column: c, Cards: Tasks.Where(t => t.Task.ColumnId == c.Id).ToList()))
+            .Where(c => board is { IsAllBoards: false } || c.Cards.Count > 0)
+            .ToList();
+        var existing = Columns.ToDictionary(c => c.Column.Id);
+        var views = new List<BoardColumnViewModel>();
+        for (var i = 0; i < shown.Count; i++)
+        {
+            var (column, cards) = shown[i];
+            if (existing.TryGetValue(column.Id, out var view)) view.Update(column, cards);
+            else view = new BoardColumnViewModel(column, cards) { Editor = this };
+            view.CanAdd = BoardFor(column.BoardId)?.CanCreateTasks ?? false;
+            view.CanEdit = editable;
+            view.CanMoveLeft = editable && i > 0;
+            view.CanMoveRight = editable && i < shown.Count - 1;
+            views.Add(view);
+        }
+        Columns.SyncTo(views);
+    }
+
+    /// <summary>The tasks of My Day: due within the week and for me, outside done and notes columns.</summary>
+    private List<TaskItem> OnlyMyDay(List<TaskItem> tasks, List<BoardColumn> columns, DateOnly today)
+    {
+        var aside = columns.Where(c => c.IsDone || c.IsNotes).Select(c => c.Id).ToHashSet();
+        return tasks.Where(t => MyDay.Includes(t, _currentUserId, today) && !aside.Contains(t.ColumnId)).ToList();
+    }
+
+    /// <summary>The tasks on boards others shared with me.</summary>
+    private List<TaskItem> OnlySharedWithMe(List<TaskItem> tasks)
+    {
+        var shared = Boards.Where(b => !b.IsAllBoards && b.IsShared).Select(b => b.BoardId).ToHashSet();
+        return tasks.Where(t => t.BoardId is not null && shared.Contains(t.BoardId)).ToList();
+    }
+
+    /// <summary>
+    /// The board's archived columns, as columns; with <paramref name="orNone"/> a failure to read
+    /// them gives none rather than an error.
+    /// </summary>
+    private async Task<List<BoardColumn>> ArchivedColumnsAsync(BoardOption board, bool orNone)
+    {
+        try
+        {
+            return (await _boardService.GetArchivedColumnsAsync(board.BoardId))
+                .Select(c => new BoardColumn { Id = c.Id, BoardId = board.BoardId, Name = c.Name, ArchivedAt = c.ArchivedAt })
+                .ToList();
+        }
+        catch (Exception ex) when (orNone && ErrorReporter.IsUserFacing(ex))
+        {
+            return [];
+        }
+    }
+
+    /// <summary>Draws the dashboard from the tasks LoadDashboardAsync read.</summary>
+    private void RefreshDashboard()
+    {
+        if (SelectedBoard is not { } board) return;
+        var stats = StatsCalculator.Compute(
+            _dashboardTasks,
+            _loadedColumns.Concat(_dashboardArchivedColumns).ToList(),
+            _loadedLabels.Values,
+            _boardList.ToDictionary(b => b.Id, b => b.Name),
+            _loadedFields,
+            Today,
+            _personalBoardName,
+            Dashboard.IncludeArchived);
+        Dashboard.Show(stats, board.IsAllBoards, null);
+    }
+
+    private Task ShowSheetAsync(SheetViewModel sheet) => _showSheet(sheet);
+
+    // ─────────────────────────────────────────────── Boards and views ──────────
+
+    /// <summary>The board picker: choose a board, or ask for a new one.</summary>
+    [RelayCommand]
+    private async Task ChooseBoardAsync()
+    {
+        var picker = new BoardPickerViewModel(Boards.ToList(), SelectedBoard!, BoardLimitText!);
+        await ShowSheetAsync(picker);
+        if (picker.Chosen is { } chosen)
+            await SelectBoardAsync(chosen);
+        else if (picker.CreateBoardRequested)
+            await NewBoardAsync();
+    }
+
+    [RelayCommand]
+    private void SetViewMode(ViewMode mode) => ViewMode = mode;
+
+    /// <summary>A tap on a card: in selection mode it picks or drops the card, otherwise it opens it.</summary>
+    [RelayCommand]
+    private void SelectTask(TaskCardViewModel card)
+    {
+        if (!HandleSelectionTap(card)) OpenTask(card);
+    }
+
+    /// <summary>Opens a task: it becomes the current one, which the task sheet shows.</summary>
+    [RelayCommand]
+    private void OpenTask(TaskCardViewModel card) => CurrentTask = card;
+
+    /// <summary>A held card (the current task) enters selection with the card picked.</summary>
+    [RelayCommand]
+    private void ShowTaskProperties()
+    {
+        if (CurrentTask is { } card) SelectWith(card, fromHold: true);
+    }
+
+    // ─────────────────────────────────────────── Columns (IColumnEditor) ──────────
+
+    /// <summary>
+    /// Quick add: the title is read by QuickTaskParser, so "Pay rent tomorrow !high" gives the
+    /// task "Pay rent", due tomorrow, with high priority; "#name" picks a label of the board.
+    /// </summary>
+    public async Task CreateTaskAsync(BoardColumnViewModel column, string title)
+    {
+        var labels = _loadedLabels.Values.Where(l => l.BoardId == column.Column.BoardId).ToList();
+        var quick = QuickTaskParser.Parse(title, Today, labels);
+        try
+        {
+            await _taskService.CreateAsync(new NewTask(
+                quick.Title, column.Column.BoardId, column.Column.Id, quick.DueDate, quick.Priority, quick.LabelIds));
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            await _dialogService.AlertAsync(ex.Message);
+            return;
+        }
+        await LoadTasksAsync();
+    }
+
+    /// <summary>
+    /// Runs the column menu's change on a copy of the board's columns, saves them with the
+    /// board's name and labels (fields stay as they are), and reloads the board.
+    /// </summary>
+    public async Task ChangeColumnAsync(BoardColumnViewModel column, Action<List<BoardColumn>, int> change)
+    {
+        if (SelectedBoard is not { IsAllBoards: false } board) return;
+        var columns = _loadedColumns.Select(Copy).ToList();
+        var index = columns.FindIndex(c => c.Id == column.Column.Id);
+        if (index < 0) return;
+        change(columns, index);
+        try
+        {
+            await _boardService.SaveAsync(board.BoardId,
+                new BoardSettings(board.IsPersonal ? null : board.Name, columns, [.. _loadedLabels.Values], null));
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            await _dialogService.AlertAsync(ex.Message);
+        }
+        await LoadBoardContentsAsync();
+    }
+
+    public async Task ArchiveColumnAsync(BoardColumnViewModel column)
+    {
+        if (!await _dialogService.ConfirmAsync(
+                L.T("Arquivar a coluna \"{0}\" com as tarefas dela? Tudo continua em Arquivadas.", column.Column.Name),
+                L.T("Arquivar"), true))
+            return;
+        try
+        {
+            await _boardService.ArchiveColumnAsync(column.Column.Id);
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            await _dialogService.AlertAsync(ex.Message);
+        }
+        await LoadBoardContentsAsync();
+    }
+
+    public async Task ArchiveCompletedAsync(BoardColumnViewModel column)
+    {
+        if (!await _dialogService.ConfirmAsync(
+                L.T("Arquivar as tarefas concluídas da coluna \"{0}\"? Elas continuam em Arquivadas.", column.Column.Name),
+                L.T("Arquivar")))
+            return;
+        try
+        {
+            await _taskService.ArchiveCompletedAsync(column.Column.Id);
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            await _dialogService.AlertAsync(ex.Message);
+        }
+        await LoadTasksAsync();
+    }
+
+    private static BoardColumn Copy(BoardColumn column) =>
+        JsonSerializer.Deserialize<BoardColumn>(JsonSerializer.Serialize(column, ApiJson.Options), ApiJson.Options)!;
+
+    // ─────────────────────────────────────────────── Placing a card ──────────
+
+    /// <summary>
+    /// Moves the card at once to its new place: in <paramref name="columnId"/>, before the card of
+    /// <paramref name="beforeId"/> (null for the column's end). False when the card is not loaded
+    /// or already sits there.
+    /// </summary>
+    private bool PlaceLocally(Guid taskId, Guid columnId, Guid? beforeId)
+    {
+        var card = _loadedCards.FirstOrDefault(c => c.Task.Id == taskId);
+        if (card is null || beforeId == taskId) return false;
+        var next = _loadedCards.Skip(_loadedCards.IndexOf(card) + 1).FirstOrDefault(c => c.Task.ColumnId == columnId);
+        if (card.Task.ColumnId == columnId && next?.Task.Id == beforeId) return false;
+
+        _loadedCards.Remove(card);
+        card.Task.ColumnId = columnId;
+        var at = beforeId is { } before ? _loadedCards.FindIndex(c => c.Task.Id == before) : -1;
+        if (at < 0)
+        {
+            // The column's end: after its last card, or, in an empty column, before the next column's cards.
+            var last = _loadedCards.FindLastIndex(c => c.Task.ColumnId == columnId);
+            var order = _loadedColumns.Select(c => c.Id).ToList();
+            at = last >= 0 ? last + 1
+                : _loadedCards.FindIndex(c => order.IndexOf(c.Task.ColumnId) > order.IndexOf(columnId)) is var later and >= 0 ? later
+                : _loadedCards.Count;
+        }
+        _loadedCards.Insert(at, card);
+        ApplySearch();
+        return true;
+    }
+
+    /// <summary>Tells when the column now holds more tasks than its limit.</summary>
+    private void WarnIfOverLimit(Guid columnId)
+    {
+        if (Columns.FirstOrDefault(c => c.Column.Id == columnId) is { IsOverLimit: true } column)
+            ShowNotice(L.T("A coluna \"{0}\" passou do limite de {1} tarefas.", column.Column.Name, column.Column.MaxTasks!));
+    }
+
+    // ─────────────────────────────────────────── Task changes (ITaskActions) ──────────
+
+    public Task<TaskCardViewModel?> MoveToColumnAsync(TaskCardViewModel card, Guid columnId) =>
+        ChangeTaskAsync(card, () => _taskService.MoveToColumnAsync(card.Task.Id, columnId));
+
+    public Task<TaskCardViewModel?> AssignAsync(TaskCardViewModel card, Guid? userId) =>
+        ChangeTaskAsync(card, () => _taskService.AssignAsync(card.Task.Id, userId));
+
+    public Task<TaskCardViewModel?> SetDueAsync(TaskCardViewModel card, DateOnly? dueDate)
+    {
+        var task = card.Task;
+        return ChangeTaskAsync(card, () => _taskService.UpdateAsync(task.Id, new TaskChanges(
+            task.Title, dueDate, task.Priority, task.BoardId, task.LabelIds, task.Version,
+            task.Recurrence, task.Description, null, task.StartDate)));
+    }
+
+    /// <summary>Sends one change of a task, reloads the cards, and gives the task's new card.</summary>
+    private async Task<TaskCardViewModel?> ChangeTaskAsync(TaskCardViewModel card, Func<Task> change)
+    {
+        await change();
+        await LoadTasksAsync();
+        return _loadedCards.FirstOrDefault(c => c.Task.Id == card.Task.Id);
+    }
+
+    /// <summary>
+    /// Stands where the offline cache goes (OfflineCache, issue 13): the people lists the client
+    /// keeps per board. Nothing keeps them yet, so every board reads as not kept and the people
+    /// come from the server.
+    /// </summary>
+    private sealed class StoredPeople
+    {
+        public List<TaskPerson>? BoardPeople(Guid boardId) => null;
+    }
+}

@@ -1,0 +1,165 @@
+/*
+ * Joins MainView's code builders to its markup: the spacing the builders share, the templates
+ * registered as resources under the keys the markup and the builders look up, the service
+ * provider the XAML-style builders (XamlClosure_17) resolve resources through, the focus of the
+ * quick-add box, the click of a bulk choice, and dragging a card. A card pressed and moved past DragDistance is being dragged; let go
+ * over a column or a card, it is placed there (before the card when let go on its upper half,
+ * after it otherwise). A press let go without moving is a tap.
+ */
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Raltalix.ViewModels;
+
+namespace Raltalix.Views;
+
+public partial class MainView
+{
+    /// <summary>The gap between cards, and their corner radius.</summary>
+    private const double CardSpacing = 8;
+
+    /// <summary>The gap between kanban columns and between the list's cells.</summary>
+    private const double KanbanColumnSpacing = 12;
+
+    /// <summary>How far a card is swiped before the swipe acts; also the list's priority column width.</summary>
+    private const double SwipeCommitMin = 90;
+
+    /// <summary>How far a pressed card moves before it is being dragged.</summary>
+    private const double DragDistance = 6;
+
+    private IServiceProvider? _services;
+    private TaskCardViewModel? _pressedCard;
+    private Control? _pressedControl;
+    private Point _pressedAt;
+    private bool _dragging;
+
+    private IServiceProvider Services => _services ??= new BuilderServices(this);
+
+    private void RegisterTemplates()
+    {
+        Resources["TaskCardBody"] = XamlClosure_17.Build_13(Services);
+        Resources["ColumnTag"] = new FuncDataTemplate<TaskCardViewModel>((_, _) => BuildColumnTag());
+        Resources["LabelChip"] = CreateLabelTemplate();
+        Resources["FieldChip"] = CreateFieldChipTemplate();
+        Resources["TaskCard"] = CreateCardItemTemplate();
+        Resources["TaskCardButton"] = CreateTaskCardTemplate();
+        Resources["TaskRow"] = CreateTaskRowTemplate();
+        Resources["BulkChoiceItem"] = XamlClosure_17.Build_11(Services);
+        Resources["KindChoice"] = new FuncDataTemplate<ColumnKindChoice>((_, _) => BuildKindChoiceItem());
+        Resources["SwatchChoice"] = new FuncDataTemplate<ColumnColorChoice>((_, _) => BuildSwatchItem());
+        Resources["SwatchPanel"] = new FuncTemplate<Panel?>(BuildSwatchItemsPanel);
+        Resources["ColumnsPanel"] = CreateColumnsPanel();
+    }
+
+    /// <summary>One cell of the list's stage columns: its text.</summary>
+    private static Control BuildStageCell(IServiceProvider services)
+    {
+        var text = new TextBlock { VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center };
+        text.Classes.Add("meta");
+        text.Bind(TextBlock.TextProperty, new Binding("Text"));
+        return text;
+    }
+
+    /// <summary>The quick-add box takes the keyboard as soon as it shows.</summary>
+    private void OnQuickAddPropertyChanged(object? sender, AvaloniaPropertyChangedEventArgs e)
+    {
+        if (e.Property == IsVisibleProperty && sender is TextBox { IsVisible: true } box)
+            Dispatcher.UIThread.Post(() => box.Focus());
+    }
+
+    /// <summary>
+    /// A bulk choice's command runs through its binding; the click closes the menu it sits in,
+    /// once the command has run (closed, the choice loses its data context and command).
+    /// </summary>
+    private void OnBulkChoiceClick(object? sender, RoutedEventArgs e)
+    {
+        if ((sender as ILogical)?.FindLogicalAncestorOfType<Popup>() is { } popup)
+            Dispatcher.UIThread.Post(() => popup.IsOpen = false);
+    }
+
+    private void OnCardPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (sender is not Control { DataContext: TaskCardViewModel card } control
+            || !e.GetCurrentPoint(control).Properties.IsLeftButtonPressed)
+            return;
+        _pressedCard = card;
+        _pressedControl = control;
+        _pressedAt = e.GetPosition(this);
+        _dragging = false;
+    }
+
+    private void OnCardPointerMoved(object? sender, PointerEventArgs e)
+    {
+        if (_pressedControl is null || _dragging) return;
+        var moved = e.GetPosition(this) - _pressedAt;
+        if (Math.Abs(moved.X) + Math.Abs(moved.Y) < DragDistance) return;
+        _dragging = true;
+        _pressedControl.Classes.Add("dragging");
+    }
+
+    private void OnCardPointerReleased(object? sender, PointerReleasedEventArgs e)
+    {
+        var card = _pressedCard;
+        var dragged = _dragging;
+        _pressedControl?.Classes.Remove("dragging");
+        _pressedCard = null;
+        _pressedControl = null;
+        _dragging = false;
+        if (card is null || DataContext is not MainViewModel viewModel) return;
+        e.Handled = true;
+        if (!dragged)
+        {
+            viewModel.SelectTaskCommand.Execute(card);
+            return;
+        }
+
+        // What lies under the pointer: a card (the place is before or after it) or a column.
+        var point = e.GetPosition(this);
+        TaskCardViewModel? target = null;
+        Control? targetControl = null;
+        BoardColumnViewModel? column = null;
+        for (var visual = this.InputHitTest(point) as Visual; visual is not null && column is null; visual = visual.GetVisualParent())
+        {
+            if (visual is Border { DataContext: TaskCardViewModel over } border && border.Classes.Contains("card"))
+                (target, targetControl) = (over, border);
+            else if (visual is StyledElement { DataContext: BoardColumnViewModel columnView })
+                column = columnView;
+        }
+        if (column is null) return;
+
+        Guid? before = null;
+        if (target is not null && targetControl is not null)
+        {
+            var upper = e.GetPosition(targetControl).Y < targetControl.Bounds.Height / 2;
+            var index = column.Tasks.IndexOf(target);
+            before = upper ? target.Task.Id
+                : column.Tasks.Skip(index + 1).FirstOrDefault(c => c != card)?.Task.Id;
+        }
+        _ = viewModel.PlaceTaskAsync(card.Task.Id, column.Column.Id, before);
+    }
+
+    /// <summary>
+    /// What the XAML-style builders ask of their IServiceProvider: this view as the root object
+    /// and the target, and this view then the application as the places resources are found.
+    /// </summary>
+    private sealed class BuilderServices(MainView view)
+        : IServiceProvider, IRootObjectProvider, IAvaloniaXamlIlParentStackProvider, IProvideValueTarget
+    {
+        public object? GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : null;
+
+        public object RootObject => view;
+        public object IntermediateRootObject => view;
+        public IEnumerable<object> Parents => Application.Current is { } app ? [view, app] : [view];
+        public object TargetObject => view;
+        public object TargetProperty => null!;
+    }
+}
