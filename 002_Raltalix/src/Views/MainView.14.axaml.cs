@@ -2,7 +2,7 @@
  * Joins MainView's code builders to its markup: the spacing the builders share, the templates
  * registered as resources under the keys the markup and the builders look up, the service
  * provider the XAML-style builders (XamlClosure_17) resolve resources through, the focus of the
- * quick-add box, the click of a bulk choice, and dragging a card. A card pressed and moved past DragDistance is being dragged; let go
+ * quick-add box, the click of a bulk choice, the bulk field editor, pull-to-refresh, and dragging a card. A card pressed and moved past DragDistance is being dragged; let go
  * over a column or a card, it is placed there (before the card when let go on its upper half,
  * after it otherwise). A press let go without moving is a tap.
  */
@@ -54,6 +54,7 @@ public partial class MainView
         Resources["TaskCardButton"] = CreateTaskCardTemplate();
         Resources["TaskRow"] = CreateTaskRowTemplate();
         Resources["BulkChoiceItem"] = XamlClosure_17.Build_11(Services);
+        Resources["BulkFieldEditor"] = new FuncDataTemplate<FieldEditor>((editor, _) => BuildBulkFieldEditor(editor));
         Resources["KindChoice"] = new FuncDataTemplate<ColumnKindChoice>((_, _) => BuildKindChoiceItem());
         Resources["SwatchChoice"] = new FuncDataTemplate<ColumnColorChoice>((_, _) => BuildSwatchItem());
         Resources["SwatchPanel"] = new FuncTemplate<Panel?>(BuildSwatchItemsPanel);
@@ -84,6 +85,64 @@ public partial class MainView
     {
         if ((sender as ILogical)?.FindLogicalAncestorOfType<Popup>() is { } popup)
             Dispatcher.UIThread.Post(() => popup.IsOpen = false);
+    }
+
+    /// <summary>
+    /// One custom field of the bulk field editor: its name over an input fitting its type. The
+    /// value goes to the editor as FieldValues keeps it (invariant text: a choice or a person by
+    /// id, a date as yyyy-MM-dd, a ticked box as "true", an unticked one as empty, which clears
+    /// it); a field left untouched stays null and is not sent.
+    /// </summary>
+    private static Control BuildBulkFieldEditor(FieldEditor editor)
+    {
+        Control input;
+        switch (editor.Field.Type)
+        {
+            case Core.Models.FieldType.Select:
+                var options = new ComboBox { ItemsSource = editor.Field.Options, DisplayMemberBinding = new Binding("Name") };
+                options.SelectionChanged += (_, _) => editor.Value = (options.SelectedItem as Core.Models.FieldOption)?.Id.ToString();
+                input = options;
+                break;
+            case Core.Models.FieldType.Person:
+                var people = new ComboBox { ItemsSource = editor.People, DisplayMemberBinding = new Binding("Name") };
+                people.SelectionChanged += (_, _) => editor.Value = (people.SelectedItem as PersonChoice)?.UserId?.ToString();
+                input = people;
+                break;
+            case Core.Models.FieldType.Date:
+                var date = new CalendarDatePicker();
+                date.SelectedDateChanged += (_, _) =>
+                    editor.Value = date.SelectedDate?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                input = date;
+                break;
+            case Core.Models.FieldType.Checkbox:
+                var box = new CheckBox();
+                box.IsCheckedChanged += (_, _) => editor.Value = box.IsChecked == true ? "true" : "";
+                input = box;
+                break;
+            default:
+                input = new TextBox { [!TextBox.TextProperty] = new Binding(nameof(FieldEditor.Value)) };
+                break;
+        }
+        input.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+        var name = new TextBlock { Text = editor.Field.Name };
+        name.Classes.Add("meta");
+        return new StackPanel { Spacing = 4, Margin = new Thickness(0, 0, 0, 8), Children = { name, input } };
+    }
+
+    /// <summary>Atualizar pulls the board down as a finger would, so both reload the same way.</summary>
+    private void OnRefreshClick(object? sender, RoutedEventArgs e) => Refresher.RequestRefresh();
+
+    private async void OnRefreshRequested(object? sender, RefreshRequestedEventArgs e)
+    {
+        var deferral = e.GetDeferral();
+        try
+        {
+            if (DataContext is MainViewModel viewModel) await viewModel.PullRefreshAsync();
+        }
+        finally
+        {
+            deferral.Complete();
+        }
     }
 
     private void OnCardPointerPressed(object? sender, PointerPressedEventArgs e)

@@ -2,7 +2,8 @@
  * Builds the task board's cards in code. Each card is a Button wrapping a bordered body that holds
  * a column tag and the task details, both drawn from named resources. Clicking a card runs the
  * view model's SelectTaskCommand with the card's own view model. Press-and-hold sets CurrentTask and
- * runs ShowTaskPropertiesCommand, and a right-click opens the button's context menu. Every handler
+ * runs ShowTaskPropertiesCommand, and a right-click selects the card (and opens its context menu, if it
+ * has one). The kanban's cards (MainView.9) are Borders and take the same handlers. Every handler
  * needs the UserControl's DataContext to be a MainViewModel and does nothing otherwise.
  */
 using Avalonia;
@@ -124,7 +125,7 @@ public partial class MainView : UserControl
     private void OnCardHolding(object? sender, HoldingRoutedEventArgs e)
     {
         if (DataContext is not MainViewModel viewModel) return;
-        if (sender is not Button { DataContext: TaskCardViewModel card }) return;
+        if (sender is not Control { DataContext: TaskCardViewModel card }) return;
 
         // The command is run with null, so it reaches the held card only through CurrentTask,
         // which must be set first.
@@ -137,11 +138,16 @@ public partial class MainView : UserControl
     private void OnCardContextRequested(object? sender, ContextRequestedEventArgs e)
     {
         if (DataContext is not MainViewModel viewModel) return;
-        if (sender is not Button { ContextMenu: { } menu } button) return;
+        if (sender is not Control { DataContext: TaskCardViewModel card } control) return;
 
-        // Anchors the menu at the card button that was right-clicked.
-        menu.PlacementTarget = button;
-        menu.Open(button);
+        // The right-clicked card joins the selection, whose bar holds the bulk actions; a card
+        // with a menu of its own also opens it, anchored at the card.
+        viewModel.SelectForMenu(card);
+        if (control.ContextMenu is { } menu)
+        {
+            menu.PlacementTarget = control;
+            menu.Open(control);
+        }
         e.Handled = true;
     }
 
