@@ -41,6 +41,27 @@ public partial class BoardSettingsViewModel : BoardStructureViewModel
     [ObservableProperty]
     private bool _canSaveAsTemplate;
 
+    /// <summary>
+    /// Nothing is read here: the host calls LoadAsync. A created board gets its People editor;
+    /// the personal board gets none.
+    /// </summary>
+    public BoardSettingsViewModel(BoardOption board, IReadOnlyList<BoardOption> otherBoards, IBoardQueries queries,
+        IBoardService boards, IPeopleService people, Guid userId, IDialogService dialogs) : base(dialogs)
+    {
+        _board = board;
+        _otherBoards = otherBoards;
+        _queries = queries;
+        _boards = boards;
+        _people = people;
+        _userId = userId;
+        _name = board.Name;
+        if (board.BoardId is { } boardId)
+            PeopleEditor = PeopleEditorViewModel.ForBoard(people, dialogs, boardId, board.Name);
+    }
+
+    /// <summary>Quadro criado (board_created), não o pessoal.</summary>
+    public bool IsCreatedBoard => _board.BoardId is not null;
+
     /// <summary>O usuário é dono do quadro.</summary>
     public bool IsOwner => _board.IsOwner;
     /// <summary>Quadro compartilhado com o usuário por outra pessoa.</summary>

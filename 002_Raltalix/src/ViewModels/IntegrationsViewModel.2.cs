@@ -50,7 +50,7 @@ public partial class IntegrationsViewModel : SheetViewModel
         new("Slack", WebhookKind.Slack),
         new(L.T("Microsoft Teams"), WebhookKind.Teams),
         new("Discord", WebhookKind.Discord),
-        new(L.T("Outro sistema (JSON)"), WebhookKind.Generic),
+        new(L.T("Outro sistema (JSON)"), WebhookKind.Json),
     ];
 
     /// <summary>Nome legível do tipo.</summary>
@@ -77,29 +77,46 @@ public partial class IntegrationsViewModel : SheetViewModel
         WebhookEvent.TaskCreated => L.T("tarefa criada"),
         WebhookEvent.TaskMoved => L.T("mudou de coluna"),
         WebhookEvent.TaskCompleted => L.T("concluída"),
-        WebhookEvent.CommentAdded => L.T("comentário"),
+        WebhookEvent.TaskCommented => L.T("comentário"),
         WebhookEvent.TaskReopened => L.T("reaberta"),
         WebhookEvent.TaskArchived => L.T("arquivada"),
         WebhookEvent.TaskRestored => L.T("restaurada do arquivo"),
         WebhookEvent.TaskDeleted => L.T("apagada"),
-        WebhookEvent.TaskTitleChanged => L.T("título alterado"),
-        WebhookEvent.TaskDatesChanged => L.T("prazo ou início alterado"),
-        WebhookEvent.TaskPriorityChanged => L.T("prioridade alterada"),
-        WebhookEvent.TaskLabelsChanged => L.T("labels alteradas"),
-        WebhookEvent.TaskFieldChanged => L.T("valor de campo alterado"),
-        WebhookEvent.AssigneeChanged => L.T("pessoa incluída na tarefa"),
-        WebhookEvent.TaskResponsibleChanged => L.T("responsável alterado"),
-        WebhookEvent.MemberJoined => L.T("pessoa incluída no quadro"),
-        WebhookEvent.TaskParentChanged => L.T("subtarefa criada"),
-        WebhookEvent.TaskLinkChanged => L.T("passou a depender de outra"),
+        WebhookEvent.TaskRenamed => L.T("título alterado"),
+        WebhookEvent.DatesChanged => L.T("prazo ou início alterado"),
+        WebhookEvent.PriorityChanged => L.T("prioridade alterada"),
+        WebhookEvent.LabelsChanged => L.T("labels alteradas"),
+        WebhookEvent.FieldValuesChanged => L.T("valor de campo alterado"),
+        WebhookEvent.PersonAdded => L.T("pessoa incluída na tarefa"),
+        WebhookEvent.AssigneeChanged => L.T("responsável alterado"),
+        WebhookEvent.BoardPersonAdded => L.T("pessoa incluída no quadro"),
+        WebhookEvent.SubtaskAdded => L.T("subtarefa criada"),
+        WebhookEvent.DependencyAdded => L.T("passou a depender de outra"),
         WebhookEvent.ChecklistItemAdded => L.T("item de checklist criado"),
-        WebhookEvent.ChecklistItemResolved => L.T("item de checklist marcado"),
+        WebhookEvent.ChecklistItemDone => L.T("item de checklist marcado"),
         WebhookEvent.AttachmentAdded => L.T("anexo"),
         WebhookEvent.ColumnAdded => L.T("coluna nova"),
         WebhookEvent.LabelAdded => L.T("label nova"),
         WebhookEvent.FieldAdded => L.T("campo novo"),
         _ => L.T("campo ou opções alterados"),
     };
+
+    /// <summary>
+    /// The event checkboxes of the form and of each row's editor, section by section; every
+    /// WebhookEvent appears in exactly one section.
+    /// </summary>
+    public static IReadOnlyList<(string Title, IReadOnlyList<WebhookEvent> Events)> EventGroups =>
+    [
+        (L.T("Tarefas"), [WebhookEvent.TaskCreated, WebhookEvent.TaskMoved, WebhookEvent.TaskCompleted,
+            WebhookEvent.TaskReopened, WebhookEvent.TaskArchived, WebhookEvent.TaskRestored, WebhookEvent.TaskDeleted]),
+        (L.T("Mudanças na tarefa"), [WebhookEvent.TaskRenamed, WebhookEvent.DatesChanged, WebhookEvent.PriorityChanged,
+            WebhookEvent.LabelsChanged, WebhookEvent.FieldValuesChanged, WebhookEvent.PersonAdded, WebhookEvent.AssigneeChanged,
+            WebhookEvent.SubtaskAdded, WebhookEvent.DependencyAdded]),
+        (L.T("Comentários, checklist e anexos"), [WebhookEvent.TaskCommented, WebhookEvent.ChecklistItemAdded,
+            WebhookEvent.ChecklistItemDone, WebhookEvent.AttachmentAdded]),
+        (L.T("Quadro"), [WebhookEvent.BoardPersonAdded, WebhookEvent.ColumnAdded, WebhookEvent.LabelAdded,
+            WebhookEvent.FieldAdded, WebhookEvent.FieldChanged]),
+    ];
 
     public ObservableCollection<WebhookItem> Items { get; }
     /// <summary>

@@ -38,6 +38,9 @@ public partial class MainViewModel
     private readonly ITemplateService _templates;
     private readonly ICompanyService _companies;
     private readonly INotificationService _notifications;
+    private readonly IAutomationService _automations;
+    private readonly IWebhookService _webhooks;
+    private readonly IImportService _imports;
     private readonly IDialogService _dialogService;
     private readonly Func<SheetViewModel, Task> _showSheet;
     private readonly OfflineState _status = new();
@@ -77,6 +80,9 @@ public partial class MainViewModel
         _templates = connection.Templates;
         _companies = connection.Companies;
         _notifications = connection.Notifications;
+        _automations = connection.Automations;
+        _webhooks = connection.Webhooks;
+        _imports = connection.Imports;
         _dialogService = dialogs;
         _showSheet = showSheet;
     }
@@ -416,7 +422,100 @@ public partial class MainViewModel
             await SelectBoardAsync(chosen);
         else if (picker.CreateBoardRequested)
             await NewBoardAsync();
+        else if (picker.ImportRequested)
+            await ImportBoardAsync();
     }
+
+    /// <summary>Imports a board from a file; the new board opens.</summary>
+    private async Task ImportBoardAsync()
+    {
+        var import = new ImportBoardViewModel(_imports);
+        await ShowSheetAsync(import);
+        if (import.CreatedBoardId is { } boardId)
+            await LoadBoardsAsync(boardId, false);
+    }
+
+    /// <summary>
+    /// The selected board's settings: name and structure, people, automations, integrations and
+    /// saving as a template; leaving, archiving or deleting it. Once the sheet closes the boards
+    /// reload when anything changed (a board left, archived or deleted gives way to the personal one).
+    /// </summary>
+    [RelayCommand]
+    private async Task OpenBoardSettingsAsync()
+    {
+        if (SelectedBoard is not { IsAllBoards: false } board) return;
+        var others = Boards.Where(b => !b.IsAllBoards && b.IsOwner && b != board).ToList();
+        var settings = new BoardSettingsViewModel(board, others, _boardQueries, _boardService, _peopleService, _currentUserId, _dialogService)
+        {
+            CanSaveAsTemplate = board.IsOwner,
+        };
+        if (board.BoardId is { } boardId)
+        {
+            settings.AutomationsRequested += async (_, _) => await OpenAutomationsAsync(boardId);
+            settings.IntegrationsRequested += async (_, _) => await OpenIntegrationsAsync(boardId);
+            settings.SaveTemplateRequested += async (_, _) => await SaveAsTemplateAsync(boardId, settings.DisplayName);
+        }
+        try
+        {
+            await settings.LoadAsync();
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            await _dialogService.AlertAsync(ex.Message);
+            return;
+        }
+        await ShowSheetAsync(settings);
+
+        if (settings.LeftBoard || settings.BoardArchived)
+            await LoadBoardsAsync(null, false);
+        else if (settings.Saved || settings.ColumnsMoved)
+        {
+            if (settings.Saved && !settings.IsCreatedBoard) _personalBoardName = settings.PersonalBoardName;
+            await LoadBoardsAsync(board.BoardId, false);
+        }
+    }
+
+    private async Task OpenAutomationsAsync(Guid boardId)
+    {
+        var automations = new AutomationsViewModel(boardId, _automations, _boardQueries, _peopleService, _dialogService);
+        automations.LoadCommand.Execute(null);
+        await ShowSheetAsync(automations);
+    }
+
+    private async Task OpenIntegrationsAsync(Guid boardId)
+    {
+        var integrations = new IntegrationsViewModel(boardId, _webhooks, _dialogService);
+        integrations.LoadCommand.Execute(null);
+        await ShowSheetAsync(integrations);
+    }
+
+    private async Task SaveAsTemplateAsync(Guid boardId, string boardName)
+    {
+        var template = new SaveTemplateViewModel(boardId, boardName, _templates, _companies);
+        template.LoadCommand.Execute(null);
+        await ShowSheetAsync(template);
+        if (template.Saved)
+            ShowNotice(L.T("Modelo \"{0}\" salvo. Ele aparece em \"Novo quadro\".", template.TemplateName));
+    }
+
+    /// <summary>
+    /// The archive of the boards, columns and tasks (the top bar's button; the settings page opens
+    /// it too). The boards reload when something came back or went for good.
+    /// </summary>
+    [RelayCommand]
+    private async Task OpenArchiveAsync()
+    {
+        var owned = Boards.Where(b => !b.IsAllBoards && b.IsOwner).Select(b => b.BoardId).ToList();
+        var archive = new ArchiveViewModel(_boardService, _taskService, _taskQueries, _dialogService,
+            id => BoardFor(id)?.Name ?? string.Empty, owned);
+        archive.LoadCommand.Execute(null);
+        await ShowSheetAsync(archive);
+        if (archive.Changed)
+            await LoadBoardsAsync(SelectedBoard?.BoardId, SelectedBoard?.IsAllBoards ?? false);
+    }
+
+    /// <summary>Opens the archive without waiting for it to close.</summary>
+    public void OpenArchive() => OpenArchiveCommand.Execute(null);
 
     [RelayCommand]
     private void SetViewMode(ViewMode mode) => ViewMode = mode;
