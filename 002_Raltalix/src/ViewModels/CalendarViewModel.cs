@@ -62,7 +62,7 @@ namespace Raltalix.ViewModels;
         /// <summary>
         /// Translates on every read, so the names follow the current language.
         /// </summary>
-        public static IReadOnlyList<string> WeekdayNames => ShortDayNames.Select(T).ToList();
+        public static IReadOnlyList<string> WeekdayNames => ShortDayNames.Select(d => T(d)).ToList();
         public string MonthTitle
         {
             get
@@ -126,13 +126,12 @@ namespace Raltalix.ViewModels;
         }
 
         /// <summary>
-        /// Open tasks come first, then High priority, then other set priorities before None, then
-        /// title ignoring case. For example, an open task with no priority sorts before a done High
-        /// task.
+        /// Open tasks come first, then High priority, then title ignoring case (every task has a
+        /// priority). For example, an open Low task sorts before a done High task.
         /// </summary>
         private static IEnumerable<TaskCardViewModel> Order(IEnumerable<TaskCardViewModel> cards) =>
             cards.OrderBy(c => c.IsDone).ThenByDescending(c => c.Task.Priority == Core.Enums.TaskPriority.High)
-                .ThenBy(c => c.Task.Priority == Core.Enums.TaskPriority.None).ThenBy(c => c.Task.Title, StringComparer.CurrentCultureIgnoreCase);
+                .ThenBy(c => c.Task.Title, StringComparer.CurrentCultureIgnoreCase);
 
         partial void OnMonthChanged(DateOnly value) => Build();
         partial void OnSelectedDateChanged(DateOnly value)

@@ -38,6 +38,7 @@ public partial class MainViewModel
     private readonly ITemplateService _templates;
     private readonly ICompanyService _companies;
     private readonly INotificationService _notifications;
+    private readonly IStatsService _stats;
     private readonly IDialogService _dialogService;
     private readonly Func<SheetViewModel, Task> _showSheet;
     private readonly OfflineState _status = new();
@@ -77,8 +78,12 @@ public partial class MainViewModel
         _templates = connection.Templates;
         _companies = connection.Companies;
         _notifications = connection.Notifications;
+        _stats = connection.Stats;
         _dialogService = dialogs;
         _showSheet = showSheet;
+        Search = new TaskSearchViewModel(_taskQueries);
+        Search.Changed += ApplySearch;
+        Dashboard.IncludeArchivedChanged += () => _ = ShowDashboardAsync();
     }
 
     /// <summary>Raised when the person asks to sign out; the shell ends the session.</summary>
@@ -102,13 +107,11 @@ public partial class MainViewModel
     /// <summary>Which of the board's tasks load: the active ones, or those due today, overdue or archived.</summary>
     [ObservableProperty] private TaskListFilter _selectedFilter = TaskListFilter.Active;
 
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(IsKanban))] private ViewMode _viewMode = ViewMode.Kanban;
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(IsKanban), nameof(IsList), nameof(IsCalendar), nameof(IsTimeline), nameof(IsDashboard))]
+    private ViewMode _viewMode = ViewMode.Kanban;
 
     /// <summary>The task last opened or held; the task sheet shows it.</summary>
     [ObservableProperty] private TaskCardViewModel? _currentTask;
-
-    /// <summary>The search box: the cards shown hold every word of it.</summary>
-    [ObservableProperty] private string _searchQuery = string.Empty;
 
     /// <summary>Why the boards or tasks could not be read; null when they were.</summary>
     [ObservableProperty, NotifyPropertyChangedFor(nameof(HasError))] private string? _error;
@@ -128,7 +131,7 @@ public partial class MainViewModel
     /// <summary>The kanban's columns, each with its visible cards.</summary>
     public ObservableCollection<BoardColumnViewModel> Columns { get; } = [];
 
-    /// <summary>The visible cards: the loaded ones that pass the search.</summary>
+    /// <summary>The visible cards: the loaded ones that pass the search and the filters.</summary>
     public IReadOnlyList<TaskCardViewModel> Tasks { get; private set; } = [];
 
     public ObservableCollection<ListColumnHeader> ListExtraHeaders { get; } = [];
@@ -263,8 +266,10 @@ public partial class MainViewModel
             .OrderBy(t => columnOrder.IndexOf(t.ColumnId)).ThenBy(t => t.Position)
             .Select(t => CardFor(t, board, today))
             .ToList();
+        SetSearchOptions(board);
         ApplySearch();
         SyncSelection();
+        if (ViewMode == ViewMode.Dashboard) await ShowDashboardAsync();
     }
 
     private Task RefreshTasksAsync() => LoadTasksAsync();
@@ -315,15 +320,16 @@ public partial class MainViewModel
     /// <summary>The switcher's entry of one board (null for the personal board).</summary>
     private BoardOption? BoardFor(Guid? boardId) => Boards.FirstOrDefault(b => !b.IsAllBoards && b.BoardId == boardId);
 
-    partial void OnSearchQueryChanged(string value) => ApplySearch();
-
-    /// <summary>Shows the loaded cards that pass the search, and sorts them into their columns.</summary>
+    /// <summary>
+    /// Shows the loaded cards that pass the search and the filters, sorts them into their columns,
+    /// and hands them to the list, the calendar and the timeline.
+    /// </summary>
     private void ApplySearch()
     {
-        var terms = TaskSearch.Terms(SearchQuery);
-        Tasks = _loadedCards.Where(c => terms.All(c.SearchText.Contains)).ToList();
+        Tasks = _loadedCards.Where(c => Passes(c, Search.Criteria, Search.CommentHits)).ToList();
         OnPropertyChanged(nameof(Tasks));
         FillColumns();
+        ShowInViews();
     }
 
     /// <summary>
@@ -394,7 +400,8 @@ public partial class MainViewModel
             _dashboardTasks,
             _loadedColumns.Concat(_dashboardArchivedColumns).ToList(),
             _loadedLabels.Values,
-            _boardList.ToDictionary(b => b.Id, b => b.Name),
+            // Board names group the figures by board; without them they go by column.
+            board.IsAllBoards ? _boardList.ToDictionary(b => b.Id, b => b.Name) : null!,
             _loadedFields,
             Today,
             _personalBoardName,

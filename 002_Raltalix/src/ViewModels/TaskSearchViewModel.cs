@@ -305,7 +305,7 @@ public partial class TaskSearchViewModel : ObservableObject
             // the same normalised text merge, and FieldKey, the normalised field name, lets
             // same-named fields on several boards act as one condition.
             var fieldOptions = (fields ?? [])
-                .SelectMany(f => f.Type == FieldType.Dropdown
+                .SelectMany(f => f.Type == FieldType.Select
                     ? f.Options.Select(o => (Field: f, Text: f.Name + ": " + o.Name, o.Color, Value: o.Id.ToString()))
                     : f.Type == FieldType.Checkbox ? [(Field: f, Text: f.Name + " ✓", Color: (string?)null, Value: "true")]
                     : [])

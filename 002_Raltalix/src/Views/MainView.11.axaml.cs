@@ -3,6 +3,8 @@
  * data context rather than to fixed values. A bordered cell holds a dock panel: its top header
  * carries the task count badge on the right and the day number on the left, and the remaining
  * space holds the task cards and the "more" line. The builder returns a fresh tree on each call.
+ * A card dragged from a day and let go over another day takes that day as its due date; a tap on a
+ * day selects it.
  */
 using Avalonia;
 using Avalonia.Automation;
@@ -14,6 +16,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 using Raltalix.ViewModels;
 
 namespace Raltalix.Views;
@@ -33,7 +36,7 @@ public partial class MainView : UserControl
         // Listening on both the direct and the bubble route lets a release on the cell or on any
         // card inside it reach the handler.
         day.AddHandler(PointerReleasedEvent, OnCalendarDayReleased, RoutingStrategies.Direct | RoutingStrategies.Bubble);
-        day.Bind(AutomationProperties.NameProperty, new Binding("AutomationName"));
+        day.Bind(AutomationProperties.NameProperty, new Binding("AccessibleName"));
 
         var layout = new DockPanel();
         day.Child = layout;
@@ -60,7 +63,7 @@ public partial class MainView : UserControl
         countHost.Children.Add(count);
 
         var countText = new TextBlock();
-        countText.Bind(TextBlock.TextProperty, new Binding("TaskCountText"));
+        countText.Bind(TextBlock.TextProperty, new Binding("CountText"));
         count.Child = countText;
 
         var dayNumber = new Border
@@ -85,7 +88,7 @@ public partial class MainView : UserControl
         {
             ItemTemplate = new FuncDataTemplate<TaskCardViewModel>((_, _) => BuildCalendarTaskCard())
         };
-        taskList.Bind(ItemsControl.ItemsSourceProperty, new Binding("VisibleTasks"));
+        taskList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Visible"));
         tasks.Children.Add(taskList);
 
         var more = new TextBlock
@@ -98,5 +101,31 @@ public partial class MainView : UserControl
         tasks.Children.Add(more);
 
         return day;
+    }
+
+    /// <summary>
+    /// A release in a day cell. After a card was dragged (OnCardPointerReleased leaves it in
+    /// _droppedCard), the day under the pointer, which need not be the cell the drag began in,
+    /// becomes the card's due date; a tap on the cell itself selects the day.
+    /// </summary>
+    private void OnCalendarDayReleased(object? sender, PointerReleasedEventArgs e)
+    {
+        var card = _droppedCard;
+        _droppedCard = null;
+        if (DataContext is not MainViewModel viewModel) return;
+        if (card is null)
+        {
+            if (sender is Control { DataContext: CalendarDayViewModel tapped })
+                viewModel.Calendar.SelectDayCommand.Execute(tapped);
+            e.Handled = true;
+            return;
+        }
+        for (var visual = this.InputHitTest(e.GetPosition(this)) as Visual; visual is not null; visual = visual.GetVisualParent())
+        {
+            if (visual is not Border { DataContext: CalendarDayViewModel day } cell || !cell.Classes.Contains("calendar-day")) continue;
+            e.Handled = true;
+            if (card.Task.DueDate != day.Date) _ = viewModel.SetDueAsync(card, day.Date);
+            return;
+        }
     }
 }

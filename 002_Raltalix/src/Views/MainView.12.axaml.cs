@@ -87,7 +87,7 @@ public partial class MainView : UserControl
       Spacing = 6,
       Background = Brushes.Transparent,
     };
-    root.Bind(ToolTip.TipProperty, new Binding("Tooltip"));
+    root.Bind(ToolTip.TipProperty, new Binding("Tip"));
 
     var bars = new StackPanel
     {
@@ -105,7 +105,7 @@ public partial class MainView : UserControl
       CornerRadius = new CornerRadius(3, 3, 0, 0),
       VerticalAlignment = VerticalAlignment.Bottom,
     };
-    previousBar.Bind(HeightProperty, new Binding("PreviousBarHeight"));
+    previousBar.Bind(HeightProperty, new Binding("CreatedHeight"));
     // A dynamic resource keeps the brush in step if the resource changes at run time.
     previousBar.Bind(Border.BackgroundProperty, new DynamicResourceExtension("LineStrongBrush"));
     bars.Children.Add(previousBar);
@@ -116,7 +116,7 @@ public partial class MainView : UserControl
       CornerRadius = new CornerRadius(3, 3, 0, 0),
       VerticalAlignment = VerticalAlignment.Bottom,
     };
-    currentBar.Bind(HeightProperty, new Binding("CurrentBarHeight"));
+    currentBar.Bind(HeightProperty, new Binding("CompletedHeight"));
     currentBar.Bind(Border.BackgroundProperty, new DynamicResourceExtension("PrimaryBrush"));
     bars.Children.Add(currentBar);
 

@@ -4,7 +4,8 @@
  * provider the XAML-style builders (XamlClosure_17) resolve resources through, the focus of the
  * quick-add box, the click of a bulk choice, and dragging a card. A card pressed and moved past DragDistance is being dragged; let go
  * over a column or a card, it is placed there (before the card when let go on its upper half,
- * after it otherwise). A press let go without moving is a tap.
+ * after it otherwise); let go elsewhere, the calendar day it was dragged from takes the drop
+ * (OnCalendarDayReleased). A press let go without moving is a tap.
  */
 using Avalonia;
 using Avalonia.Controls;
@@ -33,6 +34,9 @@ public partial class MainView
     /// <summary>How far a card is swiped before the swipe acts; also the list's priority column width.</summary>
     private const double SwipeCommitMin = 90;
 
+    /// <summary>The width of an extra column of the list (its header and its cells).</summary>
+    private const double ListCellWidth = 144;
+
     /// <summary>How far a pressed card moves before it is being dragged.</summary>
     private const double DragDistance = 6;
 
@@ -41,6 +45,8 @@ public partial class MainView
     private Control? _pressedControl;
     private Point _pressedAt;
     private bool _dragging;
+    /// <summary>A card dragged out of a calendar day, for OnCalendarDayReleased.</summary>
+    private TaskCardViewModel? _droppedCard;
 
     private IServiceProvider Services => _services ??= new BuilderServices(this);
 
@@ -58,12 +64,27 @@ public partial class MainView
         Resources["SwatchChoice"] = new FuncDataTemplate<ColumnColorChoice>((_, _) => BuildSwatchItem());
         Resources["SwatchPanel"] = new FuncTemplate<Panel?>(BuildSwatchItemsPanel);
         Resources["ColumnsPanel"] = CreateColumnsPanel();
+        Resources["ListCellsPanel"] = new FuncTemplate<Panel?>(() => (Panel)BuildSingleRowPanel());
+        Resources["FilterOptionToggle"] = new FuncDataTemplate<FilterOption>((_, _) => Templates.FilterCheckBox());
+        Resources["FilterGroup"] = new FuncDataTemplate<FilterSection>((_, _) => BuildFilterGroup());
+        Resources["FilterChip"] = new FuncDataTemplate<FilterOption>((_, _) => BuildFilterChip(Services));
+        Resources["CalendarDay"] = new FuncDataTemplate<CalendarDayViewModel>((_, _) => BuildCalendarDay());
+        Resources["DayHeader"] = new FuncDataTemplate<string>((_, _) => Templates.DayHeader());
+        Resources["WeekdayGrid"] = new FuncTemplate<Panel?>(() => (Panel)Templates.WeekdayGrid());
+        Resources["MonthGrid"] = new FuncTemplate<Panel?>(() => (Panel)Templates.MonthGrid());
+        Resources["TimelineBar"] = CreateTimelineBarTemplate();
+        Resources["ComparisonBars"] = new FuncDataTemplate<DashboardWeek>((_, _) => BuildComparisonBars());
     }
 
-    /// <summary>One cell of the list's stage columns: its text.</summary>
+    /// <summary>One cell of the list's stage columns: its text, as wide as the column's header.</summary>
     private static Control BuildStageCell(IServiceProvider services)
     {
-        var text = new TextBlock { VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center };
+        var text = new TextBlock
+        {
+            VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
+            Width = ListCellWidth,
+            TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis,
+        };
         text.Classes.Add("meta");
         text.Bind(TextBlock.TextProperty, new Binding("Text"));
         return text;
@@ -115,9 +136,9 @@ public partial class MainView
         _pressedControl = null;
         _dragging = false;
         if (card is null || DataContext is not MainViewModel viewModel) return;
-        e.Handled = true;
         if (!dragged)
         {
+            e.Handled = true;
             viewModel.SelectTaskCommand.Execute(card);
             return;
         }
@@ -134,7 +155,13 @@ public partial class MainView
             else if (visual is StyledElement { DataContext: BoardColumnViewModel columnView })
                 column = columnView;
         }
-        if (column is null) return;
+        if (column is null)
+        {
+            // A calendar card's release goes on to the day cell it sits in.
+            if (sender is Control source && source.Classes.Contains("calendar-task")) _droppedCard = card;
+            return;
+        }
+        e.Handled = true;
 
         Guid? before = null;
         if (target is not null && targetControl is not null)

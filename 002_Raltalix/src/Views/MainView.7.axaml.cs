@@ -55,9 +55,9 @@ public partial class MainView : UserControl
         var button = new Button();
         button.Classes.Add("filter-chip");
         button.Margin = new Thickness(0.0, 0.0, 6.0, 6.0);
-        // The chip's own DataContext is a filter option, so the command is taken from the nearest
-        // UserControl ancestor's DataContext instead.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.RemoveFilterOptionCommand")
+        // The chip's own DataContext is a filter option, so the command is taken from the search of
+        // the nearest UserControl ancestor's DataContext instead.
+        button.Bind(Button.CommandProperty, new Binding("DataContext.Search.RemoveFilterCommand")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
@@ -89,14 +89,14 @@ public partial class MainView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         colorDot.Bind(Visual.IsVisibleProperty, new Binding("HasColor"));
-        colorDot.Bind(Shape.FillProperty, new Binding("BackColor")
+        colorDot.Bind(Shape.FillProperty, new Binding("Color")
         {
             Converter = (IValueConverter?)this.FindResource("HexToBrush")
         });
         content.Children.Add(colorDot);
 
         var title = new TextBlock();
-        title.Bind(TextBlock.TextProperty, new Binding("Title"));
+        title.Bind(TextBlock.TextProperty, new Binding("Name"));
         title.FontSize = 12.0;
         title.VerticalAlignment = VerticalAlignment.Center;
         content.Children.Add(title);

@@ -42,6 +42,9 @@ public static class L
 
     public static CultureInfo Culture(string language) => CultureInfo.GetCultureInfo(language == "pt" ? "pt-BR" : language);
 
+    /// <summary>Marks a text kept for later, translated where it is shown (with T); gives it as written.</summary>
+    public static string Key(string text) => text;
+
     /// <summary>The text in the current language, with its {0} arguments filled in.</summary>
     public static string T(string template, params object?[] args) => Format(Current, template, args);
 

@@ -1,0 +1,6 @@
+/*
+ * How much time one stretch of the timeline shows: days, weeks or months.
+ */
+namespace Raltalix.ViewModels;
+
+public enum TimelineScale { Days, Weeks, Months }
