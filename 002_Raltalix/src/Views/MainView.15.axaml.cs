@@ -92,7 +92,7 @@ public partial class MainView
             {
                 TimelineScale.Months => day.Day == 1 ? day.ToString("MMM yyyy", culture) : null,
                 TimelineScale.Weeks => day.DayOfWeek == DayOfWeek.Monday ? day.ToString("dd MMM", culture) : null,
-                _ => day.Day == 1 ? day.ToString("dd MMM", culture) : day.Day.ToString(culture),
+                _ => day.Day == 1 ? day.ToString("MMM", culture) : day.Day.ToString(culture),
             };
             if (text is null) continue;
             var label = new TextBlock { Text = text };
