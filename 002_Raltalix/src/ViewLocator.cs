@@ -32,7 +32,6 @@ namespace Raltalix
                 LoginViewModel => new LoginView(),
                 MainViewModel => new MainView(),
                 TaskDetailViewModel => new TaskDetailView(),
-                EditTaskViewModel => new EditTaskView(),
                 BoardSettingsViewModel => new BoardSettingsView(),
                 ProfileViewModel => new ProfileView(),
                 CompanyAdminViewModel => new CompanyAdminView(),

@@ -35,6 +35,10 @@ public partial class MainViewModel
     private readonly ITaskQueries _taskQueries;
     private readonly ITaskBulkService _bulkTaskService;
     private readonly IPeopleService _peopleService;
+    private readonly IChecklistService _checklists;
+    private readonly ICommentService _comments;
+    private readonly ITaskLinkService _links;
+    private readonly HttpAttachmentService _attachments;
     private readonly ITemplateService _templates;
     private readonly ICompanyService _companies;
     private readonly INotificationService _notifications;
@@ -74,6 +78,10 @@ public partial class MainViewModel
         _taskQueries = connection.TaskQueries;
         _bulkTaskService = connection.TaskBulk;
         _peopleService = connection.People;
+        _checklists = connection.Checklists;
+        _comments = connection.Comments;
+        _links = connection.Links;
+        _attachments = connection.Attachments;
         _templates = connection.Templates;
         _companies = connection.Companies;
         _notifications = connection.Notifications;
@@ -425,12 +433,49 @@ public partial class MainViewModel
     [RelayCommand]
     private void SelectTask(TaskCardViewModel card)
     {
-        if (!HandleSelectionTap(card)) OpenTask(card);
+        if (!HandleSelectionTap(card)) _ = OpenTaskAsync(card);
     }
 
-    /// <summary>Opens a task: it becomes the current one, which the task sheet shows.</summary>
-    [RelayCommand]
-    private void OpenTask(TaskCardViewModel card) => CurrentTask = card;
+    /// <summary>
+    /// Opens a task: it becomes the current one, and its sheet shows over the board until it
+    /// closes; the cards then load again with whatever changed there.
+    /// </summary>
+    [RelayCommand(AllowConcurrentExecutions = true)]
+    private async Task OpenTaskAsync(TaskCardViewModel card)
+    {
+        CurrentTask = card;
+        var sheet = new TaskDetailViewModel(card, _taskService, _taskQueries, _boardQueries, _checklists, _comments,
+            _attachments, _links, _peopleService, this, _photos, _currentUserId, _dialogService, Boards.ToList(), OpenLinkedTaskAsync);
+        sheet.LoadCommand.Execute(null);
+        await ShowSheetAsync(sheet);
+        await LoadTasksAsync();
+    }
+
+    /// <summary>A task linked from an open sheet: its card here, or, on another board, the task read for it.</summary>
+    private async Task OpenLinkedTaskAsync(Guid taskId)
+    {
+        var card = _loadedCards.FirstOrDefault(c => c.Task.Id == taskId);
+        if (card is null)
+        {
+            TaskItem? task;
+            try
+            {
+                task = await _taskQueries.GetTaskAsync(taskId);
+            }
+            catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+            {
+                await _dialogService.AlertAsync(ex.Message);
+                return;
+            }
+            if (task is null)
+            {
+                await _dialogService.AlertAsync(L.T("Tarefa não encontrada."));
+                return;
+            }
+            card = CardFor(task, BoardFor(task.BoardId) ?? SelectedBoard!, Today);
+        }
+        await OpenTaskAsync(card);
+    }
 
     /// <summary>A held card (the current task) enters selection with the card picked.</summary>
     [RelayCommand]

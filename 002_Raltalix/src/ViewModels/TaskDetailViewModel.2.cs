@@ -18,7 +18,6 @@ using Raltalix.Core.Models;
 using Raltalix.Core.Services;
 using Raltalix.Services;
 using Raltalix.Services.Offline;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Raltalix.ViewModels;
 
@@ -232,7 +231,7 @@ public partial class TaskDetailViewModel : SheetViewModel
                 async (status, cancellation) =>
                 {
                     status(L.T("Enviando {0}", file.Name));
-                    await using var data = await file.OpenAsync();
+                    await using var data = await file.Open();
                     await eae.UploadAsync(Card.Task.Id, commentId, file.Name, data,
                         status, cancellation);
                     // The count grows only after an upload completes; a failed or cancelled upload
@@ -476,9 +475,10 @@ public partial class TaskDetailViewModel : SheetViewModel
         }
 
         // There is no change shown before the server answers here. The lists are reloaded only
-        // after the delete succeeds, and a failure propagates with the list unchanged.
+        // after the delete succeeds, and a failure propagates with the list unchanged; the
+        // comments too, since a comment shows its files.
         await eae.DeleteAsync(item.Attachment.Id);
-        await Task.WhenAll(LoadAttachmentsAsync(), LoadHistoryAsync());
+        await Task.WhenAll(LoadAttachmentsAsync(), LoadCommentsAsync(), LoadHistoryAsync());
     }
 
     private async Task RunTransferAsync(string status, Func<Action<string>, CancellationToken, Task> transfer)

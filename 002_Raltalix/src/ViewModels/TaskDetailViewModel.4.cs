@@ -14,7 +14,6 @@ using Raltalix.Services.Offline;
 
 using Raltalix.Core.Services;
 using Raltalix.Services;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Raltalix.ViewModels;
 

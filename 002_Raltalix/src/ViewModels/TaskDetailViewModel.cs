@@ -59,7 +59,7 @@ public class AttachmentItemViewModel
     /// <summary>True for raster images (not SVG) that are not flagged as infected.</summary>
     public bool IsImage => Attachment.ContentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase)
                            && !Attachment.ContentType.Contains("svg", StringComparison.OrdinalIgnoreCase)
-                           && Attachment.ScanStatus != AttachmentScanStatus.Infected;
+                           && Attachment.ScanStatus != AttachmentScanStatus.Blocked;
 
     /// <summary>Identity for the inline thumbnail; empty when the attachment is not a previewable image.</summary>
     public Guid PreviewId => IsImage ? Attachment.Id : Guid.Empty;

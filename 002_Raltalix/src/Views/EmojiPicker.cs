@@ -186,7 +186,7 @@ public class EmojiPicker : ContentControl
             HorizontalContentAlignment = HorizontalAlignment.Center, VerticalContentAlignment = VerticalAlignment.Center
         };
         // Where the Plex font would draw its own glyph instead of the emoji, pin the cell to the color-emoji font.
-        if (Raltalix.Localization.CjkFonts.PlexDrawsInsteadOfEmoji(emoji))
+        if (Raltalix.Localization.CjkFonts.PlexDrawsInsteadOfEmoji(emoji, 0))
             button.FontFamily = Raltalix.Localization.CjkFonts.ColorEmoji;
         if (entry is not null)
         {

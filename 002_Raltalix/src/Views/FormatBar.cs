@@ -14,6 +14,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Raltalix.Localization;
 using CoreL = Raltalix.Core.Localization.L;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 

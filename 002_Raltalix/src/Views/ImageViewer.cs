@@ -116,9 +116,11 @@ public static class ImageViewer
             }
         };
 
-        // The size is fixed at the layer's current bounds.
-        overlay.Width = layer.Bounds.Width;
-        overlay.Height = layer.Bounds.Height;
+        // The size is fixed at the layer's current bounds; a layer not laid out yet (it holds no
+        // child) has none, and the window's client area is taken instead.
+        var size = layer.Bounds.Width > 0 ? layer.Bounds.Size : TopLevel.GetTopLevel(anchor)?.ClientSize ?? default;
+        overlay.Width = size.Width;
+        overlay.Height = size.Height;
 
         layer.Children.Add(overlay);
         // The panel must hold focus for Escape to reach its KeyDown handler.

@@ -29,6 +29,7 @@ using Raltalix.Core.Localization;
 using Raltalix.Core.Services;
 using Raltalix.Localization;
 using Raltalix.Services;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 
@@ -137,7 +138,7 @@ public class RichTextView : ContentControl
         RichBlockKind.Heading => Heading(block),
         RichBlockKind.ListItem => ListItem(block),
         RichBlockKind.Quote => Quote(block),
-        RichBlockKind.CodeBlock => CodeBlock(block.Code ?? ""),
+        RichBlockKind.Code => CodeBlock(block.Code ?? ""),
         RichBlockKind.Table => Table(block),
         RichBlockKind.Image => ImageBlock(block),
         RichBlockKind.Rule => Themed(new Border { Height = 1, Margin = new Thickness(0, 6) }, Border.BackgroundProperty, "LineBrush"),
@@ -227,8 +228,8 @@ public class RichTextView : ContentControl
                 // Long cell text wraps at 360 px instead of widening its column without limit.
                 text.MaxWidth = 360;
                 // Align may have fewer entries than there are columns; missing entries and
-                // RichAlign.None both align left.
-                text.TextAlignment = (column < block.Align.Count ? block.Align[column] : RichAlign.None) switch { RichAlign.Center => TextAlignment.Center, RichAlign.Right => TextAlignment.Right, _ => TextAlignment.Left };
+                // a Left entry both align left.
+                text.TextAlignment = (column < block.Align.Count ? block.Align[column] : RichAlign.Left) switch { RichAlign.Center => TextAlignment.Center, RichAlign.Right => TextAlignment.Right, _ => TextAlignment.Left };
                 // Cells draw only right and bottom edges, skipped on the last column and row, so
                 // the outer 1 px border is never doubled. With 3 columns, columns 0 and 1 get a
                 // right edge and column 2 none.

@@ -5,17 +5,13 @@
 using System;
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Raltalix.ViewModels;
 
 namespace Raltalix.Views;
 
 public partial class TaskDetailView : UserControl
 {
-    public TaskDetailView()
-    {
-        InitializeComponent();
-    }
-
     private async void OnTaskBadgeTapped(object? sender, TappedEventArgs e)
     {
         if (DataContext is not TaskDetailViewModel vm) return;

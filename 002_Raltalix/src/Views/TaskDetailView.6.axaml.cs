@@ -20,7 +20,6 @@ using Avalonia.Media;
 using Avalonia.Themes.Fluent;
 using CommunityToolkit.Mvvm.Input;
 using Raltalix.Core.Models;
-using Raltalix.Linux.Services;
 using Raltalix.Localization;
 using Raltalix.Views;
 using Raltalix.ViewModels;
@@ -87,7 +86,7 @@ public partial class TaskDetailView : UserControl
     {
         var button = new Button { Margin = new Thickness(0, 0, 0, 4) };
         button.Classes.Add("row");
-        button.Bind(Button.CommandProperty, AncestorCommand("DataContext.OpenLinkedTaskCommand"));
+        button.Bind(Button.CommandProperty, AncestorCommand("DataContext.OpenLinkedCommand"));
         button.Bind(Button.CommandParameterProperty, new Binding());
 
         var grid = new Grid
@@ -104,8 +103,8 @@ public partial class TaskDetailView : UserControl
             Height = 8,
             VerticalAlignment = VerticalAlignment.Center
         };
-        var colorBinding = new Binding("StatusColor");
-        // Without this converter, the raw StatusColor value is bound straight to Fill.
+        var colorBinding = new Binding("ColumnColor");
+        // Without this converter, the raw ColumnColor value is bound straight to Fill.
         if (this.TryFindResource("HexToBrush", out var converter))
             colorBinding.Converter = converter as IValueConverter;
         dot.Bind(Shape.FillProperty, colorBinding);
@@ -123,7 +122,7 @@ public partial class TaskDetailView : UserControl
         var meta = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
         Grid.SetColumn(meta, 2);
         meta.Classes.Add("meta");
-        meta.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
+        meta.Bind(TextBlock.TextProperty, new Binding("ColumnName"));
         grid.Children.Add(meta);
 
         return button;

@@ -2,7 +2,7 @@
  * Builds in code the controls that the task detail view shows for its list items: a clickable
  * linked-task row, a wrapping attachment panel, a removable attachment chip and a trimmed option
  * label. Child controls bind to the item in their own DataContext, such as Title, ColorHex,
- * FileName or SizeText. Commands are instead reached on the enclosing UserControl's DataContext
+ * Name or Size. Commands are instead reached on the enclosing UserControl's DataContext
  * through ViewModelBinding. Brushes and icon geometries are looked up from this view's resources,
  * so the row and chip builders depend on those resource keys being reachable from here.
  */
@@ -15,6 +15,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Raltalix.Localization;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 
@@ -146,7 +147,7 @@ public partial class TaskDetailView : UserControl
             TextTrimming = TextTrimming.CharacterEllipsis,
             VerticalAlignment = VerticalAlignment.Center
         };
-        name.Bind(TextBlock.TextProperty, new Binding("FileName"));
+        name.Bind(TextBlock.TextProperty, new Binding("Name"));
         content.Children.Add(name);
 
         var size = new TextBlock
@@ -155,7 +156,7 @@ public partial class TaskDetailView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         size.Classes.Add("meta");
-        size.Bind(TextBlock.TextProperty, new Binding("SizeText"));
+        size.Bind(TextBlock.TextProperty, new Binding("Size"));
         content.Children.Add(size);
 
         var remove = new Button
@@ -170,7 +171,7 @@ public partial class TaskDetailView : UserControl
         // same text that the tooltip shows.
         SetLocalized(remove, ToolTip.TipProperty, "Tirar arquivo");
         SetLocalized(remove, AutomationProperties.NameProperty, "Tirar arquivo");
-        remove.Bind(Button.CommandProperty, ViewModelBinding("RemoveAttachmentCommand"));
+        remove.Bind(Button.CommandProperty, ViewModelBinding("RemovePendingFileCommand"));
         // The attachment item itself is the parameter, which tells the command which attachment to
         // remove.
         remove.Bind(Button.CommandParameterProperty, new Binding());

@@ -94,7 +94,7 @@ public partial class TaskDetailView : UserControl
 		});
 
 		TextBlock author = new TextBlock();
-		author.Bind(TextBlock.TextProperty, new Binding("Author.DisplayName"));
+		author.Bind(TextBlock.TextProperty, new Binding("AuthorName"));
 		author.FontSize = 13.0;
 		author.FontWeight = FontWeight.SemiBold;
 		author.Margin = new Thickness(0.0, 0.0, 8.0, 0.0);
@@ -103,14 +103,14 @@ public partial class TaskDetailView : UserControl
 		TextBlock timestamp = new TextBlock();
 		timestamp.Classes.Add("mono");
 		timestamp.FontSize = 11.0;
-		timestamp.Bind(TextBlock.TextProperty, new Binding("CreatedAtText"));
+		timestamp.Bind(TextBlock.TextProperty, new Binding("CreatedAtLabel"));
 		timestamp.VerticalAlignment = VerticalAlignment.Center;
 		meta.Children.Add(timestamp);
 
 		Button unpin = new Button();
 		Grid.SetColumn(unpin, 1);
 		unpin.Classes.Add("ghost");
-		unpin.Bind(ContentControl.ContentProperty, new Binding("UnpinText"));
+		unpin.Bind(ContentControl.ContentProperty, new Binding("PinLabel"));
 		unpin.MinHeight = 26.0;
 		unpin.Padding = new Thickness(8.0, 0.0, 8.0, 0.0);
 		unpin.FontSize = 12.0;

@@ -81,7 +81,7 @@ public partial class TaskDetailView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 Margin = new Thickness(0, 0, 8, 0),
             };
-            authorName.Bind(TextBlock.TextProperty, new Binding("Author.Name"));
+            authorName.Bind(TextBlock.TextProperty, new Binding("AuthorName"));
             header.Children.Add(authorName);
 
             var timestamp = new TextBlock
@@ -238,16 +238,16 @@ public partial class TaskDetailView : UserControl
 
             var pin = CreateActionButton();
             pin.Bind(ContentControl.ContentProperty, new Binding("PinLabel"));
-            // Pin and edit depend on IsOwn, delete on CanDelete, and react and reply on
+            // Pin and edit depend on CanEdit, delete on CanDelete, and react and reply on
             // CanInteract, so the item decides each permission.
-            pin.Bind(Visual.IsVisibleProperty, new Binding("IsOwn"));
+            pin.Bind(Visual.IsVisibleProperty, new Binding("CanEdit"));
             pin.Bind(Button.CommandProperty, ViewModelCommand("TogglePinCommand"));
             pin.Bind(Button.CommandParameterProperty, new Binding());
             actions.Children.Add(pin);
 
             var edit = CreateActionButton();
             SetOrBind(edit, ContentControl.ContentProperty, new TExtension("Editar").ProvideValue(context));
-            edit.Bind(Visual.IsVisibleProperty, new Binding("IsOwn"));
+            edit.Bind(Visual.IsVisibleProperty, new Binding("CanEdit"));
             edit.Bind(Button.CommandProperty, ViewModelCommand("EditCommentCommand"));
             edit.Bind(Button.CommandParameterProperty, new Binding());
             actions.Children.Add(edit);

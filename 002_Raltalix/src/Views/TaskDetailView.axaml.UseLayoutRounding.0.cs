@@ -16,8 +16,10 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 using Raltalix.Localization;
 using System;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 
@@ -44,12 +46,12 @@ public partial class TaskDetailView : UserControl
 
             var doneCheckBox = new CheckBox();
             displayGrid.Children.Add(doneCheckBox);
-            // A click writes IsDone through this two-way binding and also runs ToggleDoneCommand
+            // A click writes IsDone through this two-way binding and also runs ToggleChecklistItemCommand
             // with the item, as set a few lines below.
             doneCheckBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsDone") { Mode = BindingMode.TwoWay });
             doneCheckBox.VerticalAlignment = VerticalAlignment.Top;
             doneCheckBox.Bind(AutomationProperties.NameProperty, new Binding("Text"));
-            doneCheckBox.Bind(Button.CommandProperty, ViewModelCommand("ToggleDoneCommand"));
+            doneCheckBox.Bind(Button.CommandProperty, SheetCommand("ToggleChecklistItemCommand"));
             // An empty Binding resolves to the DataContext itself, so the command receives the
             // checklist item rather than one of its properties.
             doneCheckBox.Bind(Button.CommandParameterProperty, new Binding());
@@ -65,8 +67,8 @@ public partial class TaskDetailView : UserControl
             // false.
             itemText.BindClass("done", new Binding("IsDone"), null);
 
-            displayGrid.Children.Add(CreateIconButton(serviceProvider, 2, "Editar item", "EditCommand", "IconEdit"));
-            displayGrid.Children.Add(CreateIconButton(serviceProvider, 3, "Remover item", "DeleteCommand", "IconTrash"));
+            displayGrid.Children.Add(CreateIconButton(serviceProvider, 2, "Editar item", "EditChecklistItemCommand", "IconEdit"));
+            displayGrid.Children.Add(CreateIconButton(serviceProvider, 3, "Remover item", "DeleteChecklistItemCommand", "IconTrash"));
 
             var editGrid = new Grid();
             root.Children.Add(editGrid);
@@ -77,25 +79,25 @@ public partial class TaskDetailView : UserControl
 
             var editTextBox = new TextBox();
             editGrid.Children.Add(editTextBox);
-            editTextBox.Bind(TextBox.TextProperty, new Binding("EditBuffer"));
+            editTextBox.Bind(TextBox.TextProperty, new Binding("EditText"));
             editTextBox.TextWrapping = TextWrapping.Wrap;
             // ProvideValue may return either a binding or a plain value, so the result goes
             // through ApplyValue rather than straight to SetValue.
             ApplyValue(editTextBox, AutomationProperties.NameProperty, new TExtension("Texto do item").ProvideValue(serviceProvider));
             // Enter and Escape run the same commands as the Save and Cancel buttons, so the
             // keyboard and the buttons share one view model path.
-            editTextBox.KeyBindings.Add(CreateKeyBinding("Enter", "ConfirmEditCommand"));
-            editTextBox.KeyBindings.Add(CreateKeyBinding("Escape", "CancelEditCommand"));
+            editTextBox.KeyBindings.Add(CreateKeyBinding("Enter", "SaveChecklistItemCommand", editTextBox));
+            editTextBox.KeyBindings.Add(CreateKeyBinding("Escape", "CancelChecklistEditCommand", editTextBox));
 
-            editGrid.Children.Add(CreateTextButton(serviceProvider, 1, "Cancelar", "CancelEditCommand", null));
-            editGrid.Children.Add(CreateTextButton(serviceProvider, 2, "Salvar", "ConfirmEditCommand", "primary"));
+            editGrid.Children.Add(CreateTextButton(serviceProvider, 1, "Cancelar", "CancelChecklistEditCommand", null));
+            editGrid.Children.Add(CreateTextButton(serviceProvider, 2, "Salvar", "SaveChecklistItemCommand", "primary"));
 
             return root;
         }
 
-        private static Binding ViewModelCommand(string commandName)
+        private static Binding SheetCommand(string commandName)
         {
-            // For "EditCommand" the path becomes "DataContext.EditCommand", resolved on the
+            // For "EditChecklistItemCommand" the path becomes "DataContext.EditChecklistItemCommand", resolved on the
             // nearest UserControl ancestor rather than on the item. The binding is OneWay because
             // the command is only read.
             return new Binding("DataContext." + commandName)
@@ -135,7 +137,7 @@ public partial class TaskDetailView : UserControl
             // name.
             ApplyValue(button, ToolTip.TipProperty, new TExtension(label).ProvideValue(serviceProvider));
             ApplyValue(button, AutomationProperties.NameProperty, new TExtension(label).ProvideValue(serviceProvider));
-            button.Bind(Button.CommandProperty, ViewModelCommand(commandName));
+            button.Bind(Button.CommandProperty, SheetCommand(commandName));
             button.Bind(Button.CommandParameterProperty, new Binding());
 
             var icon = new Path();
@@ -161,21 +163,26 @@ public partial class TaskDetailView : UserControl
                 button.Classes.Add(styleClass);
             }
             ApplyValue(button, ContentControl.ContentProperty, new TExtension(label).ProvideValue(serviceProvider));
-            button.Bind(Button.CommandProperty, ViewModelCommand(commandName));
+            button.Bind(Button.CommandProperty, SheetCommand(commandName));
             button.Bind(Button.CommandParameterProperty, new Binding());
             return button;
         }
 
-        private static KeyBinding CreateKeyBinding(string gesture, string commandName)
+        /// <summary>
+        /// A key binding is no control and has no ancestors, so its bindings start from the box it
+        /// sits on (anchor): the command from the box's UserControl once the box is in the tree.
+        /// </summary>
+        private static KeyBinding CreateKeyBinding(string gesture, string commandName, Control anchor)
         {
             // KeyGesture.Parse turns gesture text such as "Escape" into a key gesture.
             var keyBinding = new KeyBinding
             {
                 Gesture = KeyGesture.Parse(gesture)
             };
-            keyBinding.Bind(KeyBinding.CommandProperty, ViewModelCommand(commandName));
+            anchor.AttachedToVisualTree += (_, _) => keyBinding.Bind(KeyBinding.CommandProperty,
+                new Binding("DataContext." + commandName) { Source = anchor.FindAncestorOfType<UserControl>() });
             // As with the buttons, the command parameter is the item held in DataContext.
-            keyBinding.Bind(KeyBinding.CommandParameterProperty, new Binding());
+            keyBinding.Bind(KeyBinding.CommandParameterProperty, new Binding("DataContext") { Source = anchor });
             return keyBinding;
         }
     }

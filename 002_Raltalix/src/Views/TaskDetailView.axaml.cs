@@ -4,13 +4,12 @@
  * returns quietly when its view model is missing or the picker is cancelled.
  */
 using System;
-using System.Runtime.Versioning;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
-using Raltalix.Localization;
+using Raltalix.Core.Localization;
 using Raltalix.ViewModels;
 
 namespace Raltalix.Views;
@@ -19,17 +18,18 @@ public partial class TaskDetailView : UserControl
 {
     public TaskDetailView()
     {
+        RegisterTemplates();
         InitializeComponent();
+        RegisterFeedTemplates();
     }
 
-    [SupportedOSPlatform("windows")]
     private async void OnBrowseClick(object? sender, RoutedEventArgs e)
     {
         if (DataContext is not TaskDetailViewModel vm) return;
         var files = await TopLevel.GetTopLevel(this)!.StorageProvider
             .OpenFilePickerAsync(new FilePickerOpenOptions
             {
-                Title = TCore.Get("AnexarArquivos"),
+                Title = L.T("Anexar arquivos"),
                 AllowMultiple = true,
             });
         if (files is null || files.Count == 0) return;
@@ -53,25 +53,24 @@ public partial class TaskDetailView : UserControl
     {
         // The button sits inside the attachment template, so its own DataContext is the
         // attachment, not the task.
-        if (sender is not Control c || c.DataContext is not TaskAttachmentViewModel att) return;
+        if (sender is not Control c || c.DataContext is not AttachmentItemViewModel att
+            || DataContext is not TaskDetailViewModel vm) return;
         var top = TopLevel.GetTopLevel(this);
         if (top is null) return;
         // A blank or whitespace name, such as " ", suggests "anexo" instead.
         string fileName = string.IsNullOrWhiteSpace(att.FileName) ? "anexo" : att.FileName;
         var file = await top.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
         {
-            Title = TCore.Get("Baixar"),
+            Title = L.T("Baixar"),
             SuggestedFileName = fileName,
         });
         if (file is null) return;
         try
         {
-            // The save picker runs first, so cancelling never starts a download; null bytes leave
-            // the file unopened, and any failure is swallowed.
-            var bytes = await att.DownloadAsync();
-            if (bytes is null) return;
-            using var stream = await file.OpenWriteAsync();
-            await stream.WriteAsync(bytes);
+            // The save picker runs first, so cancelling never starts a download, and any failure
+            // is swallowed.
+            await using var stream = await file.OpenWriteAsync();
+            await vm.DownloadAsync(att, stream);
         }
         catch
         {
