@@ -16,6 +16,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Raltalix.ViewModels;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Raltalix.Views;
 
