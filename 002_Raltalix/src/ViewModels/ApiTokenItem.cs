@@ -28,9 +28,9 @@ public partial class ApiTokenItem : ObservableObject
     public string Name => _info.Name;
 
     /// <summary>
-    /// Only ReadWrite gets the read-write label; any other access value is shown as read-only.
+    /// Only Write gets the read-write label; any other access value is shown as read-only.
     /// </summary>
-    public string Details => $"{_info.Prefix}… · {(_info.Access == ApiTokenAccess.ReadWrite ? L.T("Leitura e escrita") : L.T("Só leitura"))}";
+    public string Details => $"{_info.Prefix}… · {(_info.Access == ApiTokenAccess.Write ? L.T("Leitura e escrita") : L.T("Só leitura"))}";
 
     public string Dates
     {

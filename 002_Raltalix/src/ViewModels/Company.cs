@@ -49,7 +49,7 @@ namespace Raltalix.ViewModels;
         /// Converts the creation time to local time before taking the date, so the shown day can
         /// differ from the UTC date.
         /// </summary>
-        public string Details => T("Convidado em {0}", ShortDate(DateOnly.FromDateTime(Invitation.CreatedAt.ToLocalTime()), null));
+        public string Details => T("Convidado em {0}", ShortDate(DateOnly.FromDateTime(Invitation.CreatedAt.ToLocalTime())));
     }
 
     /// <summary>Row in the SSO organization list.</summary>

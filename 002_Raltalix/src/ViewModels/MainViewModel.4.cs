@@ -8,11 +8,9 @@
 using Avalonia;
 using Avalonia.Platform;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Raltalix.Client.Realtime;
 using Raltalix.Core.Localization;
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Models;
-using Raltalix.Core.Repositories;
 using CommunityToolkit.Mvvm.Input;
 
 namespace Raltalix.ViewModels;
@@ -30,7 +28,7 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
         }
         // Collects team-admin changes, which are combined with profile.CompanyChanged at the end.
         var companyChanged = false;
-        profile.ManageCompanyRequested += (_, _) => { CloseSettings(); OpenSettings(SettingsSection.Team); };
+        profile.ManageCompanyRequested += (_, _) => { CloseSettings(); OpenSettings(SettingsSection.Plan); };
         profile.ArchiveRequested += (_, _) => { CloseSettings(); OpenArchive(); };
         profile.IsOperator = _opsSections.Count > 0;
         profile.OpsRequested += (_, _) => { CloseSettings(); OpenOps(); };

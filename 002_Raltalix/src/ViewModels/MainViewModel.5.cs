@@ -79,6 +79,7 @@ public partial class MainViewModel
         _notifications = connection.Notifications;
         _dialogService = dialogs;
         _showSheet = showSheet;
+        UseSettingsServices(connection);
     }
 
     /// <summary>Raised when the person asks to sign out; the shell ends the session.</summary>
@@ -159,6 +160,7 @@ public partial class MainViewModel
             _personalBoardName = me.PersonalBoardName;
             await LoadBoardsAsync(null, false);
             await RefreshUnreadAsync();
+            await LoadUserAsync();
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
         {

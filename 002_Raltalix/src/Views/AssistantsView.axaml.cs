@@ -4,6 +4,7 @@
  * the copy button puts the connector address on the clipboard.
  */
 using Avalonia.Controls;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Raltalix.ViewModels;
 

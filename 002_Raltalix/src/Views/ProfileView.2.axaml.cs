@@ -32,7 +32,7 @@ public partial class ProfileView : UserControl
 
     private void WireInput()
     {
-        AttachInput(NewKeyBox, s => App.Settings.NewKey = s, nameof(App.Settings.NewKey));
+        AttachInput(NewKeyBox, s => App.Settings.NewKey = NewKeyBox!.Text = s, nameof(App.Settings.NewKey));
     }
 
     private void AttachInput(TextBox? box, Action<string> setter, string bindingPath)
@@ -44,6 +44,8 @@ public partial class ProfileView : UserControl
             Avalonia.Interactivity.RoutingStrategies.Tunnel | Avalonia.Interactivity.RoutingStrategies.Bubble);
         box.TextChanged += (_, _) =>
         {
+            // Every new text is a step Ctrl/Meta+Z can go back to.
+            TextEditHistory.Record(bindingPath, new TextEdit(box.Text ?? "", box.SelectionStart, box.SelectionEnd));
             // When the DataContext raises property changes, the text is left to the binding.
             // Otherwise setter pushes the text directly, with null passed on as an empty string.
             if (box.DataContext is not INotifyPropertyChanged) setter(box.Text ?? "");
@@ -59,7 +61,7 @@ public partial class ProfileView : UserControl
         var command = e.KeyModifiers.HasFlag(KeyModifiers.Shift) ? TextEditCommand.Redo : TextEditCommand.Undo;
         if (ctrl && e.Key == Key.Z)
         {
-            // The result goes through setter and not straight into box.Text. Marking the event
+            // The result goes through setter, which also puts it in the box. Marking the event
             // handled keeps the TextBox from also acting on the keystroke.
             setter(TextEditHistory.Apply(bindingPath, box.Text ?? "", box.SelectionStart, box.SelectionEnd, command));
             e.Handled = true;

@@ -18,11 +18,6 @@ namespace Raltalix.Views;
 /// </summary>
 public partial class ProfileView : UserControl
 {
-    public ProfileView()
-    {
-        InitializeComponent();
-    }
-
     private static Control BuildProfileCard(IServiceProvider services)
     {
         var card = new Border

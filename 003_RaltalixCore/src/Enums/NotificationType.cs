@@ -1,6 +1,6 @@
 /*
- * Names each event a user can be notified about, from task and board changes to due reminders and
- * company invitations.
+ * Names each event a user can be notified about, from task and board changes to due reminders,
+ * company invitations and celebrations.
  */
 namespace Raltalix.Core.Enums;
 
@@ -19,5 +19,6 @@ public enum NotificationType
     Archived,
     DueReminder,
     CompanyInvitation,
-    Assigned
+    Assigned,
+    Celebration
 }
