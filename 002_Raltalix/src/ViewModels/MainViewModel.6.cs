@@ -76,10 +76,10 @@ public partial class MainViewModel
         try
         {
             var me = await _api.GetMeAsync();
+            _opsSections = await _ops.GetSectionsAsync();
             renamed = me.Name != _userName;
             _userName = me.Name;
             UserAvatar = new AvatarViewModel(me.Name);
-            _opsSections = await _ops.GetSectionsAsync();
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
         {
