@@ -98,6 +98,7 @@ public partial class MainViewModel
         Search = new TaskSearchViewModel(_taskQueries);
         Search.Changed += ApplySearch;
         Dashboard.IncludeArchivedChanged += () => _ = ShowDashboardAsync();
+        UseSettingsServices(connection);
     }
 
     /// <summary>Raised when the person asks to sign out; the shell ends the session.</summary>
@@ -176,6 +177,7 @@ public partial class MainViewModel
             _personalBoardName = me.PersonalBoardName;
             await LoadBoardsAsync(null, false);
             await RefreshUnreadAsync();
+            await LoadUserAsync();
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
         {
