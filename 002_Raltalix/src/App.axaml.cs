@@ -1,7 +1,8 @@
 /*
  * The Avalonia application. On start it loads the settings and the interface language (fetching
  * the fonts the language needs), creates the one main window over the shell, lets a second launch
- * bring that window forward through AppPlatform.ShowMainWindow, and lets the shell pick the first
+ * bring that window forward through AppPlatform.ShowMainWindow, tells the host hooks whether the
+ * window is active (AppPlatform.IsAppActive), and lets the shell pick the first
  * page: the main screen when the stored session still renews, the sign-in form otherwise.
  */
 using Avalonia;
@@ -45,6 +46,7 @@ public partial class App : Application
                 window.Show();
                 window.Activate();
             };
+            AppPlatform.IsAppActive = () => window.IsActive;
         }
 
         _ = shell.StartAsync();

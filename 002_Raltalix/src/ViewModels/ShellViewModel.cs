@@ -92,8 +92,15 @@ public partial class ShellViewModel : ViewModelBase, IDialogService
             if (e.PropertyName == nameof(MainViewModel.AccountDeleted) && main.AccountDeleted)
                 _ = AccountDeletedAsync();
         };
-        _ = main.LoadAsync();
+        _ = LoadMainAsync(main);
         return main;
+    }
+
+    /// <summary>Loads the main screen, then hands it the host's requests (the parked ones too) while it is still shown.</summary>
+    private async Task LoadMainAsync(MainViewModel main)
+    {
+        await main.LoadAsync();
+        if (CurrentPage == main) main.AttachPlatformRequests();
     }
 
     /// <summary>The server refused to renew the session: back to sign-in, saying so.</summary>
@@ -115,10 +122,12 @@ public partial class ShellViewModel : ViewModelBase, IDialogService
         if (_connection is not { } connection) return;
         _connection = null;
         connection.Session.Ended -= OnSessionEnded;
+        var main = CurrentPage as MainViewModel;
         await connection.Session.SignOutAsync();
         connection.Dispose();
         Sheets.Clear();
         ShowLogin(message, null);
+        main?.DetachPlatformRequests();
     }
 
     /// <summary>Shows a sheet over the current page until it closes.</summary>

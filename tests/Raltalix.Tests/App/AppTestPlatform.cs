@@ -30,6 +30,10 @@ public static class AppTestPlatform
         AppPlatform.WriteSettings = json => Settings = json;
         AppPlatform.CreateTokenStore = server => TokenStores.TryGetValue(server, out var store) ? store : TokenStores[server] = new Tokens();
         AppPlatform.CreateLoginBrowser = () => new LoopbackLoginBrowser(new SystemBrowser());
+        // No main screen of an earlier test keeps taking the host's requests.
+        foreach (var name in (string[])["TaskOpenRequested", "TaskActionRequested", "NewTaskRequested"])
+            typeof(AppPlatform).GetField(name, BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        (AppPlatform.PendingTaskToOpen, AppPlatform.PendingTaskAction, AppPlatform.PendingNewTask) = (null, null, null);
     }
 
     /// <summary>An account on the stand-in, made through the app's signup client.</summary>

@@ -1,6 +1,8 @@
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Raltalix.Client;
+using Raltalix.Core.Enums;
+using Raltalix.Core.Models;
 using Raltalix.Server;
 using Raltalix.Services;
 using Raltalix.ViewModels;
@@ -76,5 +78,42 @@ public class ShellTests
 
         Assert.Equal("Sua sessão expirou. Entre de novo para continuar.", Assert.IsType<LoginViewModel>(shell.CurrentPage).Error);
         Assert.Null(shell.Connection);
+    }
+
+    /// <summary>Lets the UI thread run until <paramref name="done"/>.</summary>
+    private static async Task Until(Func<Task<bool>> done)
+    {
+        for (var i = 0; i < 100 && !await done(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(50);
+        }
+        Assert.True(await done());
+    }
+
+    [AvaloniaFact]
+    public async Task HostRequests_AParkedOpenWaitsForTheMainScreen_ActionsAndSharedTasksAreApplied()
+    {
+        await using var server = StandIn.Start();
+        var shell = await SignedInShellAsync(server);
+        var tasks = await shell.Connection!.TaskQueries.GetTasksAsync(new TaskScope(null, true), TaskListFilter.Active, DateOnly.FromDateTime(DateTime.Now));
+        var (open, snoozed) = (tasks[0].Id, tasks[1].Id);
+        await shell.LogoutCommand.ExecuteAsync(null);
+
+        AppPlatform.RequestOpenTask(open);
+        Assert.Equal(open, AppPlatform.PendingTaskToOpen);
+        var form = Assert.IsType<LoginViewModel>(shell.CurrentPage);
+        form.Password = "segredo123";
+        await form.SubmitCommand.ExecuteAsync(null);
+        await Until(() => Task.FromResult(shell.Sheets.OfType<TaskDetailViewModel>().Any(s => s.Card.Task.Id == open)));
+        Assert.Null(AppPlatform.PendingTaskToOpen);
+
+        var queries = shell.Connection!.TaskQueries;
+        AppPlatform.RequestTaskAction(open, PushTaskAction.Complete);
+        AppPlatform.RequestTaskAction(snoozed, PushTaskAction.Snooze);
+        AppPlatform.RequestNewTask(SharedTask.FromShared(null, "Comprar pão\nna padaria"));
+        await Until(async () => (await queries.GetTaskAsync(open))!.CompletedAt is not null
+            && (await queries.GetTaskAsync(snoozed))!.DueDate == DateOnly.FromDateTime(DateTime.Now).AddDays(1)
+            && shell.Sheets.OfType<TaskDetailViewModel>().Any(s => s.Card.Task.Title == "Comprar pão"));
     }
 }
