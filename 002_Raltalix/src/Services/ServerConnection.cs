@@ -2,10 +2,14 @@
  * Everything that talks to one server address: the HttpClient (with the host's handler when it
  * sets one), the session and its token store, the anonymous signup calls, the ApiClient and the
  * Http* services over it. The sign-in screen keeps one per typed address; once signed in, the
- * shell hands it to the main screen, and disposing it closes the HttpClient.
+ * shell hands it to the main screen, and disposing it closes the HttpClient. The task, query,
+ * checklist, comment, link and people services it hands out are the offline wrappers around the
+ * Http ones, over one snapshot store and one offline state; the sync replays the store's outbox
+ * through the Http services themselves.
  */
 using System.Net.Http;
 using Raltalix.Client;
+using Raltalix.Services.Offline;
 
 namespace Raltalix.Services;
 
@@ -24,16 +28,22 @@ public sealed class ServerConnection : IDisposable
 		Signup = new AccountSignup(http);
 		Api = new ApiClient(http, Session);
 		Account = new HttpAccount(Api);
-		Tasks = new HttpTaskService(Api);
-		TaskQueries = new HttpTaskQueries(Api);
+		Store = new OfflineStore(server);
+		Cache = new OfflineCache(Store);
+		var tasks = new HttpTaskService(Api);
+		var checklists = new HttpChecklistService(Api);
+		var comments = new HttpCommentService(Api);
+		Tasks = new OfflineTaskService(tasks, Store, Offline);
+		TaskQueries = new OfflineTaskQueries(new HttpTaskQueries(Api), Store, Offline);
 		TaskBulk = new HttpTaskBulkService(Api);
 		Boards = new HttpBoardService(Api);
-		BoardQueries = new HttpBoardQueries(Api);
-		Checklists = new HttpChecklistService(Api);
-		Comments = new HttpCommentService(Api);
-		Links = new HttpTaskLinkService(Api);
-		People = new HttpPeopleService(Api);
+		BoardQueries = new OfflineBoardQueries(new HttpBoardQueries(Api), Store, Offline);
+		Checklists = new OfflineChecklistService(checklists, Store, Offline);
+		Comments = new OfflineCommentService(comments, Store, Offline);
+		Links = new OfflineTaskLinkService(new HttpTaskLinkService(Api), Store, Offline);
+		People = new OfflinePeopleService(new HttpPeopleService(Api), Store, Offline);
 		Attachments = new HttpAttachmentService(Api);
+		Sync = new OfflineSync(Store, Offline, tasks, checklists, comments, Attachments);
 		Notifications = new HttpNotificationService(Api);
 		Templates = new HttpTemplateService(Api);
 		Companies = new HttpCompanyService(Api);
@@ -61,15 +71,21 @@ public sealed class ServerConnection : IDisposable
 	public AccountSignup Signup { get; }
 	public ApiClient Api { get; }
 	public HttpAccount Account { get; }
-	public HttpTaskService Tasks { get; }
-	public HttpTaskQueries TaskQueries { get; }
+	/// <summary>What was last read from this server, and the changes waiting for it.</summary>
+	public OfflineStore Store { get; }
+	public OfflineCache Cache { get; }
+	/// <summary>Whether the server answers; every offline service reports to it.</summary>
+	public OfflineState Offline { get; } = new();
+	public OfflineSync Sync { get; }
+	public OfflineTaskService Tasks { get; }
+	public OfflineTaskQueries TaskQueries { get; }
 	public HttpTaskBulkService TaskBulk { get; }
 	public HttpBoardService Boards { get; }
-	public HttpBoardQueries BoardQueries { get; }
-	public HttpChecklistService Checklists { get; }
-	public HttpCommentService Comments { get; }
-	public HttpTaskLinkService Links { get; }
-	public HttpPeopleService People { get; }
+	public OfflineBoardQueries BoardQueries { get; }
+	public OfflineChecklistService Checklists { get; }
+	public OfflineCommentService Comments { get; }
+	public OfflineTaskLinkService Links { get; }
+	public OfflinePeopleService People { get; }
 	public HttpAttachmentService Attachments { get; }
 	public HttpNotificationService Notifications { get; }
 	public HttpTemplateService Templates { get; }

@@ -48,9 +48,10 @@ public partial class MainViewModel
     private readonly IStatsService _stats;
     private readonly IDialogService _dialogService;
     private readonly Func<SheetViewModel, Task> _showSheet;
-    private readonly OfflineState _status = new();
+    private readonly OfflineState _status;
+    private readonly OfflineSync _sync;
     private readonly UserPhotos _photos = new();
-    private readonly StoredPeople _apiClient = new();
+    private readonly OfflineCache _apiClient;
 
     private Guid _currentUserId;
     private string _userName = string.Empty;
@@ -95,6 +96,10 @@ public partial class MainViewModel
         _stats = connection.Stats;
         _dialogService = dialogs;
         _showSheet = showSheet;
+        _status = connection.Offline;
+        _apiClient = connection.Cache;
+        _sync = connection.Sync;
+        _status.Changed += (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(OnConnectionChanged);
         Search = new TaskSearchViewModel(_taskQueries);
         Search.Changed += ApplySearch;
         Dashboard.IncludeArchivedChanged += () => _ = ShowDashboardAsync();
@@ -240,7 +245,7 @@ public partial class MainViewModel
             _loadedColumns = columns.Result.OrderBy(c => order.IndexOf(c.BoardId)).ThenBy(c => c.Position).ToList();
             _loadedLabels = labels.Result.ToDictionary(l => l.Id);
             _loadedFields = fields.Result;
-            Error = null;
+            Error = _status.IsOffline ? OfflineMessage : null;
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
         {
@@ -553,7 +558,7 @@ public partial class MainViewModel
     {
         CurrentTask = card;
         var sheet = new TaskDetailViewModel(card, _taskService, _taskQueries, _boardQueries, _checklists, _comments,
-            _attachments, _links, _peopleService, this, _photos, _currentUserId, _dialogService, Boards.ToList(), OpenLinkedTaskAsync);
+            _attachments, _links, _peopleService, this, _photos, _currentUserId, _dialogService, Boards.ToList(), OpenLinkedTaskAsync, _apiClient);
         sheet.LoadCommand.Execute(null);
         await ShowSheetAsync(sheet);
         await LoadTasksAsync();
@@ -737,13 +742,45 @@ public partial class MainViewModel
         return _loadedCards.FirstOrDefault(c => c.Task.Id == card.Task.Id);
     }
 
+    // ─────────────────────────────────────────────── Offline and sync ──────────
+
+    private static string OfflineMessage => L.T("Sem conexão com o servidor do Raltalix. Confira a internet e tente de novo.");
+
+    private Avalonia.Threading.DispatcherTimer? _syncTimer;
+
     /// <summary>
-    /// Stands where the offline cache goes (OfflineCache, issue 13): the people lists the client
-    /// keeps per board. Nothing keeps them yet, so every board reads as not kept and the people
-    /// come from the server.
+    /// The server went away or came back, or a change was queued: the screen says when the server
+    /// is down, a return sends the outbox, and while changes wait they are retried every
+    /// <see cref="SyncRetryInterval"/>.
     /// </summary>
-    private sealed class StoredPeople
+    private void OnConnectionChanged()
     {
-        public List<TaskPerson>? BoardPeople(Guid boardId) => null;
+        if (_status.IsOffline) Error = OfflineMessage;
+        else if (Error == OfflineMessage) Error = null;
+        if (_sync.PendingCount > 0 && _syncTimer is null)
+        {
+            _syncTimer = new() { Interval = SyncRetryInterval };
+            _syncTimer.Tick += (_, _) => _ = SyncAsync();
+            _syncTimer.Start();
+        }
+        if (!_status.IsOffline) _ = SyncAsync();
+    }
+
+    /// <summary>
+    /// Sends the outbox in order; once it went through, the board shows the server's tasks again,
+    /// and the changes the server refused are told.
+    /// </summary>
+    public async Task SyncAsync()
+    {
+        if (await _sync.TrySyncAsync() is not { } refused) return;
+        if (_sync.PendingCount == 0)
+        {
+            _syncTimer?.Stop();
+            _syncTimer = null;
+        }
+        await LoadTasksAsync();
+        if (refused.Count > 0)
+            await _dialogService.AlertAsync(L.T("O servidor recusou mudanças feitas sem conexão:"),
+                string.Join("\n", refused.Select(r => "• " + r)));
     }
 }

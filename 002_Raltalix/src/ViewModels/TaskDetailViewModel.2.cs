@@ -51,16 +51,23 @@ public partial class TaskDetailViewModel : SheetViewModel
     private async Task LoadAsync()
     {
         // Only attachments, people, links and board labels swallow ServerUnavailableException; a
-        // failure of columns, checklist, comments or history still reaches the caller after all
-        // the loads finish.
-        await Task.WhenAll(LoadColumnsAsync(),
-            LoadChecklistAsync(),
-            LoadCommentsAsync(),
-            WhenOnlineAsync(LoadAttachmentsAsync),
-            WhenOnlineAsync(LoadPeopleAsync),
-            WhenOnlineAsync(LoadLinksAsync),
-            WhenOnlineAsync(LoadBoardLabelsAsync),
-            LoadHistoryAsync());
+        // failure of columns, checklist, comments or history shows what the cache kept instead,
+        // after all the loads finish.
+        try
+        {
+            await Task.WhenAll(LoadColumnsAsync(),
+                LoadChecklistAsync(),
+                LoadCommentsAsync(),
+                WhenOnlineAsync(LoadAttachmentsAsync),
+                WhenOnlineAsync(LoadPeopleAsync),
+                WhenOnlineAsync(LoadLinksAsync),
+                WhenOnlineAsync(LoadBoardLabelsAsync),
+                LoadHistoryAsync());
+        }
+        catch (ServerUnavailableException)
+        {
+            ShowCached();
+        }
     }
 
     /// <summary>Loads a part of the conversation, leaving it as on screen when the network is gone.</summary>

@@ -68,9 +68,6 @@ public partial class TaskDetailViewModel : SheetViewModel
                     error = ex;
                 }
 
-#if OFFLINE_OUTBOX
-                // The offline outbox (OfflineCommentService, OfflineFiles) is issue 13's; until it
-                // is built, nothing defines OFFLINE_OUTBOX and a comment is sent online only.
                 // Offline: the outbox holds the text and every file
                 // and sends them once the server is reachable again.
                 if (error is ServerUnavailableException && files.Count > 0
@@ -98,7 +95,6 @@ public partial class TaskDetailViewModel : SheetViewModel
                         error = end;
                     }
                 }
-#endif
 
                 // Failed: the text goes back into the composer so it
                 // isn't lost, along with the files.

@@ -17,6 +17,7 @@ using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
 using Raltalix.Core.Services;
 using Raltalix.Services;
+using Raltalix.Services.Offline;
 
 namespace Raltalix.ViewModels;
 
@@ -31,10 +32,10 @@ public partial class TaskDetailViewModel : SheetViewModel
     /// <summary>Who is signed in.</summary>
     private readonly Guid eai;
     private readonly IDialogService eaj;
-    /// <summary>The boards' columns and labels as last read (the offline cache, issue 13).</summary>
-    private readonly StoredBoards eak = new();
-    /// <summary>The task's conversation as last read (the offline cache, issue 13); none is kept online.</summary>
-    private readonly StoredTask? eam = null;
+    /// <summary>The boards' columns and labels as last read (the offline cache).</summary>
+    private readonly StoredBoards eak;
+    /// <summary>The task's conversation as last read, and the drafts (the offline cache); null keeps none.</summary>
+    private readonly OfflineCache? eam;
     private readonly IBoardQueries _boardQueries;
     private readonly IChecklistService _checklists;
     private readonly ITaskLinkService _links;
@@ -70,9 +71,12 @@ public partial class TaskDetailViewModel : SheetViewModel
         Guid userId,
         IDialogService dialogs,
         IReadOnlyList<BoardOption> boards,
-        Func<Guid, Task> openTask)
+        Func<Guid, Task> openTask,
+        OfflineCache? cache = null)
     {
         _card = card;
+        eam = cache;
+        eak = new StoredBoards(cache);
         _tasks = tasks;
         eac = queries;
         _boardQueries = boardQueries;
@@ -514,30 +518,10 @@ public partial class TaskDetailViewModel : SheetViewModel
             DateOnly.FromDateTime(DateTime.Now));
     }
 
-    /// <summary>
-    /// Stands where the offline cache of the boards goes (issue 13): the columns and labels of the
-    /// card's board as last read. Nothing keeps them yet, so none is kept.
-    /// </summary>
-    private sealed class StoredBoards
+    /// <summary>The columns and labels of the card's board as last read, from the offline cache.</summary>
+    private sealed class StoredBoards(OfflineCache? cache)
     {
-        public List<BoardColumn>? CachedColumns(TaskCardViewModel card) => null;
-        public List<Label>? CachedLabels(TaskCardViewModel card) => null;
-    }
-
-    /// <summary>
-    /// Stands where the offline cache (OfflineCache, issue 13) goes: the task's checklist,
-    /// conversation, files and links as last read, and the drafts. The sheet holds none (eam is
-    /// null), so everything is read from the server and no draft outlives the sheet.
-    /// </summary>
-    private sealed class StoredTask
-    {
-        public List<ChecklistItem>? Checklist(Guid taskId) => null;
-        public List<TaskComment>? Comments(Guid taskId) => null;
-        public List<ActivityLogEntry>? History(Guid taskId) => null;
-        public List<TaskAttachment>? Attachments(Guid taskId) => null;
-        public TaskLinks? Links(Guid taskId) => null;
-        public string? Draft(string kind, Guid taskId) => null;
-        public void SaveDraft(string kind, Guid taskId, string text) { }
-        public void RememberAttachments(Guid taskId, List<TaskAttachment> attachments) { }
+        public List<BoardColumn>? CachedColumns(TaskCardViewModel card) => cache?.Columns(TaskScope.Board(card.Task.BoardId));
+        public List<Label>? CachedLabels(TaskCardViewModel card) => cache?.Labels(TaskScope.Board(card.Task.BoardId));
     }
 }

@@ -19,6 +19,8 @@ public static class AppTestPlatform
 {
     public static string? Settings { get; set; }
 
+    public static string? Offline { get; set; }
+
     public static Dictionary<Uri, Tokens> TokenStores { get; } = [];
 
     /// <summary>Empty settings (the language pinned, so the system's does not leak into other tests) and no tokens.</summary>
@@ -30,6 +32,12 @@ public static class AppTestPlatform
         AppPlatform.WriteSettings = json => Settings = json;
         AppPlatform.CreateTokenStore = server => TokenStores.TryGetValue(server, out var store) ? store : TokenStores[server] = new Tokens();
         AppPlatform.CreateLoginBrowser = () => new LoopbackLoginBrowser(new SystemBrowser());
+        // The offline cache in memory too, and the files waiting for a connection in a temporary folder.
+        Offline = null;
+        AppPlatform.ReadOffline = () => Offline;
+        AppPlatform.WriteOffline = json => Offline = json;
+        AppPlatform.CreateHttpHandler = null;
+        Raltalix.Services.Offline.OfflineFiles.Directory = Path.Combine(Path.GetTempPath(), "raltalix-tests-offline-files");
     }
 
     /// <summary>An account on the stand-in, made through the app's signup client.</summary>

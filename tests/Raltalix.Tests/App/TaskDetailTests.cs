@@ -62,7 +62,7 @@ public class TaskDetailTests
     /// <summary>Sets an editor and waits for the command its change runs.</summary>
     private static Task Done(CommunityToolkit.Mvvm.Input.IAsyncRelayCommand command) => command.ExecutionTask ?? Task.CompletedTask;
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Fields_TitleDescriptionPriorityDatesRepetitionLabelsAndCustomFields()
     {
         await using var server = StandIn.Start();
@@ -113,7 +113,7 @@ public class TaskDetailTests
         Assert.Null(s.Error);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task StateChanges_ColumnBoardCompletionSnoozeArchiveAssignAndDelete()
     {
         await using var server = StandIn.Start();
@@ -163,7 +163,7 @@ public class TaskDetailTests
         Assert.Null(s.Error);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Checklist_AddTickAndRename()
     {
         await using var server = StandIn.Start();
@@ -186,7 +186,7 @@ public class TaskDetailTests
         Assert.False(item.IsEditing);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Checklist_AnEmptyTextDeletesTheItem_AndABlankNewItemAddsNothing()
     {
         await using var server = StandIn.Start();
@@ -207,7 +207,7 @@ public class TaskDetailTests
         Assert.DoesNotContain(item, s.Checklist);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Comments_SendWithAReplyAndAFile_ReactPinEditHistoryDeleteAndLoadOlder()
     {
         await using var server = StandIn.Start();
@@ -281,7 +281,7 @@ public class TaskDetailTests
         Assert.Null(s.AttachmentError);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Attachments_AFileOverThePlansLimitIsRefusedBeforeUpload()
     {
         await using var server = StandIn.Start();
@@ -298,7 +298,7 @@ public class TaskDetailTests
         Assert.Empty(await o.C.Attachments.GetAsync(s.Card.Task.Id));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Links_ParentSubtaskBlockersAndOpeningALinkedTask()
     {
         await using var server = StandIn.Start();

@@ -145,7 +145,7 @@ public class ViewsAndSearchTests
         Assert.Equal(main.Tasks.Count > dated.Count, timeline.HasWithoutDates);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Dashboard_ShowsTheBoardsFigures_WithAndWithoutArchived_AndForAllBoardsAndMyDay()
     {
         await using var server = StandIn.Start();

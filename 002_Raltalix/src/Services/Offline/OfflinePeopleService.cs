@@ -41,6 +41,12 @@ public sealed class OfflinePeopleService : IPeopleService
             OfflineRead.TaskPeople(taskId), () => _inner.GetTaskPeopleAsync(taskId));
 
     /// <summary>
+    /// Kept under the fixed key OfflineCache.Colleagues reads.
+    /// </summary>
+    public Task<List<Person>> GetColleaguesAsync()
+        => OfflineRead.GetAsync(_store, _state, "colleagues", () => _inner.GetColleaguesAsync());
+
+    /// <summary>
     /// Nothing here writes to the store, so a share or unshare leaves the cached board and task
     /// people lists as they were.
     /// </summary>

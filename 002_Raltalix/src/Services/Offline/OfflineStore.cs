@@ -117,7 +117,7 @@ public class OfflineStore
 	public bool IsPending(Guid id)
 	{
 		lock (_gate)
-			return _data.Outbox.Any(o => o.Kind == OfflineOperationKind.SetTaskDone && o.TaskId == id ||
+			return _data.Outbox.Any(o => o.Kind == OfflineOperationKind.CreateTask && o.TaskId == id ||
 				o.Kind is OfflineOperationKind.ChecklistAdd or OfflineOperationKind.CommentAdd && o.ItemId == id ||
 				o.Kind == OfflineOperationKind.CommentWithFiles && !o.Done && o.ItemId == id);
 	}

@@ -235,7 +235,7 @@ public sealed class OfflineSync
             }
 
             // Enviado ou recusado de vez: o anexo sai da fila e não é reenviado no próximo ciclo
-            OfflineFiles.Delete(file);
+            OfflineFiles.Delete([file]);
             // Removed from both the stored operation and this instance, so a later run finds only
             // the files not yet handled.
             _store.UpdateFirst(o => o.Id == operation.Id, o => o.Files.RemoveAll(f => f.Id == file.Id));

@@ -1,0 +1,128 @@
+using Avalonia.Headless.XUnit;
+using Raltalix.Core.Enums;
+using Raltalix.Core.Models;
+using Raltalix.Server;
+using Raltalix.Services;
+using Raltalix.ViewModels;
+
+namespace Raltalix.Tests.App;
+
+/// <summary>Work without the server: the cache shown, the outbox kept and sent when the server answers again.</summary>
+[Collection(nameof(AppTestPlatform))]
+public class OfflineTests
+{
+    public OfflineTests() => AppTestPlatform.Reset();
+
+    private sealed class Yes : IDialogService
+    {
+        public List<string> Alerts { get; } = [];
+        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
+        public Task AlertAsync(string message, string? detail = null) { Alerts.Add(message + "\n" + detail); return Task.CompletedTask; }
+        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
+    }
+
+    /// <summary>The line to the stand-in: while Down, every request fails as an unreachable server does.</summary>
+    private sealed class Link() : DelegatingHandler(new SocketsHttpHandler())
+    {
+        public bool Down { get; set; }
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
+            Down ? throw new HttpRequestException("down") : base.SendAsync(request, ct);
+    }
+
+    private sealed record Signed(MainViewModel Main, ServerConnection C, Link Link, Yes Dialogs, List<SheetViewModel> Sheets, BoardOption Board);
+
+    /// <summary>Ana signed in over a link that can go down, the welcome board loaded.</summary>
+    private static async Task<Signed> SignedInAsync(StandIn server)
+    {
+        await AppTestPlatform.RegisterAsync(server);
+        var link = new Link();
+        AppPlatform.CreateHttpHandler = () => link;
+        var c = ServerConnection.Create(server.Address);
+        await c.Session.SignInAsync("ana@example.com", "segredo123");
+        var (dialogs, sheets) = (new Yes(), new List<SheetViewModel>());
+        var main = new MainViewModel(c, dialogs, sheet => { sheets.Add(sheet); return sheet.Closed; });
+        await main.LoadAsync();
+        var board = main.Boards.Single(b => b.BoardId is not null);
+        await main.SelectBoardAsync(board);
+        return new(main, c, link, dialogs, sheets, board);
+    }
+
+    private static async Task<TaskDetailViewModel> OpenAsync(Signed s, TaskCardViewModel card)
+    {
+        _ = s.Main.OpenTaskCommand.ExecuteAsync(card);
+        var sheet = (TaskDetailViewModel)s.Sheets[^1];
+        await sheet.LoadCommand.ExecutionTask!;
+        return sheet;
+    }
+
+    private static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 200 && !done(); i++) await Task.Delay(25);
+    }
+
+    [AvaloniaFact]
+    public async Task WithoutTheServer_TheCacheShows_AndTheChangesAreSentInOrderWhenItAnswers()
+    {
+        await using var server = StandIn.Start();
+        var s = await SignedInAsync(server);
+        using var _ = s.C;
+        var (main, c) = (s.Main, s.C);
+        var titles = main.Tasks.Select(t => t.Title).ToList();
+        var card = main.Tasks.First(t => t.HasChecklist);
+        var online = await OpenAsync(s, card);
+
+        s.Link.Down = true;
+        await main.SelectBoardAsync(s.Board);
+        var cached = await OpenAsync(s, card);
+        await Until(() => main.Error is not null);
+        Assert.StartsWith("Sem conexão com o servidor", main.Error);
+        Assert.Equal(titles, main.Tasks.Select(t => t.Title));
+        Assert.Equal(online.Checklist.Select(i => i.Item.Text), cached.Checklist.Select(i => i.Item.Text));
+
+        var (todo, doing) = (main.Columns[0].Column.Id, main.Columns[1].Column.Id);
+        await main.CreateTaskAsync(main.Columns[0], "Comprar pão");
+        var bread = main.Tasks.Single(t => t.Title == "Comprar pão").Task.Id;
+        var item = cached.Checklist.First(i => !i.IsDone);
+        item.IsDone = true;
+        await cached.ToggleChecklistItemCommand.ExecuteAsync(item);
+        cached.NewComment = "Sem rede";
+        cached.AddPendingFile("notas.txt", 5, () => Task.FromResult<Stream>(new MemoryStream("notas"u8.ToArray())));
+        await cached.SendCommentCommand.ExecuteAsync(null);
+        await main.PlaceTaskAsync(bread, doing, null);
+        Assert.Equal(doing, main.Tasks.Single(t => t.Title == "Comprar pão").Task.ColumnId);
+        Assert.Equal("Sem rede\n📎 notas.txt", cached.Comments[0].Body);
+        Assert.Equal(4, c.Sync.PendingCount);
+
+        s.Link.Down = false;
+        await main.SyncAsync();
+        Assert.Equal(0, c.Sync.PendingCount);
+        var tasks = await c.TaskQueries.GetTasksAsync(s.Board.Scope, TaskListFilter.Active, DateOnly.FromDateTime(DateTime.Now));
+        Assert.Equal(doing, tasks.Single(t => t.Title == "Comprar pão").ColumnId);
+        Assert.True((await c.Checklists.GetAsync(card.Task.Id)).Single(i => i.Id == item.Item.Id).IsDone);
+        var comment = (await c.Comments.GetAsync(card.Task.Id)).Single(x => x.Body == "Sem rede");
+        Assert.Contains(await c.Attachments.GetAsync(card.Task.Id), a => a.CommentId == comment.Id && a.FileName == "notas.txt");
+        Assert.Empty(s.Dialogs.Alerts);
+        Assert.Null(main.Error);
+        Assert.Contains(main.Tasks, t => t.Title == "Comprar pão" && t.Task.Id != bread && t.Task.ColumnId == doing);
+    }
+
+    [AvaloniaFact]
+    public async Task AChangeTheServerRefusesOnSync_IsReported_AndLeavesTheOutbox()
+    {
+        await using var server = StandIn.Start();
+        var s = await SignedInAsync(server);
+        using var _ = s.C;
+        var taskId = s.Main.Tasks.First(t => t.HasChecklist).Task.Id;
+        var item = (await s.C.Checklists.GetAsync(taskId))[0];
+
+        s.Link.Down = true;
+        await s.C.Checklists.SetDoneAsync(item.Id, !item.IsDone);
+        s.Link.Down = false;
+        await s.C.Checklists.DeleteAsync(item.Id);
+        await s.Main.SyncAsync();
+        await Until(() => s.Dialogs.Alerts.Count > 0);
+
+        Assert.Equal(0, s.C.Sync.PendingCount);
+        Assert.Contains(item.Text, Assert.Single(s.Dialogs.Alerts));
+    }
+}
