@@ -772,12 +772,13 @@ public partial class MainViewModel
     /// </summary>
     public async Task SyncAsync()
     {
-        if (await _sync.TrySyncAsync() is not { } refused) return;
+        var refused = await _sync.TrySyncAsync();
         if (_sync.PendingCount == 0)
         {
             _syncTimer?.Stop();
             _syncTimer = null;
         }
+        if (refused is null) return;
         await LoadTasksAsync();
         if (refused.Count > 0)
             await _dialogService.AlertAsync(L.T("O servidor recusou mudanças feitas sem conexão:"),

@@ -116,6 +116,8 @@ public partial class ShellViewModel : ViewModelBase, IDialogService
         _connection = null;
         connection.Session.Ended -= OnSessionEnded;
         await connection.Session.SignOutAsync();
+        // What was kept of this account, and what waited for the server, goes with the session.
+        connection.Store.Clear();
         connection.Dispose();
         Sheets.Clear();
         ShowLogin(message, null);
