@@ -88,7 +88,7 @@ public partial class PeopleEditorViewModel : ObservableObject
 
     /// <summary>
     /// Shows the people last loaded, without a server call. Online they are those on screen, so
-    /// nothing changes; the offline cache (issue 13) is where a kept list would come from.
+    /// nothing changes; the offline cache is where a kept list would come from.
     /// </summary>
     public void ShowCached()
     {

@@ -405,7 +405,9 @@ public partial class TaskDetailViewModel : SheetViewModel
         // reading Result afterwards does not block.
         var listTask = eae.GetAsync(Card.Task.Id);
         var spaceTask = eae.GetMaxSizeAsync(Card.Task.Id);
-        await Task.WhenAll(listTask, spaceTask);
+        // Without the server the files kept last time show, and the outage goes on to the caller.
+        try { await Task.WhenAll(listTask, spaceTask); }
+        catch (ServerUnavailableException) when (eam?.Attachments(Card.Task.Id) is { } kept) { ShowAttachments(kept); throw; }
         // The limit is stored before the list is shown, so size checks and the limit text match
         // the files now on screen.
         AttachmentLimit = spaceTask.Result;

@@ -388,8 +388,8 @@ public partial class TaskDetailViewModel : SheetViewModel
     }
 
     /// <summary>
-    /// Puts back the comment and description being written when the sheet last closed. Nothing is
-    /// kept online (the drafts live in the offline cache, issue 13).
+    /// Puts back the comment and description being written when the sheet last closed; the drafts
+    /// live in the offline cache, and ShowCached puts them back.
     /// </summary>
     private void RestoreDrafts()
     {

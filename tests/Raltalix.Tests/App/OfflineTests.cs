@@ -70,6 +70,8 @@ public class OfflineTests
         var titles = main.Tasks.Select(t => t.Title).ToList();
         var card = main.Tasks.First(t => t.HasChecklist);
         var online = await OpenAsync(s, card);
+        await c.Attachments.UploadAsync(card.Task.Id, null, "antes.txt", new MemoryStream("antes"u8.ToArray()));
+        await online.LoadCommand.ExecuteAsync(null);
 
         s.Link.Down = true;
         await main.SelectBoardAsync(s.Board);
@@ -78,6 +80,7 @@ public class OfflineTests
         Assert.StartsWith("Sem conexão com o servidor", main.Error);
         Assert.Equal(titles, main.Tasks.Select(t => t.Title));
         Assert.Equal(online.Checklist.Select(i => i.Item.Text), cached.Checklist.Select(i => i.Item.Text));
+        Assert.Equal("antes.txt", Assert.Single(cached.Attachments).Attachment.FileName);
 
         var (todo, doing) = (main.Columns[0].Column.Id, main.Columns[1].Column.Id);
         await main.CreateTaskAsync(main.Columns[0], "Comprar pão");
