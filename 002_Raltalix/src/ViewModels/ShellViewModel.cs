@@ -124,6 +124,8 @@ public partial class ShellViewModel : ViewModelBase, IDialogService
         connection.Session.Ended -= OnSessionEnded;
         var main = CurrentPage as MainViewModel;
         await connection.Session.SignOutAsync();
+        // What was kept of this account, and what waited for the server, goes with the session.
+        connection.Store.Clear();
         connection.Dispose();
         Sheets.Clear();
         ShowLogin(message, null);

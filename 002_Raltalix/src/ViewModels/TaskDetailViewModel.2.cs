@@ -51,16 +51,23 @@ public partial class TaskDetailViewModel : SheetViewModel
     private async Task LoadAsync()
     {
         // Only attachments, people, links and board labels swallow ServerUnavailableException; a
-        // failure of columns, checklist, comments or history still reaches the caller after all
-        // the loads finish.
-        await Task.WhenAll(LoadColumnsAsync(),
-            LoadChecklistAsync(),
-            LoadCommentsAsync(),
-            WhenOnlineAsync(LoadAttachmentsAsync),
-            WhenOnlineAsync(LoadPeopleAsync),
-            WhenOnlineAsync(LoadLinksAsync),
-            WhenOnlineAsync(LoadBoardLabelsAsync),
-            LoadHistoryAsync());
+        // failure of columns, checklist, comments or history shows what the cache kept instead,
+        // after all the loads finish.
+        try
+        {
+            await Task.WhenAll(LoadColumnsAsync(),
+                LoadChecklistAsync(),
+                LoadCommentsAsync(),
+                WhenOnlineAsync(LoadAttachmentsAsync),
+                WhenOnlineAsync(LoadPeopleAsync),
+                WhenOnlineAsync(LoadLinksAsync),
+                WhenOnlineAsync(LoadBoardLabelsAsync),
+                LoadHistoryAsync());
+        }
+        catch (ServerUnavailableException)
+        {
+            ShowCached();
+        }
     }
 
     /// <summary>Loads a part of the conversation, leaving it as on screen when the network is gone.</summary>
@@ -398,7 +405,9 @@ public partial class TaskDetailViewModel : SheetViewModel
         // reading Result afterwards does not block.
         var listTask = eae.GetAsync(Card.Task.Id);
         var spaceTask = eae.GetMaxSizeAsync(Card.Task.Id);
-        await Task.WhenAll(listTask, spaceTask);
+        // Without the server the files kept last time show, and the outage goes on to the caller.
+        try { await Task.WhenAll(listTask, spaceTask); }
+        catch (ServerUnavailableException) when (eam?.Attachments(Card.Task.Id) is { } kept) { ShowAttachments(kept); throw; }
         // The limit is stored before the list is shown, so size checks and the limit text match
         // the files now on screen.
         AttachmentLimit = spaceTask.Result;
