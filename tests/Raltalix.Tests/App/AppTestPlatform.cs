@@ -71,6 +71,15 @@ public static class AppTestPlatform
     }
 }
 
+/// <summary>A dialog service that confirms everything, picks the first choice and keeps the alerts.</summary>
+public sealed class Yes : IDialogService
+{
+    public List<string> Alerts { get; } = [];
+    public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
+    public Task AlertAsync(string message, string? detail = null) { Alerts.Add(message + "\n" + detail); return Task.CompletedTask; }
+    public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
+}
+
 /// <summary>The app tests share the platform hooks above, so they run one at a time.</summary>
 [CollectionDefinition(nameof(AppTestPlatform), DisableParallelization = true)]
 public sealed class AppCollection;

@@ -23,13 +23,6 @@ public class BoardSheetsTests
     public BoardSheetsTests() => AppTestPlatform.Reset();
 
     /// <summary>Answers every confirmation with yes and every choice with the first option.</summary>
-    private sealed class Yes : IDialogService
-    {
-        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
-        public Task AlertAsync(string message, string? detail = null) => Task.CompletedTask;
-        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
-    }
-
     private static async Task<(MainViewModel Main, ServerConnection Server)> SignedInAsync(
         StandIn server, Func<SheetViewModel, Task>? sheets = null, string email = "ana@example.com")
     {

@@ -20,14 +20,6 @@ public class MainScreenTests
     public MainScreenTests() => AppTestPlatform.Reset();
 
     /// <summary>Answers every confirmation with yes and keeps the alerts.</summary>
-    private sealed class Yes : IDialogService
-    {
-        public List<string> Alerts { get; } = [];
-        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
-        public Task AlertAsync(string message, string? detail = null) { Alerts.Add(message); return Task.CompletedTask; }
-        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
-    }
-
     /// <summary>Keeps the warnings Avalonia logs (a binding to a missing member is one).</summary>
     private sealed class Warnings : ILogSink
     {

@@ -13,14 +13,6 @@ public class OfflineTests
 {
     public OfflineTests() => AppTestPlatform.Reset();
 
-    private sealed class Yes : IDialogService
-    {
-        public List<string> Alerts { get; } = [];
-        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
-        public Task AlertAsync(string message, string? detail = null) { Alerts.Add(message + "\n" + detail); return Task.CompletedTask; }
-        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
-    }
-
     /// <summary>The line to the stand-in: while Down, every request fails as an unreachable server does.</summary>
     private sealed class Link() : DelegatingHandler(new SocketsHttpHandler())
     {

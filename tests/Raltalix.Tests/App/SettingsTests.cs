@@ -26,13 +26,6 @@ public class SettingsTests
     public SettingsTests() => AppTestPlatform.Reset();
 
     /// <summary>Answers every confirmation with yes and every choice with the first option.</summary>
-    private sealed class Yes : IDialogService
-    {
-        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
-        public Task AlertAsync(string message, string? detail = null) => Task.CompletedTask;
-        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
-    }
-
     /// <summary>
     /// The stand-in with Ana (its first account, so its operator) signed in, her main screen loaded
     /// and her settings page open and loaded. Sheets run the next step of <see cref="Sheets"/>, if

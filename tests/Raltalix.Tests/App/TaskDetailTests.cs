@@ -21,13 +21,6 @@ public class TaskDetailTests
 {
     public TaskDetailTests() => AppTestPlatform.Reset();
 
-    private sealed class Yes : IDialogService
-    {
-        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
-        public Task AlertAsync(string message, string? detail = null) => Task.CompletedTask;
-        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
-    }
-
     private sealed class Warnings : ILogSink
     {
         public List<string> Messages { get; } = [];

@@ -21,13 +21,6 @@ public class ViewsAndSearchTests
 {
     public ViewsAndSearchTests() => AppTestPlatform.Reset();
 
-    private sealed class Yes : IDialogService
-    {
-        public Task<bool> ConfirmAsync(string message, string confirmText, bool destructive = false, string? title = null) => Task.FromResult(true);
-        public Task AlertAsync(string message, string? detail = null) => Task.CompletedTask;
-        public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
-    }
-
     private static DateOnly Today => DateOnly.FromDateTime(DateTime.Now);
 
     /// <summary>A new account on the stand-in, signed in, showing its welcome board.</summary>
