@@ -2,9 +2,11 @@ using System.Reflection;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
+using Avalonia.Logging;
 using Raltalix.Client;
 using Raltalix.Server;
 using Raltalix.Services;
+using Raltalix.ViewModels;
 
 [assembly: AvaloniaTestApplication(typeof(Raltalix.Tests.App.AppTestPlatform))]
 
@@ -51,6 +53,18 @@ public static class AppTestPlatform
         await new AccountSignup(http).RegisterAsync("Ana", email, password);
     }
 
+    /// <summary>A new account on the stand-in, signed in, with its main screen loaded.</summary>
+    public static async Task<(MainViewModel Main, ServerConnection Server)> SignedInMainAsync(StandIn server,
+        IDialogService? dialogs = null, Func<SheetViewModel, Task>? sheets = null, string email = "ana@example.com")
+    {
+        await RegisterAsync(server, email);
+        var connection = ServerConnection.Create(server.Address);
+        await connection.Session.SignInAsync(email, "segredo123");
+        var main = new MainViewModel(connection, dialogs ?? new Yes(), sheets ?? (sheet => sheet.Closed));
+        await main.LoadAsync();
+        return (main, connection);
+    }
+
     public static AppBuilder BuildAvaloniaApp()
     {
         Reset();
@@ -69,6 +83,16 @@ public static class AppTestPlatform
         public void Save(string refreshToken) => Token = refreshToken;
         public void Clear() => Token = null;
     }
+}
+
+/// <summary>Keeps the warnings Avalonia logs (a binding to a missing member is one).</summary>
+public sealed class Warnings : ILogSink
+{
+    public List<string> Messages { get; } = [];
+    public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning;
+    public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Messages.Add(messageTemplate);
+    public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
+        Messages.Add(messageTemplate + " " + string.Join(", ", propertyValues));
 }
 
 /// <summary>A dialog service that confirms everything, picks the first choice and keeps the alerts.</summary>

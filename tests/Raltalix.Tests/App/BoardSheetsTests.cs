@@ -22,17 +22,10 @@ public class BoardSheetsTests
 {
     public BoardSheetsTests() => AppTestPlatform.Reset();
 
-    /// <summary>Answers every confirmation with yes and every choice with the first option.</summary>
-    private static async Task<(MainViewModel Main, ServerConnection Server)> SignedInAsync(
-        StandIn server, Func<SheetViewModel, Task>? sheets = null, string email = "ana@example.com")
-    {
-        await AppTestPlatform.RegisterAsync(server, email);
-        var connection = ServerConnection.Create(server.Address);
-        await connection.Session.SignInAsync(email, "segredo123");
-        var main = new MainViewModel(connection, new Yes(), sheets ?? (sheet => sheet.Closed));
-        await main.LoadAsync();
-        return (main, connection);
-    }
+    /// <summary>A new account on the stand-in, signed in, with its main screen loaded.</summary>
+    private static Task<(MainViewModel Main, ServerConnection Server)> SignedInAsync(
+        StandIn server, Func<SheetViewModel, Task>? sheets = null, string email = "ana@example.com") =>
+        AppTestPlatform.SignedInMainAsync(server, null, sheets, email);
 
     private static BoardOption Welcome(MainViewModel main) => main.Boards.Single(b => b.BoardId is not null);
 

@@ -36,25 +36,12 @@ public class BulkTests
         public Task<int?> ChooseAsync(string title, string message, IReadOnlyList<string> options, string confirmText) => Task.FromResult<int?>(0);
     }
 
-    private sealed class Warnings : ILogSink
-    {
-        public List<string> Messages { get; } = [];
-        public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning;
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Messages.Add(messageTemplate);
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
-            Messages.Add(messageTemplate + " " + string.Join(", ", propertyValues));
-    }
-
     private static DateOnly Today => DateOnly.FromDateTime(DateTime.Now);
 
     /// <summary>A new account on the stand-in, signed in, its main screen on the welcome board.</summary>
     private static async Task<(MainViewModel Main, ServerConnection Server)> OnWelcomeBoardAsync(StandIn server, Dialogs? dialogs = null)
     {
-        await AppTestPlatform.RegisterAsync(server);
-        var connection = ServerConnection.Create(server.Address);
-        await connection.Session.SignInAsync("ana@example.com", "segredo123");
-        var main = new MainViewModel(connection, dialogs ?? new Dialogs(), sheet => sheet.Closed);
-        await main.LoadAsync();
+        var (main, connection) = await AppTestPlatform.SignedInMainAsync(server, dialogs ?? new Dialogs());
         await main.SelectBoardAsync(main.Boards.Single(b => b.BoardId is not null));
         return (main, connection);
     }

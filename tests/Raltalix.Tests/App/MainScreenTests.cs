@@ -19,30 +19,12 @@ public class MainScreenTests
 {
     public MainScreenTests() => AppTestPlatform.Reset();
 
-    /// <summary>Answers every confirmation with yes and keeps the alerts.</summary>
-    /// <summary>Keeps the warnings Avalonia logs (a binding to a missing member is one).</summary>
-    private sealed class Warnings : ILogSink
-    {
-        public List<string> Messages { get; } = [];
-        public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning;
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Messages.Add(messageTemplate);
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
-            Messages.Add(messageTemplate + " " + string.Join(", ", propertyValues));
-    }
-
     private static DateOnly Today => DateOnly.FromDateTime(DateTime.Now);
 
     /// <summary>A new account on the stand-in, signed in, with its main screen loaded.</summary>
-    private static async Task<(MainViewModel Main, ServerConnection Server)> SignedInAsync(
-        StandIn server, Func<SheetViewModel, Task>? sheets = null, Yes? dialogs = null)
-    {
-        await AppTestPlatform.RegisterAsync(server);
-        var connection = ServerConnection.Create(server.Address);
-        await connection.Session.SignInAsync("ana@example.com", "segredo123");
-        var main = new MainViewModel(connection, dialogs ?? new Yes(), sheets ?? (sheet => sheet.Closed));
-        await main.LoadAsync();
-        return (main, connection);
-    }
+    private static Task<(MainViewModel Main, ServerConnection Server)> SignedInAsync(
+        StandIn server, Func<SheetViewModel, Task>? sheets = null, Yes? dialogs = null) =>
+        AppTestPlatform.SignedInMainAsync(server, dialogs, sheets);
 
     private static BoardOption Welcome(MainViewModel main) => main.Boards.Single(b => b.BoardId is not null);
 

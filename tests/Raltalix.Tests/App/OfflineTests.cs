@@ -26,14 +26,10 @@ public class OfflineTests
     /// <summary>Ana signed in over a link that can go down, the welcome board loaded.</summary>
     private static async Task<Signed> SignedInAsync(StandIn server)
     {
-        await AppTestPlatform.RegisterAsync(server);
         var link = new Link();
         AppPlatform.CreateHttpHandler = () => link;
-        var c = ServerConnection.Create(server.Address);
-        await c.Session.SignInAsync("ana@example.com", "segredo123");
         var (dialogs, sheets) = (new Yes(), new List<SheetViewModel>());
-        var main = new MainViewModel(c, dialogs, sheet => { sheets.Add(sheet); return sheet.Closed; });
-        await main.LoadAsync();
+        var (main, c) = await AppTestPlatform.SignedInMainAsync(server, dialogs, sheet => { sheets.Add(sheet); return sheet.Closed; });
         var board = main.Boards.Single(b => b.BoardId is not null);
         await main.SelectBoardAsync(board);
         return new(main, c, link, dialogs, sheets, board);

@@ -25,7 +25,6 @@ public class SettingsTests
 {
     public SettingsTests() => AppTestPlatform.Reset();
 
-    /// <summary>Answers every confirmation with yes and every choice with the first option.</summary>
     /// <summary>
     /// The stand-in with Ana (its first account, so its operator) signed in, her main screen loaded
     /// and her settings page open and loaded. Sheets run the next step of <see cref="Sheets"/>, if
@@ -423,16 +422,6 @@ public class SettingsTests
         await ops.RefreshCommand.ExecuteAsync(null);
         Assert.Equal(("contas", false), (ops.Screen.Path, ops.CanGoBack));
         Assert.Single(ops.Screen.Blocks[0].Rows);
-    }
-
-    /// <summary>Keeps the warnings Avalonia logs (a binding to a missing member is one).</summary>
-    private sealed class Warnings : ILogSink
-    {
-        public List<string> Messages { get; } = [];
-        public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning;
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Messages.Add(messageTemplate);
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
-            Messages.Add(messageTemplate + " " + string.Join(", ", propertyValues));
     }
 
     [AvaloniaFact]

@@ -21,15 +21,6 @@ public class TaskDetailTests
 {
     public TaskDetailTests() => AppTestPlatform.Reset();
 
-    private sealed class Warnings : ILogSink
-    {
-        public List<string> Messages { get; } = [];
-        public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning;
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Messages.Add(messageTemplate);
-        public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues) =>
-            Messages.Add(messageTemplate + " " + string.Join(", ", propertyValues));
-    }
-
     private sealed record Opened(TaskDetailViewModel Sheet, MainViewModel Main, ServerConnection C, List<SheetViewModel> Sheets) : IDisposable
     {
         public Task<TaskItem?> TaskAsync() => C.TaskQueries.GetTaskAsync(Sheet.Card.Task.Id);
@@ -39,12 +30,8 @@ public class TaskDetailTests
     /// <summary>Signed in as Ana, the welcome board's checklist task opened from its card, its sheet loaded.</summary>
     private static async Task<Opened> OpenAsync(StandIn server)
     {
-        await AppTestPlatform.RegisterAsync(server);
-        var c = ServerConnection.Create(server.Address);
-        await c.Session.SignInAsync("ana@example.com", "segredo123");
         var sheets = new List<SheetViewModel>();
-        var main = new MainViewModel(c, new Yes(), sheet => { sheets.Add(sheet); return sheet.Closed; });
-        await main.LoadAsync();
+        var (main, c) = await AppTestPlatform.SignedInMainAsync(server, sheets: sheet => { sheets.Add(sheet); return sheet.Closed; });
         await main.SelectBoardAsync(main.Boards.Single(b => b.BoardId is not null));
         _ = main.OpenTaskCommand.ExecuteAsync(main.Tasks.First(t => t.HasChecklist));
         var sheet = (TaskDetailViewModel)Assert.Single(sheets);

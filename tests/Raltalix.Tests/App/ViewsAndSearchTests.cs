@@ -26,11 +26,7 @@ public class ViewsAndSearchTests
     /// <summary>A new account on the stand-in, signed in, showing its welcome board.</summary>
     private static async Task<(MainViewModel Main, ServerConnection Server)> OnWelcomeBoardAsync(StandIn server)
     {
-        await AppTestPlatform.RegisterAsync(server);
-        var connection = ServerConnection.Create(server.Address);
-        await connection.Session.SignInAsync("ana@example.com", "segredo123");
-        var main = new MainViewModel(connection, new Yes(), sheet => sheet.Closed);
-        await main.LoadAsync();
+        var (main, connection) = await AppTestPlatform.SignedInMainAsync(server);
         await main.SelectBoardAsync(main.Boards.Single(b => b.BoardId is not null));
         return (main, connection);
     }
