@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
@@ -296,28 +294,15 @@ public class BoardSheetsTests
         using var _ = c;
         await PayAsync(server, c);
         var board = Welcome(main).BoardId!.Value;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/hook/";
-        probe.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        async Task<string> ReceiveAsync()
-        {
-            var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
-            using var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
-            var body = await reader.ReadToEndAsync();
-            context.Response.Close();
-            return body;
-        }
+        using var hook = new HookListener();
+        var url = hook.Url;
         var sheet = new IntegrationsViewModel(board, c.Webhooks, new Yes());
         await sheet.LoadCommand.ExecuteAsync(null);
 
         sheet.Kind = IntegrationsViewModel.Kinds.Single(k => k.As<WebhookKind>() == WebhookKind.Json);
         sheet.Url = url;
         await sheet.AddCommand.ExecuteAsync(null);
-        Assert.Contains("Teste do Raltalix", await ReceiveAsync());
+        Assert.Contains("Teste do Raltalix", await hook.ReceiveAsync());
         var item = Assert.Single(sheet.Items);
         Assert.Equal([WebhookEvent.TaskCreated, WebhookEvent.TaskCompleted], item.Webhook.Events);
         Assert.Equal("", sheet.Url);
@@ -340,7 +325,7 @@ public class BoardSheetsTests
         Assert.True(Assert.Single(await c.Webhooks.GetAsync(board)).Enabled);
 
         await sheet.TestCommand.ExecuteAsync(item);
-        Assert.Contains("Teste do Raltalix", await ReceiveAsync());
+        Assert.Contains("Teste do Raltalix", await hook.ReceiveAsync());
         Assert.NotNull(Assert.Single(sheet.Items).Webhook.LastSentAt);
 
         await sheet.DeleteCommand.ExecuteAsync(sheet.Items[0]);

@@ -1,8 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Raltalix.Client;
@@ -51,27 +49,14 @@ public class IntegrationTests
         var webhooks = new HttpWebhookService(c.Api);
         var board = await c.Boards.CreateBoardAsync("Obra");
         var column = (await c.BoardQueries.GetColumnsAsync(TaskScope.Board(board.Id)))[0];
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/hook/";
-        probe.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        async Task<string> ReceiveAsync()
-        {
-            var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
-            using var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
-            var body = await reader.ReadToEndAsync();
-            context.Response.Close();
-            return body;
-        }
+        using var hook = new HookListener();
+        var url = hook.Url;
 
         var webhook = (await webhooks.AddAsync(board.Id, new WebhookRequest(WebhookKind.Slack, url, [WebhookEvent.TaskCreated])))!;
         await webhooks.TestAsync(webhook.Id);
-        Assert.Contains("Teste do Raltalix", await ReceiveAsync());
+        Assert.Contains("Teste do Raltalix", await hook.ReceiveAsync());
         await c.Tasks.CreateAsync(new NewTask("Comprar tinta", board.Id, column.Id));
-        Assert.Equal("Ana criou \"Comprar tinta\" (Obra)", JsonDocument.Parse(await ReceiveAsync()).RootElement.GetProperty("text").GetString());
+        Assert.Equal("Ana criou \"Comprar tinta\" (Obra)", JsonDocument.Parse(await hook.ReceiveAsync()).RootElement.GetProperty("text").GetString());
 
         for (var i = 0; i < 50 && (await webhooks.GetAsync(board.Id))[0].LastSentAt is null; i++)
             await Task.Delay(100, TestContext.Current.CancellationToken);
