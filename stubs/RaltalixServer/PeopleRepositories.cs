@@ -4,7 +4,8 @@
  * the person may see; anyone with an account can be found by e-mail. Colleagues are the people of
  * the same workspace and those one shares something with, either way. An invitation to an address
  * that has an account shares at once; otherwise it waits for an account with that e-mail (see
- * Store.TakeInvites). No mail leaves the stand-in.
+ * Store.TakeInvites). Sharing a board, inviting to it and removing others from it take owner or
+ * edit access; anyone may leave. No mail leaves the stand-in.
  */
 using Raltalix.Core.Enums;
 using Raltalix.Core.Interfaces;
@@ -80,7 +81,7 @@ public sealed class ShareRepository(Store store, ICurrentUserContext user, ICloc
     {
         lock (store.Gate)
         {
-            Require(resourceType, resourceId);
+            RequireManage(resourceType, resourceId);
             if (store.User(sharedWithUserId) is null)
                 throw new NotFoundException(L.T("Pessoa não encontrada."));
             return Task.FromResult(Put(resourceType, resourceId, sharedWithUserId, permission));
@@ -91,7 +92,8 @@ public sealed class ShareRepository(Store store, ICurrentUserContext user, ICloc
     {
         lock (store.Gate)
         {
-            Require(resourceType, resourceId);
+            if (sharedWithUserId == user.UserId) Require(resourceType, resourceId);
+            else RequireManage(resourceType, resourceId);
             store.Shares.RemoveAll(s => s.ResourceType == resourceType && s.ResourceId == resourceId && s.SharedWithUserId == sharedWithUserId);
         }
         return Task.CompletedTask;
@@ -102,7 +104,7 @@ public sealed class ShareRepository(Store store, ICurrentUserContext user, ICloc
     {
         lock (store.Gate)
         {
-            var name = Require(resourceType, resourceId);
+            var name = RequireManage(resourceType, resourceId);
             if (store.Users.FirstOrDefault(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase)) is { } account)
             {
                 Put(resourceType, resourceId, account.Id, permission);
@@ -151,6 +153,16 @@ public sealed class ShareRepository(Store store, ICurrentUserContext user, ICloc
         if (index >= 0) store.Shares[index] = share;
         else store.Shares.Add(share);
         return share;
+    }
+
+    /// <summary>As Require, and a board only for its owner or someone who may edit it.</summary>
+    private string RequireManage(ShareResourceType resourceType, Guid resourceId)
+    {
+        var name = Require(resourceType, resourceId);
+        if (resourceType == ShareResourceType.Board
+            && store.AccessTo(user.UserId, store.Boards.First(b => b.Id == resourceId)) == AccessLevel.View)
+            throw new UnauthorizedAccessException(L.T("Você não tem permissão para isso."));
+        return name;
     }
 
     /// <summary>The task's title or the board's name, when the person may see it.</summary>

@@ -10,7 +10,7 @@ namespace Raltalix.Services;
 public static class AppPaths
 {
     public static string DataDirectory { get; } = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
         "Raltalix");
 
     public static string SettingsPath { get; } = Path.Combine(DataDirectory, "settings.json");

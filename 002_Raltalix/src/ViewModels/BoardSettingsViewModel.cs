@@ -56,7 +56,7 @@ public partial class BoardSettingsViewModel : BoardStructureViewModel
         _userId = userId;
         _name = board.Name;
         if (board.BoardId is { } boardId)
-            PeopleEditor = PeopleEditorViewModel.ForBoard(people, dialogs, boardId, board.Name);
+            PeopleEditor = PeopleEditorViewModel.ForBoard(people, dialogs, userId, boardId, board.Name);
     }
 
     /// <summary>Quadro criado (board_created), não o pessoal.</summary>

@@ -551,7 +551,8 @@ public partial class MainViewModel
 
     /// <summary>
     /// Opens a task: it becomes the current one, and its sheet shows over the board until it
-    /// closes; the cards then load again with whatever changed there.
+    /// closes; the cards then load again with whatever changed there. A task the sheet cannot
+    /// read (deleted elsewhere, say) closes it and says why.
     /// </summary>
     [RelayCommand(AllowConcurrentExecutions = true)]
     private async Task OpenTaskAsync(TaskCardViewModel card)
@@ -559,8 +560,18 @@ public partial class MainViewModel
         CurrentTask = card;
         var sheet = new TaskDetailViewModel(card, _taskService, _taskQueries, _boardQueries, _checklists, _comments,
             _attachments, _links, _peopleService, this, _photos, _currentUserId, _dialogService, Boards.ToList(), OpenLinkedTaskAsync, _apiClient);
-        sheet.LoadCommand.Execute(null);
-        await ShowSheetAsync(sheet);
+        var load = sheet.LoadCommand.ExecuteAsync(null);
+        var shown = ShowSheetAsync(sheet);
+        try
+        {
+            await load;
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
+        {
+            sheet.CancelCommand.Execute(null);
+            await _dialogService.AlertAsync(ex.Message);
+        }
+        await shown;
         await LoadTasksAsync();
     }
 

@@ -144,14 +144,21 @@ public partial class MainViewModel
         if (sheet.Chosen is { } chosen) await OpenNotifiedAsync(chosen);
     }
 
-    /// <summary>Opens the notification's task, choosing its board first when the task is not on screen; or its board.</summary>
+    /// <summary>
+    /// Opens the notification's task, choosing its board first when the task is not on screen; or
+    /// its board. A board missing from the list (shared since it was read) is chosen by reading the
+    /// boards again.
+    /// </summary>
     private async Task OpenNotifiedAsync(Notification notification)
     {
-        if (notification.TaskId is not { } taskId)
+        if (notification.BoardId is { } sharedId && BoardFor(sharedId) is null)
+            await LoadBoardsAsync(sharedId, false);
+        else if (notification.TaskId is null)
         {
             if (notification.BoardId is { } boardId && BoardFor(boardId) is { } board) await SelectBoardAsync(board);
             return;
         }
+        if (notification.TaskId is not { } taskId) return;
         if (!_loadedCards.Any(c => c.Task.Id == taskId)
             && (BoardFor(notification.BoardId) ?? Boards.FirstOrDefault(b => b.IsPersonal)) is { } home)
             await SelectBoardAsync(home);

@@ -39,9 +39,9 @@ public partial class PeopleEditorViewModel : ObservableObject
     public static PeopleEditorViewModel ForTask(IPeopleService people, IDialogService dialogs, UserPhotos photos, Guid userId, Guid taskId) =>
         new(people, dialogs, photos, userId, taskId, Guid.Empty);
 
-    /// <summary>A board's people, from its settings: whether one may manage them is the server's to say.</summary>
-    public static PeopleEditorViewModel ForBoard(IPeopleService people, IDialogService dialogs, Guid boardId, string boardName) =>
-        new(people, dialogs, new UserPhotos(), Guid.Empty, null, boardId);
+    /// <summary>A board's people, from its settings.</summary>
+    public static PeopleEditorViewModel ForBoard(IPeopleService people, IDialogService dialogs, Guid userId, Guid boardId, string boardName) =>
+        new(people, dialogs, new UserPhotos(), userId, null, boardId);
 
     /// <summary>Raised after a share, an invitation, a cancel or a removal has been made.</summary>
     public event EventHandler? Changed;
@@ -72,7 +72,9 @@ public partial class PeopleEditorViewModel : ObservableObject
     public bool HasColleagues => Colleagues.Count > 0;
 
     /// <summary>Sharing and removing: whoever owns it or may edit it; not someone who may only look.</summary>
-    public bool CanManage => People.FirstOrDefault(p => p.Person.UserId == _userId) is not { Person.Access: AccessLevel.View };
+    public bool CanManage => Manages(People.Select(p => p.Person));
+
+    private bool Manages(IEnumerable<TaskPerson> people) => people.FirstOrDefault(p => p.UserId == _userId) is not { Access: AccessLevel.View };
 
     private SharePermission Permission => CanEditShare ? SharePermission.Edit : SharePermission.View;
 
@@ -96,9 +98,12 @@ public partial class PeopleEditorViewModel : ObservableObject
 
     private void Show(List<TaskPerson> people, List<PendingShare> invites, List<Person> colleagues)
     {
+        // Who may not manage removes nobody but themselves.
+        var manages = Manages(people);
         CollectionSync.SyncBy(People, people.OrderBy(p => p.Access != AccessLevel.Owner),
             p => p.Person.UserId, p => p.UserId,
-            p => new PersonItemViewModel(p, _photos.Avatar(p.UserId, p.Name, p.PhotoUpdatedAt), CanRemove(p)),
+            p => new PersonItemViewModel(p, _photos.Avatar(p.UserId, p.Name, p.PhotoUpdatedAt),
+                CanRemove(p) && (manages || p.UserId == _userId)),
             (old, p) => old.Person == p);
         Invitations.Clear();
         foreach (var invite in invites) Invitations.Add(invite);

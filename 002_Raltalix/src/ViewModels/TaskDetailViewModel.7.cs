@@ -200,11 +200,20 @@ public partial class TaskDetailViewModel : SheetViewModel
     [RelayCommand]
     private void CancelFields() => IsEditingFields = false;
 
-    /// <summary>Every field's value as typed; an empty one clears it.</summary>
+    /// <summary>Every field's value as typed; an empty one clears it, and a number field holding no number is refused.</summary>
     [RelayCommand]
     private async Task SaveFieldValuesAsync()
     {
-        var values = FieldEditors.ToDictionary(e => e.Field.Id, e => e.Value?.Trim() ?? string.Empty);
+        var values = new Dictionary<Guid, string>();
+        foreach (var editor in FieldEditors)
+        {
+            if (!editor.TryKept(out var kept))
+            {
+                Error = L.T("{0} precisa ser um número.", editor.Field.Name);
+                return;
+            }
+            values[editor.Field.Id] = kept;
+        }
         await UpdateAsync(c => c with { FieldValues = values });
         if (Error is null) IsEditingFields = false;
     }

@@ -99,8 +99,9 @@ public partial class MainView
     }
 
     /// <summary>
-    /// A bulk choice's command runs through its binding; the click closes the menu it sits in,
-    /// once the command has run (closed, the choice loses its data context and command).
+    /// A bulk choice's command (or a column menu's archive) runs through its binding; the click
+    /// closes the menu it sits in, once the command has run (closed, the choice loses its data
+    /// context and command).
     /// </summary>
     private void OnBulkChoiceClick(object? sender, RoutedEventArgs e)
     {

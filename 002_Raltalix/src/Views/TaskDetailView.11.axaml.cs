@@ -40,12 +40,14 @@ public partial class TaskDetailView
 
     /// <summary>
     /// Once the markup is in: its attachment row (its first typed template) also draws a comment's
-    /// files, and a comment in the feed is drawn by the comment builder.
+    /// files, and a comment in the feed is drawn by the comment builder. That template matches
+    /// comment items only: the typed form would also take a null content (an empty picker, an
+    /// avatar not yet set) and nest comment rows in each other without end.
     /// </summary>
     private void RegisterFeedTemplates()
     {
         Resources["AttachmentRow"] = DataTemplates[0];
-        DataTemplates.Add(new FuncDataTemplate<CommentItemViewModel>((_, _) => (Control)XamlClosure_23.Build_33(Services)));
+        DataTemplates.Add(new FuncDataTemplate(typeof(CommentItemViewModel), (_, _) => (Control)XamlClosure_23.Build_33(Services)));
     }
 
     protected override void OnDataContextChanged(EventArgs e)
@@ -76,7 +78,7 @@ public partial class TaskDetailView
     /// <summary>
     /// One custom field's editor: its name, then the one control its type takes (a choice of the
     /// field's options, a person, a checkbox, or the value typed), which sets the editor's Value as
-    /// invariant text.
+    /// invariant text (a number as typed, which the editor reads back).
     /// </summary>
     private static Control BuildFieldEditorRow(FieldEditor editor)
     {

@@ -1,14 +1,17 @@
 /*
  * Handles two button clicks: picking several local files and passing their paths to the task view
  * model, and saving one attachment's downloaded bytes to a file the user chooses. Each handler
- * returns quietly when its view model is missing or the picker is cancelled.
+ * returns quietly when its view model is missing or the picker is cancelled. A mouse wheel over a
+ * date picker scrolls the sheet rather than moving the date.
  */
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
+using Avalonia.VisualTree;
 using Raltalix.Core.Localization;
 using Raltalix.ViewModels;
 
@@ -21,6 +24,15 @@ public partial class TaskDetailView : UserControl
         RegisterTemplates();
         InitializeComponent();
         RegisterFeedTemplates();
+        AddHandler(PointerWheelChangedEvent, OnDatePickerWheel, RoutingStrategies.Tunnel);
+    }
+
+    private static void OnDatePickerWheel(object? sender, PointerWheelEventArgs e)
+    {
+        if ((e.Source as Visual)?.FindAncestorOfType<CalendarDatePicker>(includeSelf: true) is not { } picker
+            || picker.FindAncestorOfType<ScrollViewer>() is not { } scroller) return;
+        scroller.Offset = scroller.Offset.WithY(scroller.Offset.Y - e.Delta.Y * 50);
+        e.Handled = true;
     }
 
     private async void OnBrowseClick(object? sender, RoutedEventArgs e)

@@ -182,6 +182,40 @@ public class BoardSheetsTests
     }
 
     [AvaloniaFact]
+    public async Task BoardSettings_AViewOnlyGuestManagesNobody_AndTheServerRefusesIt()
+    {
+        await using var server = StandIn.Start();
+        var (_, c) = await SignedInAsync(server);
+        using var _ = c;
+        var board = await c.Boards.CreateBoardAsync("Obra");
+        await AppTestPlatform.RegisterAsync(server, "caio@example.com");
+        await c.People.InviteToBoardAsync(board.Id, "caio@example.com", SharePermission.Edit);
+        PeopleEditorViewModel? people = null;
+        var (bruno, b) = await SignedInAsync(server, sheet =>
+        {
+            people = ((BoardSettingsViewModel)sheet).PeopleEditor;
+            sheet.CancelCommand.Execute(null);
+            return sheet.Closed;
+        }, "bruno@example.com");
+        using var __ = b;
+        var brunoId = (await b.Account.GetMeAsync()).Id;
+        await c.People.ShareBoardAsync(board.Id, brunoId, SharePermission.View);
+        await bruno.LoadAsync();
+        await bruno.SelectBoardAsync(bruno.Boards.Single(o => o.BoardId == board.Id));
+
+        await bruno.OpenBoardSettingsCommand.ExecuteAsync(null);
+
+        Assert.False(people!.CanManage);
+        Assert.Equal(brunoId, Assert.Single(people.People, p => p.CanRemove).Person.UserId);
+        var caio = people.People.Single(p => p.Person.Email == "caio@example.com").Person.UserId;
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => b.People.UnshareBoardAsync(board.Id, caio));
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => b.People.ShareBoardAsync(board.Id, caio, SharePermission.View));
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => b.People.InviteToBoardAsync(board.Id, "dora@example.com", SharePermission.View));
+        await b.People.UnshareBoardAsync(board.Id, brunoId);
+        Assert.DoesNotContain(await b.BoardQueries.GetBoardsAsync(), o => o.Id == board.Id);
+    }
+
+    [AvaloniaFact]
     public async Task Archive_ListsArchivedBoardsColumnsAndTasks_RestoresEach_AndDeletesForGood()
     {
         await using var server = StandIn.Start();

@@ -238,6 +238,32 @@ public class MainScreenTests
         Assert.Null(page.CreatedBoardId);
     }
 
+    [Fact]
+    public async Task ATaskNotification_OnABoardSharedAfterSignIn_ChoosesTheBoardAndOpensTheTask()
+    {
+        await using var server = StandIn.Start();
+        var (main, c) = await SignedInAsync(server, async sheet =>
+        {
+            if (sheet is NotificationsViewModel list)
+                await list.OpenCommand.ExecuteAsync(list.Items.First(i => i.Notification.TaskId is not null));
+            await sheet.Closed;
+        });
+        using var _ = c;
+        await AppTestPlatform.RegisterAsync(server, "bruno@example.com");
+        using var bruno = ServerConnection.Create(server.Address);
+        await bruno.Session.SignInAsync("bruno@example.com", "segredo123");
+        var board = (await bruno.BoardQueries.GetBoardsAsync())[0];
+        var task = (await TasksAsync(bruno, TaskScope.Board(board.Id)))[0];
+        var ana = (await c.Account.GetMeAsync()).Id;
+        await bruno.People.ShareBoardAsync(board.Id, ana, SharePermission.Edit);
+        await bruno.People.ShareTaskAsync(task.Id, ana, SharePermission.Edit);
+
+        await main.OpenNotificationsCommand.ExecuteAsync(null);
+
+        Assert.Equal(board.Id, main.SelectedBoard!.BoardId);
+        Assert.Equal(task.Id, main.CurrentTask!.Task.Id);
+    }
+
     [AvaloniaFact]
     public async Task MainView_RendersTheBoardsColumnsAndCards()
     {

@@ -6,6 +6,7 @@ using Avalonia.Logging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Raltalix.Core.Enums;
+using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
 using Raltalix.Core.Services;
 using Raltalix.Server;
@@ -91,6 +92,51 @@ public class TaskDetailTests
         task = (await o.TaskAsync())!;
         Assert.Equal((null, null), (task.StartDate, task.DueDate));
         Assert.Null(s.Error);
+    }
+
+    [AvaloniaFact]
+    public async Task NumberFields_AreTypedInTheLanguagesFormatAndKeptInvariant_AndTextIsRefused()
+    {
+        L.Current = "pt";
+        await using var server = StandIn.Start();
+        using var o = await OpenAsync(server);
+        var s = o.Sheet;
+        var scope = TaskScope.Board(s.Card.Task.BoardId);
+        await o.C.Boards.SaveAsync(s.Card.Task.BoardId, new BoardSettings(o.Main.SelectedBoard!.Name, await o.C.BoardQueries.GetColumnsAsync(scope),
+            await o.C.BoardQueries.GetLabelsAsync(scope), [.. await o.C.BoardQueries.GetFieldsAsync(scope), new BoardField { Name = "Horas", Type = FieldType.Number }]));
+        await s.LoadCommand.ExecuteAsync(null);
+        s.EditFieldsCommand.Execute(null);
+        var hours = s.FieldEditors.Single(e => e.Field.Name == "Horas");
+
+        hours.Value = "abc";
+        await s.SaveFieldValuesCommand.ExecuteAsync(null);
+        Assert.NotNull(s.Error);
+        Assert.True(s.IsEditingFields);
+        hours.Value = "1.234,5";
+        await s.SaveFieldValuesCommand.ExecuteAsync(null);
+
+        Assert.Equal("1234.5", (await o.TaskAsync())!.FieldValues[hours.Field.Id]);
+        s.EditFieldsCommand.Execute(null);
+        Assert.Equal("1234,5", s.FieldEditors.Single(e => e.Field.Name == "Horas").Value);
+    }
+
+    [AvaloniaFact]
+    public async Task ATaskDeletedElsewhere_ClosesItsSheetWithTheServersMessage()
+    {
+        await using var server = StandIn.Start();
+        var dialogs = new Yes();
+        var sheets = new List<SheetViewModel>();
+        var (main, c) = await AppTestPlatform.SignedInMainAsync(server, dialogs, sheet => { sheets.Add(sheet); return sheet.Closed; });
+        using var _ = c;
+        await main.SelectBoardAsync(main.Boards.Single(b => b.BoardId is not null));
+        var card = main.Tasks[0];
+        await c.Tasks.DeleteAsync(card.Task.Id);
+
+        await main.OpenTaskCommand.ExecuteAsync(card);
+
+        Assert.True(Assert.Single(sheets).Closed.IsCompleted);
+        Assert.StartsWith("Tarefa não encontrada.", Assert.Single(dialogs.Alerts));
+        Assert.DoesNotContain(main.Tasks, t => t.Task.Id == card.Task.Id);
     }
 
     [AvaloniaFact]
@@ -315,8 +361,14 @@ public class TaskDetailTests
     public async Task TaskDetailView_RendersAChecklistACommentAndAnAttachment_AndCopiesTheId()
     {
         await using var server = StandIn.Start();
+        await AppTestPlatform.RegisterAsync(server, "bia@example.com");
         using var o = await OpenAsync(server);
         var s = o.Sheet;
+        // A colleague not on the task: the people editor's picker shows, nothing chosen.
+        var other = o.Main.Tasks.First(t => t.Task.Id != s.Card.Task.Id);
+        await o.C.People.InviteToTaskAsync(other.Task.Id, "bia@example.com", SharePermission.Edit);
+        await s.PeopleEditor.LoadAsync();
+        Assert.True(s.PeopleEditor.HasColleagues);
         s.NewComment = "Um comentário";
         s.AddPendingFile("notas.txt", 5, () => Task.FromResult<Stream>(new MemoryStream("notas"u8.ToArray())));
         await s.SendCommentCommand.ExecuteAsync(null);
