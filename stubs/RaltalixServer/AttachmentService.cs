@@ -4,6 +4,8 @@
  * PlanService) and the stand-in's own cap per file, as it keeps files in memory; it reserves the
  * record and answers with a signed link for the bytes. Completing checks that the bytes really
  * arrived, all of them, before the file can be listed or downloaded. Deleting frees its storage.
+ * A file of the task itself is added or deleted only by someone who may change the task; a
+ * comment's files go with the comment.
  */
 using Microsoft.AspNetCore.StaticFiles;
 using Raltalix.Core.Exceptions;
@@ -23,7 +25,9 @@ public sealed class AttachmentService(
     PlanService plans,
     IActivityLogRepository activityLog,
     IChangeFeed changeFeed,
-    IWebhookOutbox webhooks) : IAttachmentService
+    IWebhookOutbox webhooks,
+    Store store,
+    ICurrentUserContext user) : IAttachmentService
 {
     /// <summary>The largest file the stand-in takes when the plan sets no limit.</summary>
     public const long MaxFileBytes = 100L * 1024 * 1024;
@@ -39,7 +43,7 @@ public sealed class AttachmentService(
 
     public async Task<UploadTicket> BeginUploadAsync(Guid taskId, string fileName, long sizeBytes, Guid? commentId = null)
     {
-        await RequireTaskAsync(taskId);
+        await RequireTaskAsync(taskId, change: commentId is null);
         var name = Path.GetFileName(fileName?.Trim() ?? string.Empty);
         if (name.Length == 0)
             throw new DomainException(L.T("O arquivo precisa de um nome."));
@@ -99,6 +103,8 @@ public sealed class AttachmentService(
     {
         var (attachment, key) = await attachments.GetForDownloadAsync(attachmentId)
             ?? throw new NotFoundException(L.T("Anexo não encontrado."));
+        if (attachment.CommentId is null)
+            await RequireTaskAsync(attachment.TaskId, change: true);
         await attachments.SoftDeleteAsync(attachmentId);
         await storage.DeleteAsync(key);
         await activityLog.AddAsync(new ActivityLogEntry
@@ -108,9 +114,11 @@ public sealed class AttachmentService(
         await changeFeed.TaskChangedAsync(attachment.TaskId);
     }
 
-    private async Task RequireTaskAsync(Guid taskId)
+    private async Task RequireTaskAsync(Guid taskId, bool change = false)
     {
-        if (await tasks.GetByIdAsync(taskId) is null)
-            throw new NotFoundException(L.T("Tarefa não encontrada."));
+        var task = await tasks.GetByIdAsync(taskId) ?? throw new NotFoundException(L.T("Tarefa não encontrada."));
+        if (change)
+            lock (store.Gate)
+                store.RequireChange(user.UserId, task);
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the app's API server: checklist items over the in-memory store, for Core's
  * ChecklistService. An item is reached through its task, so a task the person cannot see has no
- * checklist to read or change. A new item goes last; ticking records when and by whom.
+ * checklist to read, and one they may only view none to change. A new item goes last; ticking records when and by whom.
  */
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Localization;
@@ -33,7 +33,7 @@ public sealed class ChecklistRepository(Store store, ICurrentUserContext user, I
     {
         lock (store.Gate)
         {
-            RequireTask(item.TaskId);
+            store.RequireChange(user.UserId, RequireTask(item.TaskId));
             item.Id = Guid.NewGuid();
             item.Position = store.ChecklistItems.Where(i => i.TaskId == item.TaskId).Select(i => i.Position + 1).DefaultIfEmpty(0).Max();
             item.CreatedAt = clock.UtcNow;
@@ -56,16 +56,21 @@ public sealed class ChecklistRepository(Store store, ICurrentUserContext user, I
         store.ChecklistItems.FirstOrDefault(i => i.Id == itemId
             && store.Tasks.FirstOrDefault(t => t.Id == i.TaskId) is { } task && store.CanSee(user.UserId, task));
 
-    private void RequireTask(Guid taskId)
+    private TaskItem RequireTask(Guid taskId)
     {
         if (store.Tasks.FirstOrDefault(t => t.Id == taskId) is not { } task || !store.CanSee(user.UserId, task))
             throw new NotFoundException(L.T("Tarefa não encontrada."));
+        return task;
     }
 
     private Task Change(Guid itemId, Action<ChecklistItem> change)
     {
         lock (store.Gate)
-            change(Find(itemId) ?? throw new NotFoundException(L.T("Item do checklist não encontrado.")));
+        {
+            var item = Find(itemId) ?? throw new NotFoundException(L.T("Item do checklist não encontrado."));
+            store.RequireChange(user.UserId, RequireTask(item.TaskId));
+            change(item);
+        }
         return Task.CompletedTask;
     }
 }

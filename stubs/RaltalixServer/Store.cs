@@ -2,13 +2,14 @@
  * Stand-in for the app's API server: everything it keeps, in plain lists and dictionaries guarded
  * by one lock. The repositories read and write here under Gate and hand out copies, so nothing
  * outside the lock holds a stored object. What a person may see is decided in one place
- * (CanSee), and a task's counted fields, blockers and people are filled in on every read (Populate).
+ * (CanSee), what they may change in another (RequireChange), and a task's counted fields, blockers and people are filled in on every read (Populate).
  */
 using System.Buffers.Text;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Raltalix.Core.Api;
 using Raltalix.Core.Enums;
+using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
 using Raltalix.Core.Templates;
 
@@ -72,6 +73,19 @@ public sealed partial class Store
             ? Boards.FirstOrDefault(b => b.Id == boardId) is { } board && CanSee(userId, board)
             : task.OwnerUserId == userId)
         || SharedWith(userId, ShareResourceType.Task, task.Id) is not null;
+
+    /// <summary>
+    /// Refuses a change to a task the person may only view: its board is shared with them to view,
+    /// or the task alone is. An edit share of the task, the board's owner and its editors may change it.
+    /// </summary>
+    public void RequireChange(Guid userId, TaskItem task)
+    {
+        if (SharedWith(userId, ShareResourceType.Task, task.Id) != SharePermission.Edit
+            && (task.BoardId is { } boardId
+                ? Boards.FirstOrDefault(b => b.Id == boardId) is not { } board || AccessTo(userId, board) is AccessLevel.View or AccessLevel.None
+                : task.OwnerUserId != userId))
+            throw new UnauthorizedAccessException(L.T("Você não tem permissão para isso."));
+    }
 
     /// <summary>A column is seen through its board, or by its owner on the personal board.</summary>
     public bool CanSee(Guid userId, BoardColumn column) =>

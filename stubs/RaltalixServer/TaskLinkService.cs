@@ -1,6 +1,7 @@
 /*
  * Stand-in for the app's API server: task links, as ITaskLinkService describes them. Both tasks of
- * a link must be ones the person may see. A task cannot block itself or wait, through other
+ * a link must be ones the person may see, and the task changed (and a new parent) one they may
+ * change. A task cannot block itself or wait, through other
  * blockers, for a task that waits for it; nor be put under itself or under one of its own
  * subtasks. Removing a link that is not there, or detaching a task with no parent, does nothing.
  * Each change is written to the tasks' history and announced.
@@ -18,13 +19,15 @@ public sealed class TaskLinkService(
     ITaskRepository tasks,
     IActivityLogRepository activityLog,
     IChangeFeed changeFeed,
-    IWebhookOutbox webhooks) : ITaskLinkService
+    IWebhookOutbox webhooks,
+    Store store,
+    ICurrentUserContext user) : ITaskLinkService
 {
     public Task<TaskLinks> GetAsync(Guid taskId) => links.GetAsync(taskId);
 
     public async Task AddBlockerAsync(Guid taskId, Guid blockerTaskId)
     {
-        var task = await RequireAsync(taskId);
+        var task = await RequireChangeAsync(taskId);
         var blocker = await RequireAsync(blockerTaskId);
         if (taskId == blockerTaskId)
             throw new DomainException(L.T("Uma tarefa não pode bloquear a si mesma."));
@@ -41,7 +44,7 @@ public sealed class TaskLinkService(
 
     public async Task RemoveBlockerAsync(Guid taskId, Guid blockerTaskId)
     {
-        var task = await RequireAsync(taskId);
+        var task = await RequireChangeAsync(taskId);
         if (!task.BlockedByIds.Contains(blockerTaskId))
             return;
         await links.RemoveDependencyAsync(taskId, blockerTaskId);
@@ -52,7 +55,7 @@ public sealed class TaskLinkService(
 
     public async Task DetachFromParentAsync(Guid taskId)
     {
-        var task = await RequireAsync(taskId);
+        var task = await RequireChangeAsync(taskId);
         if (task.ParentTaskId is not { } parentId)
             return;
         await links.DetachFromParentAsync(taskId);
@@ -63,8 +66,8 @@ public sealed class TaskLinkService(
 
     public async Task SetParentAsync(Guid taskId, Guid parentTaskId)
     {
-        var task = await RequireAsync(taskId);
-        var parent = await RequireAsync(parentTaskId);
+        var task = await RequireChangeAsync(taskId);
+        var parent = await RequireChangeAsync(parentTaskId);
         if (task.ParentTaskId == parentTaskId)
             return;
         // Subindo a partir do novo pai, não se pode chegar à própria tarefa.
@@ -83,6 +86,14 @@ public sealed class TaskLinkService(
 
     private async Task<TaskItem> RequireAsync(Guid taskId) =>
         await tasks.GetByIdAsync(taskId) ?? throw new NotFoundException(L.T("Tarefa não encontrada."));
+
+    private async Task<TaskItem> RequireChangeAsync(Guid taskId)
+    {
+        var task = await RequireAsync(taskId);
+        lock (store.Gate)
+            store.RequireChange(user.UserId, task);
+        return task;
+    }
 
     private Task LogAsync(Guid taskId, string eventType, string description) =>
         activityLog.AddAsync(new ActivityLogEntry { TaskId = taskId, EventType = eventType, Description = description });

@@ -78,13 +78,14 @@ public sealed class TaskRepository(Store store, ICurrentUserContext user, IClock
 
     public Task RestoreAsync(Guid id) => Change(id, t => t.DeletedAt = null);
 
-    /// <summary>Fills in the new task (the caller keeps using its id) and puts it at the end of its column.</summary>
+    /// <summary>Fills in the new task (the caller keeps using its id) and puts it at the end of its column, on a board the person may change.</summary>
     public Task AddAsync(TaskItem task)
     {
         lock (store.Gate)
         {
             if (task.Id == Guid.Empty) task.Id = Guid.NewGuid();
             if (task.OwnerUserId == Guid.Empty) task.OwnerUserId = user.UserId;
+            store.RequireChange(user.UserId, task);
             task.CreatedAt = task.UpdatedAt = clock.UtcNow;
             task.Version = 1;
             task.Position = store.EndOf(task.ColumnId);

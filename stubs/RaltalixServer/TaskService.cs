@@ -5,7 +5,8 @@
  * the task at the start of the board's last column and Reopen at the start of the column before
  * it. Completing a repeating task adds its next occurrence. Each change is written to the task's
  * history and announced to the change feed and the webhook outbox. The board's automations run on a
- * created, moved and completed task, and the person a task is given to is notified.
+ * created, moved and completed task, and the person a task is given to is notified. Only someone
+ * who may change a task changes it (Store.RequireChange).
  */
 using Raltalix.Core.Automations;
 using Raltalix.Core.Enums;
@@ -28,6 +29,7 @@ public sealed class TaskService(
     INotifier notifier,
     AutomationRunner automations,
     Store store,
+    ICurrentUserContext user,
     IClock clock) : ITaskService
 {
     public async Task<TaskItem> CreateAsync(NewTask input)
@@ -289,8 +291,14 @@ public sealed class TaskService(
                 .Select(t => (Guid?)t.Id).FirstOrDefault();
     }
 
-    private async Task<TaskItem> RequireAsync(Guid taskId) =>
-        await tasks.GetByIdAsync(taskId) ?? throw new NotFoundException(L.T("Tarefa não encontrada."));
+    /// <summary>The task, when the person may change it.</summary>
+    private async Task<TaskItem> RequireAsync(Guid taskId)
+    {
+        var task = await tasks.GetByIdAsync(taskId) ?? throw new NotFoundException(L.T("Tarefa não encontrada."));
+        lock (store.Gate)
+            store.RequireChange(user.UserId, task);
+        return task;
+    }
 
     private static string RequireTitle(string? title) =>
         string.IsNullOrWhiteSpace(title) ? throw new DomainException(L.T("A tarefa precisa de título.")) : title.Trim();

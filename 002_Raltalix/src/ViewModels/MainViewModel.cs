@@ -314,11 +314,15 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
     [RelayCommand]
     private Task ApplyBulkFieldsAsync()
     {
-        // Only editors the user actually filled in are sent. If none were filled in, no request is
-        // made.
-        var values = BulkFieldEditors
-            .Where(e => e.Value is not null)
-            .ToDictionary(e => e.Field.Id, e => e.Value!);
+        // Only editors the user actually filled in are sent, numbers kept as invariant text. If none
+        // were filled in, or one holds text that is not a number, no request is made.
+        var values = new Dictionary<Guid, string>();
+        foreach (var editor in BulkFieldEditors.Where(e => e.Value is not null))
+        {
+            if (!editor.TryKept(out var kept))
+                return _dialogService.AlertAsync(Core.Localization.L.T("{0} precisa ser um número.", editor.Field.Name));
+            values[editor.Field.Id] = kept;
+        }
         return values.Count == 0
             ? Task.CompletedTask
             : ApplyBulkAsync(BulkAction.SetFields, r => r with { FieldValues = values });

@@ -6,6 +6,7 @@ using Avalonia.Logging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Raltalix.Core.Enums;
+using Raltalix.Core.Localization;
 using Raltalix.Core.Models;
 using Raltalix.Core.Services;
 using Raltalix.Server;
@@ -173,20 +174,38 @@ public class BulkTests
     }
 
     [Fact]
-    public async Task CustomFieldValues()
+    public async Task CustomFieldValues_ANumberInTheLanguagesFormatIsKeptInvariant_AndTextIsRefused()
     {
+        L.Current = "pt";
         await using var server = StandIn.Start();
-        var (main, c) = await OnWelcomeBoardAsync(server);
+        var dialogs = new Dialogs();
+        var (main, c) = await OnWelcomeBoardAsync(server, dialogs);
         using var _ = c;
+        var scope = main.SelectedBoard!.Scope;
+        await c.Boards.SaveAsync(scope.BoardId, new BoardSettings(main.SelectedBoard.Name, await c.BoardQueries.GetColumnsAsync(scope),
+            await c.BoardQueries.GetLabelsAsync(scope), [.. await c.BoardQueries.GetFieldsAsync(scope), new BoardField { Name = "Horas", Type = FieldType.Number }]));
+        await main.LoadAsync();
+        await main.SelectBoardAsync(main.Boards.Single(b => b.BoardId == scope.BoardId));
         var ids = SelectTodo(main);
 
         await main.PrepareBulkFieldsCommand.ExecuteAsync(null);
-        var effort = Assert.Single(main.BulkFieldEditors);
+        var effort = main.BulkFieldEditors.Single(e => e.Field.Type == FieldType.Select);
+        var hours = main.BulkFieldEditors.Single(e => e.Field.Name == "Horas");
         var large = effort.Field.Options.Single(o => o.Name == "Grande");
         effort.Value = large.Id.ToString();
+        hours.Value = "abc";
+        await main.ApplyBulkFieldsCommand.ExecuteAsync(null);
+        Assert.Equal("Horas precisa ser um número.", Assert.Single(dialogs.Alerts).Message);
+        Assert.All(await ServerTasksAsync(c, main, ids), t => Assert.False(t.FieldValues.ContainsKey(hours.Field.Id)));
+
+        hours.Value = "3,5";
         await main.ApplyBulkFieldsCommand.ExecuteAsync(null);
 
-        Assert.All(await ServerTasksAsync(c, main, ids), t => Assert.Equal(large.Id.ToString(), t.FieldValues[effort.Field.Id]));
+        Assert.All(await ServerTasksAsync(c, main, ids), t =>
+        {
+            Assert.Equal(large.Id.ToString(), t.FieldValues[effort.Field.Id]);
+            Assert.Equal("3.5", t.FieldValues[hours.Field.Id]);
+        });
     }
 
     [Fact]

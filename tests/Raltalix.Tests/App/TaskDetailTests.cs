@@ -140,6 +140,34 @@ public class TaskDetailTests
     }
 
     [AvaloniaFact]
+    public async Task AViewOnlyMember_IsRefusedChangesToTheBoardsTasks_UnlessTheTaskIsSharedToEdit()
+    {
+        await using var server = StandIn.Start();
+        using var o = await OpenAsync(server);
+        var (task, boardId) = (o.Sheet.Card.Task, o.Sheet.Card.Task.BoardId!.Value);
+        var sheets = new List<SheetViewModel>();
+        var (bruno, b) = await AppTestPlatform.SignedInMainAsync(server, sheets: sheet => { sheets.Add(sheet); return sheet.Closed; }, email: "bruno@example.com");
+        using var __ = b;
+        var brunoId = (await b.Account.GetMeAsync()).Id;
+        await o.C.People.ShareBoardAsync(boardId, brunoId, SharePermission.View);
+        await bruno.LoadAsync();
+        await bruno.SelectBoardAsync(bruno.Boards.Single(x => x.BoardId == boardId));
+        var opening = bruno.OpenTaskCommand.ExecuteAsync(bruno.Tasks.Single(t => t.Task.Id == task.Id));
+        var sheet = (TaskDetailViewModel)Assert.Single(sheets);
+        await sheet.LoadCommand.ExecutionTask!;
+
+        sheet.NewChecklistItem = "Do Bruno";
+        await sheet.AddChecklistItemCommand.ExecuteAsync(null);
+
+        Assert.Equal("Você não tem permissão para isso.", sheet.Error);
+        Assert.Equal(task.ChecklistTotal, (await o.TaskAsync())!.ChecklistTotal);
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => b.Tasks.CreateAsync(new NewTask("Do Bruno", boardId, task.ColumnId)));
+        await o.C.People.ShareTaskAsync(task.Id, brunoId, SharePermission.Edit);
+        await sheet.AddChecklistItemCommand.ExecuteAsync(null);
+        Assert.Equal(task.ChecklistTotal + 1, (await o.TaskAsync())!.ChecklistTotal);
+    }
+
+    [AvaloniaFact]
     public async Task StateChanges_ColumnBoardCompletionSnoozeArchiveAssignAndDelete()
     {
         await using var server = StandIn.Start();
