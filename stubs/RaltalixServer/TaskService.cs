@@ -37,8 +37,8 @@ public sealed class TaskService(
         var title = RequireTitle(input.Title);
         RequireDates(input.StartDate, input.DueDate);
         var column = await columns.GetByIdAsync(input.ColumnId) ?? throw new DomainException(L.T("Coluna não encontrada."));
-        if (input.ParentTaskId is { } parentId && await tasks.GetByIdAsync(parentId) is null)
-            throw new DomainException(L.T("Tarefa não encontrada."));
+        if (input.ParentTaskId is { } parentId)
+            RequireChange(await tasks.GetByIdAsync(parentId) ?? throw new DomainException(L.T("Tarefa não encontrada.")));
         var task = new TaskItem
         {
             Title = title,
@@ -292,9 +292,11 @@ public sealed class TaskService(
     }
 
     /// <summary>The task, when the person may change it.</summary>
-    private async Task<TaskItem> RequireAsync(Guid taskId)
+    private async Task<TaskItem> RequireAsync(Guid taskId) =>
+        RequireChange(await tasks.GetByIdAsync(taskId) ?? throw new NotFoundException(L.T("Tarefa não encontrada.")));
+
+    private TaskItem RequireChange(TaskItem task)
     {
-        var task = await tasks.GetByIdAsync(taskId) ?? throw new NotFoundException(L.T("Tarefa não encontrada."));
         lock (store.Gate)
             store.RequireChange(user.UserId, task);
         return task;
