@@ -1,7 +1,8 @@
 /*
  * Stand-in for the app's API server: checklist items over the in-memory store, for Core's
  * ChecklistService. An item is reached through its task, so a task the person cannot see has no
- * checklist to read, and one they may only view none to change. A new item goes last; ticking records when and by whom.
+ * checklist to read, and one they may only view none to change. A new item goes last; ticking
+ * records when and by whom.
  */
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Localization;

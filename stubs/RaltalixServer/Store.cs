@@ -2,7 +2,8 @@
  * Stand-in for the app's API server: everything it keeps, in plain lists and dictionaries guarded
  * by one lock. The repositories read and write here under Gate and hand out copies, so nothing
  * outside the lock holds a stored object. What a person may see is decided in one place
- * (CanSee), what they may change in another (RequireChange), and a task's counted fields, blockers and people are filled in on every read (Populate).
+ * (CanSee), what they may change in another (RequireChange), and a task's counted fields,
+ * blockers and people are filled in on every read (Populate).
  */
 using System.Buffers.Text;
 using System.Security.Cryptography;

@@ -1,9 +1,8 @@
 /*
  * Stand-in for the app's API server: task links, as ITaskLinkService describes them. Both tasks of
  * a link must be ones the person may see, and the task changed (and a new parent) one they may
- * change. A task cannot block itself or wait, through other
- * blockers, for a task that waits for it; nor be put under itself or under one of its own
- * subtasks. Removing a link that is not there, or detaching a task with no parent, does nothing.
+ * change. A task cannot block itself or wait, through other blockers, for a task that waits for
+ * it; nor be put under itself or under one of its own subtasks. Removing a link that is not there, or detaching a task with no parent, does nothing.
  * Each change is written to the tasks' history and announced.
  */
 using Raltalix.Core.Exceptions;
