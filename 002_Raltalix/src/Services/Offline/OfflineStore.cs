@@ -245,11 +245,15 @@ public class OfflineStore
 		lock (_saveGate)
 		{
 			Data snapshot;
+			string json;
 			lock (_gate)
+			{
 				snapshot = new Data { Server = _data.Server, Entries = new Dictionary<string, JsonElement>(_data.Entries), Outbox = _data.Outbox.ToList(), Replaced = new Dictionary<Guid, Guid>(_data.Replaced), SavedAt = _data.SavedAt };
+				json = JsonSerializer.Serialize(snapshot, Json);
+			}
 			try
 			{
-				AppPlatform.WriteOffline(JsonSerializer.Serialize(snapshot, Json));
+				AppPlatform.WriteOffline(json);
 			}
 			catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
 			{
