@@ -3,6 +3,7 @@ using Raltalix.Core.Enums;
 using Raltalix.Core.Models;
 using Raltalix.Server;
 using Raltalix.Services;
+using Raltalix.Services.Offline;
 using Raltalix.ViewModels;
 
 namespace Raltalix.Tests.App;
@@ -17,8 +18,14 @@ public class OfflineTests
     private sealed class Link() : DelegatingHandler(new SocketsHttpHandler())
     {
         public bool Down { get; set; }
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
-            Down ? throw new HttpRequestException("down") : base.SendAsync(request, ct);
+        /// <summary>Goes down once a file's upload is completed.</summary>
+        public bool DownAfterAFile { get; set; }
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            var response = Down ? throw new HttpRequestException("down") : await base.SendAsync(request, ct);
+            Down |= DownAfterAFile && request.RequestUri!.AbsolutePath.EndsWith("/complete");
+            return response;
+        }
     }
 
     private sealed record Signed(MainViewModel Main, ServerConnection C, Link Link, Yes Dialogs, List<SheetViewModel> Sheets, BoardOption Board);
@@ -95,6 +102,30 @@ public class OfflineTests
         Assert.Empty(s.Dialogs.Alerts);
         Assert.Null(main.Error);
         Assert.Contains(main.Tasks, t => t.Title == "Comprar pão" && t.Task.Id != bread && t.Task.ColumnId == doing);
+    }
+
+    [AvaloniaFact]
+    public async Task AFileCommentCutOffByAnOutage_KeepsTheFilesSentBefore()
+    {
+        await using var server = StandIn.Start();
+        var s = await SignedInAsync(server);
+        using var _ = s.C;
+        var card = s.Main.Tasks[0];
+        var sheet = await OpenAsync(s, card);
+        s.Link.Down = true;
+        foreach (var name in new[] { "um.txt", "dois.txt" })
+            sheet.AddPendingFile(name, 2, () => Task.FromResult<Stream>(new MemoryStream("ok"u8.ToArray())));
+        await sheet.SendCommentCommand.ExecuteAsync(null);
+
+        (s.Link.Down, s.Link.DownAfterAFile) = (false, true);
+        await s.Main.SyncAsync();
+        File.Delete(OfflineFiles.PathOf(Assert.Single(Assert.Single(s.C.Store.Outbox).Files))!);
+        (s.Link.Down, s.Link.DownAfterAFile) = (false, false);
+        await s.Main.SyncAsync();
+
+        Assert.Equal(0, s.C.Sync.PendingCount);
+        Assert.Equal("um.txt", Assert.Single(await s.C.Attachments.GetAsync(card.Task.Id), a => a.CommentId is not null).FileName);
+        Assert.Single(await s.C.Comments.GetAsync(card.Task.Id));
     }
 
     [AvaloniaFact]

@@ -198,6 +198,7 @@ public sealed class OfflineSync
 
         // Ordem do servidor: comentário, anexos, o que falhou, e um comentário que falhou totalmente
         // some.
+        var resumed = operation.Done;
         if (!operation.Done) {
             // Done marks that the comment already exists, so a run cut off during uploads retries
             // only the remaining files on the same comment. The flag and the new id go both to the
@@ -244,7 +245,7 @@ public sealed class OfflineSync
 
         if (failures.Count > 0) {
             // Comentário sem texto cujos anexos falharam todos não pode sobrar vazio no servidor
-            if (sucesso == 0 && string.IsNullOrWhiteSpace(operation.Text)) {
+            if (sucesso == 0 && !resumed && string.IsNullOrWhiteSpace(operation.Text)) {
                 await _comments.DeleteAsync(commentId);
             }
 
