@@ -181,13 +181,13 @@ public partial class IntegrationsViewModel : SheetViewModel
             // webhook's Id feeds the immediate test.
             var created = await webhooks.AddAsync(boardId,
                 new WebhookRequest(Kind.As<WebhookKind>(), Url, EventGroup.Chosen(Groups)));
+            // Url is cleared and the list reloaded as soon as the add succeeds; a failing test then
+            // only reports ErrorMessage, while a failing add keeps the form values for correction.
+            Url = string.Empty;
+            await LoadAsync();
             // Dá o ok na hora: envia o teste e avisa.
             await webhooks.TestAsync(created.Id);
-            // Url is cleared and the list reloaded only after both the add and the test succeed;
-            // on a user-facing exception the form keeps its values for correction.
-            Url = string.Empty;
             InfoMessage = L.T("Integração criada. Uma mensagem de teste foi enviada: confira no destino.");
-            await LoadAsync();
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
         {
@@ -231,12 +231,16 @@ public partial class IntegrationsViewModel : SheetViewModel
     [RelayCommand]
     private async Task TestAsync(WebhookItem item)
     {
-        await webhooks.TestAsync(item.Webhook.Id);
-        InfoMessage = L.T("Mensagem de teste enviada. Se não chegar em alguns segundos, o status mostra o erro.");
-        // Waits eight seconds before reloading so the delivery status from the test has time to
-        // show up in the list.
-        await Task.Delay(TimeSpan.FromSeconds(8));
-        await LoadAsync();
+        try
+        {
+            await webhooks.TestAsync(item.Webhook.Id);
+            InfoMessage = L.T("Mensagem de teste enviada. Se não chegar em alguns segundos, o status mostra o erro.");
+            // Waits eight seconds before reloading so the delivery status from the test has time to
+            // show up in the list.
+            await Task.Delay(TimeSpan.FromSeconds(8));
+            await LoadAsync();
+        }
+        catch (Exception ex) when (ErrorReporter.IsUserFacing(ex)) { ErrorMessage = ex.Message; }
     }
 
     [RelayCommand]

@@ -365,6 +365,9 @@ public class BoardSheetsTests
         await sheet.DeleteCommand.ExecuteAsync(sheet.Items[0]);
         Assert.Empty(await c.Webhooks.GetAsync(board));
         Assert.False(sheet.HasItems);
+
+        await sheet.TestCommand.ExecuteAsync(item);
+        Assert.NotNull(sheet.ErrorMessage);
     }
 
     [Fact]
