@@ -141,7 +141,8 @@ public partial class LoginViewModel : ViewModelBase
         if (platform is not null)
         {
             IsWaitingForProvider = true;
-            await platform(connection, provider);
+            try { await platform(connection, provider); }
+            finally { IsWaitingForProvider = false; }
             return;
         }
 
