@@ -412,7 +412,10 @@ public partial class MainViewModel : ViewModelBase, IColumnEditor, ITaskActions
         catch (Exception ex) when (Services.ErrorReporter.IsUserFacing(ex))
         {
             await _dialogService.AlertAsync(ex.Message);
-            return;   // finally clears IsApplyingBulk but skips the reload
+            IsApplyingBulk = false;
+            // The server kept every card, so reload to bring back any dropped above.
+            await LoadTasksAsync();
+            return;
         }
         finally
         {

@@ -105,6 +105,23 @@ public class OfflineTests
     }
 
     [AvaloniaFact]
+    public async Task ABulkArchiveWithoutTheServer_IsReported_AndTheCardsComeBack()
+    {
+        await using var server = StandIn.Start();
+        var s = await SignedInAsync(server);
+        using var _ = s.C;
+        var card = s.Main.Columns[0].Tasks[0];
+        s.Main.ToggleSelectingCommand.Execute(null);
+        s.Main.SelectTaskCommand.Execute(card);
+
+        s.Link.Down = true;
+        await s.Main.BulkArchiveCommand.ExecuteAsync(null);
+
+        Assert.StartsWith("Sem conexão com o servidor", Assert.Single(s.Dialogs.Alerts));
+        Assert.Contains(s.Main.Tasks, t => t.Task.Id == card.Task.Id);
+    }
+
+    [AvaloniaFact]
     public async Task AFileCommentCutOffByAnOutage_KeepsTheFilesSentBefore()
     {
         await using var server = StandIn.Start();
