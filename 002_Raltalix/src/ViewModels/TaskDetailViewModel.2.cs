@@ -173,7 +173,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         // Delete and edit are off, so a comment that is still sending cannot be changed before the
         // server has it.
         var item = new CommentItemViewModel(comment, mine?.Avatar ?? new AvatarViewModel(name),
-            isMine: false, canDelete: false, canEdit: false) { IsSending = true };
+            isMine: true, canDelete: false, canEdit: false) { IsSending = true };
         // It goes at index 0 of both lists, so it appears first and ShowComments keeps it first on
         // the next reload.
         _sending.Insert(0, item);
@@ -494,7 +494,8 @@ public partial class TaskDetailViewModel : SheetViewModel
     {
         // Each transfer replaces the shared source, so CancelTransfer reaches the one started
         // last.
-        _transfer = new CancellationTokenSource();
+        var source = new CancellationTokenSource();
+        _transfer = source;
         IsTransferring = true;
         TransferStatus = status;
         // Clearing the error first lets callers read AttachmentError afterwards as the result of
@@ -506,7 +507,7 @@ public partial class TaskDetailViewModel : SheetViewModel
             await transfer(text =>
             {
                 TransferStatus = text;
-            }, _transfer.Token);
+            }, source.Token);
             TransferStatus = null;
         }
         catch (OperationCanceledException)
@@ -525,8 +526,8 @@ public partial class TaskDetailViewModel : SheetViewModel
             // Disposing and clearing in finally makes sure a later CancelTransfer never touches a
             // finished source.
             IsTransferring = false;
-            _transfer.Dispose();
-            _transfer = null;
+            source.Dispose();
+            if (_transfer == source) _transfer = null;
         }
     }
 
