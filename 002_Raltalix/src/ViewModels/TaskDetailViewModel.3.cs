@@ -357,8 +357,8 @@ public partial class TaskDetailViewModel : SheetViewModel
         // removed, and ids on the card but not in Original are added. Labels that are both
         // IsParent and IsVirtualLabel appear in neither list. Without Original nothing is removed
         // and every current label is added.
-        var toRemove = Original?.Labels?.Where(l => !(l.IsParent && l.IsVirtualLabel) && Card!.Labels.All(kept => kept.Id != l.Id)).Select(l => l.Id).ToArray() ?? [];
-        var toAdd = Card!.Labels.Where(l => !(l.IsParent && l.IsVirtualLabel) && (Original?.Labels.All(had => had.Id != l.Id) ?? true)).Select(l => l.Id).ToArray();
+        var toRemove = Original?.Labels?.Where(l => !(l.IsParent && l.IsVirtualLabel) && (Card!.Labels?.All(kept => kept.Id != l.Id) ?? true)).Select(l => l.Id).ToArray() ?? [];
+        var toAdd = (Card!.Labels ?? Array.Empty<TaskLabelViewModel>()).Where(l => !(l.IsParent && l.IsVirtualLabel) && (Original?.Labels?.All(had => had.Id != l.Id) ?? true)).Select(l => l.Id).ToArray();
         var dueDate = DueDate.HasValue ? DateOnly.FromDateTime(DueDate.Value) : (DateOnly?)null;
         var startDate = StartDate.HasValue ? DateOnly.FromDateTime(StartDate.Value) : (DateOnly?)null;
 
@@ -458,7 +458,8 @@ public partial class TaskDetailViewModel : SheetViewModel
     [RelayCommand]
     private async Task DeleteAsync()
     {
-        await RunMutationThenRefreshAsync(RaltalixCopy.DeletedForeverIt(Route), () => new { });
+        if (!await RunMutationThenRefreshAsync(RaltalixCopy.DeletedForeverIt(Route), () => new { }))
+            return;
         SavedEvent = RaltalixCopy.DeletedForeverEvent(Route);
         EditSaved();
     }
