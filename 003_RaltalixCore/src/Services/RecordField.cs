@@ -506,7 +506,7 @@ public static partial class RichText
     /// Allows up to three leading spaces, and the lazy text group leaves a closing run of "#" out
     /// of the heading text.
     /// </summary>
-    [GeneratedRegex(@"^\s{0,3}(?<marks>#{1,6})\s+(?<text>.*?)\s*#*\s*$")] private static partial Regex Heading();
+    [GeneratedRegex(@"^\s{0,3}(?<marks>#{1,6})\s+(?<text>.*?)(?:\s*(?<=\s)#+)?\s*$")] private static partial Regex Heading();
     /// <summary>
     /// The same character three or more times, with spaces allowed between, so "-*-" is not a rule.
     /// </summary>
