@@ -138,7 +138,13 @@ public sealed partial class AuthSession
         string? refreshToken = _refreshToken;
         // The store is wiped before the network call, so losing the connection does not leave a
         // stored token behind.
-        Clear();
+        await _gate.WaitAsync();
+        try
+        {
+            refreshToken = _refreshToken;
+            Clear();
+        }
+        finally { _gate.Release(); }
 
         if (refreshToken is null)
             return;
@@ -185,10 +191,13 @@ public sealed partial class AuthSession
         {
             System.Text.Json.JsonElement? payload = await ReadJsonAsync(response);
 
-            // A 400 without an "error" property makes GetProperty throw KeyNotFoundException
-            // rather than fall through.
+            // A 400 without a string "error" property, or with a body that is not an object,
+            // falls through to the refused-login report.
             if (response.StatusCode == HttpStatusCode.BadRequest
-                && payload?.GetProperty("error").GetString() == "invalid_grant")
+                && payload is { ValueKind: System.Text.Json.JsonValueKind.Object } body
+                && body.TryGetProperty("error", out var err)
+                && err.ValueKind == System.Text.Json.JsonValueKind.String
+                && err.GetString() == "invalid_grant")
             {
                 // A rejected refresh token is a session ending; a rejected password is the operator
                 // typing something wrong, and signing them out for that would be hostile.
