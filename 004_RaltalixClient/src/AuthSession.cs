@@ -383,7 +383,7 @@ public sealed class AuthSession
 
             // Only a 400 with invalid_grant counts as a refusal of the grant itself; every other
             // failure is reported below as server trouble.
-            if ( response.StatusCode == HttpStatusCode.BadRequest && json?.GetProperty ( "error" ).GetString () == "invalid_grant" )
+            if ( response.StatusCode == HttpStatusCode.BadRequest && json is { ValueKind: JsonValueKind.Object } body && body.TryGetProperty ( "error", out var error ) && error.GetString () == "invalid_grant" )
             {
                 // invalid_grant no pedido de token é: credencial ruim na entrada; token guardado que não vale mais na renovação.
                 if ( signingIn )
@@ -402,6 +402,10 @@ public sealed class AuthSession
             if ( !response.IsSuccessStatusCode || json is null )
                 throw new ServerUnavailableException ( L.T ( "O servidor recusou o login. Tente de novo mais tarde." ) )
                 { ServerDown = ServerUnavailableException.IsServerDown ( response.StatusCode ) };
+
+            // A refresh answered after the session was cleared or replaced is dropped.
+            if ( form.TryGetValue ( "refresh_token", out var sent ) && sent != _refreshToken )
+                throw new SessionExpiredException ();
 
             var tokens = json.Value;
 

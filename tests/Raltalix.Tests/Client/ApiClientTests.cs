@@ -110,6 +110,36 @@ public class ApiClientTests
     }
 
     [Fact]
+    public async Task SigningOutWhileARenewalIsAnswered_StaysSignedOut()
+    {
+        AuthSession session = null!;
+        var http = new HttpClient(new FakeServer(request =>
+        {
+            if (request.RequestUri!.AbsolutePath == "/connect/token") _ = session.SignOutAsync();
+            return FakeServer.Tokens(1);
+        })) { BaseAddress = new Uri("http://127.0.0.1:5080/") };
+        var store = new MemoryTokenStore("r1");
+        session = new AuthSession(http, store, "raltalix-desktop");
+        Assert.True(session.ResumeOffline());
+
+        await Assert.ThrowsAsync<SessionExpiredException>(session.RenewAccessTokenAsync);
+
+        Assert.False(session.IsSignedIn);
+        Assert.Null(store.Token);
+    }
+
+    [Theory]
+    [InlineData("{}")]
+    [InlineData("[]")]
+    public async Task ATokenRefusalWithoutAnErrorCode_IsServerTrouble(string body)
+    {
+        var session = new AuthSession(new HttpClient(new FakeServer(_ => FakeServer.Json(HttpStatusCode.BadRequest, body)))
+            { BaseAddress = new Uri("http://127.0.0.1:5080/") }, new MemoryTokenStore("r1"), "raltalix-desktop");
+
+        await Assert.ThrowsAsync<ServerUnavailableException>(session.TryResumeAsync);
+    }
+
+    [Fact]
     public async Task Attachments_SendAndFetchTheBytesAtTheSignedUrlsWithoutTheToken()
     {
         var id = Guid.NewGuid();
