@@ -40,6 +40,6 @@ public sealed class HttpOpsService
     /// <summary>Runs a support action and returns the server's message about it.</summary>
     public async Task<string> RunAsync(string path, string action, DateOnly? until, string? note)
         => (await _api.PostAsync<OpsActionResponse>(
-            $"ops/actions/{Uri.EscapeDataString(action)}/{path}",
+            $"ops/actions/{Uri.EscapeDataString(action)}/{string.Join('/', path.Split('/').Select(Uri.EscapeDataString))}",
             new OpsActionRequest(until, note))).Message;
 }
