@@ -1,7 +1,7 @@
 /*
  * Shows one task's conversation and files in a sheet, merging comments and history entries into
  * one feed through RebuildFeed after every change. Data comes either from the server through
- * LoadAsync or from eam and eak through ShowCached, and both paths end in the same Show methods,
+ * LoadAsync or from _cache and _storedBoards through ShowCached, and both paths end in the same Show methods,
  * so each screen state is built one way. Comments are ordered newest first: comments still being
  * sent, then the latest page, then older pages appended below. File transfers share one
  * cancellation source and status text, so only the transfer started last can be cancelled.
@@ -30,16 +30,16 @@ public partial class TaskDetailViewModel : SheetViewModel
     /// <summary>Shows the last conversation loaded here, without a server call.</summary>
     public void ShowCached()
     {
-        // Without eam there is nothing cached to show, so the sheet keeps whatever it already has.
-        if (eam == null) return;
+        // Without _cache there is nothing cached to show, so the sheet keeps whatever it already has.
+        if (_cache == null) return;
         var id = Card.Task.Id;
-        if (eak.CachedColumns(Card) is { } columns) ShowColumns(columns);
-        if (eak.CachedLabels(Card) is { } labels) ShowBoardLabels(labels);
-        if (eam.Checklist(id) is { } items) ShowChecklist(items);
-        if (eam.Comments(id) is { } comments) ShowComments(comments);
-        if (eam.History(id) is { } history) ShowHistoryEntries(history);
-        if (eam.Attachments(id) is { } cached) ShowAttachments(cached);
-        if (eam.Links(id) is { } cachedLinks) ShowLinks(cachedLinks);
+        if (_storedBoards.CachedColumns(Card) is { } columns) ShowColumns(columns);
+        if (_storedBoards.CachedLabels(Card) is { } labels) ShowBoardLabels(labels);
+        if (_cache.Checklist(id) is { } items) ShowChecklist(items);
+        if (_cache.Comments(id) is { } comments) ShowComments(comments);
+        if (_cache.History(id) is { } history) ShowHistoryEntries(history);
+        if (_cache.Attachments(id) is { } cached) ShowAttachments(cached);
+        if (_cache.Links(id) is { } cachedLinks) ShowLinks(cachedLinks);
         RestoreDrafts();
         PeopleEditor.ShowCached();
         // Task people are shown only when the editor's cached restore produced at least one
@@ -81,7 +81,7 @@ public partial class TaskDetailViewModel : SheetViewModel
 
     private async Task LoadHistoryAsync()
     {
-        ShowHistoryEntries(await eac.GetHistoryAsync(Card.Task.Id));
+        ShowHistoryEntries(await _queries.GetHistoryAsync(Card.Task.Id));
     }
 
     private void ShowHistoryEntries(List<ActivityLogEntry> entries)
@@ -97,7 +97,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     {
         // Both requests start before either is awaited, so they run at the same time, and the page
         // is shown without waiting for the pinned fetch.
-        var firstPage = ead.GetAsync(Card.Task.Id, limit: 50);
+        var firstPage = _comments.GetAsync(Card.Task.Id, limit: 50);
         // The pinned notice is a separate fetch; it may lag the rest by a beat.
         var pinned = LoadPinnedAsync();
         var page = await firstPage;
@@ -142,7 +142,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         // The oldest shown comment is the paging cursor, so with nothing shown there is nothing to
         // page from.
         if (Comments.Count == 0) return;
-        var older = await ead.GetAsync(Card.Task.Id,
+        var older = await _comments.GetAsync(Card.Task.Id,
             before: Comments[^1].Comment.CreatedAt, limit: 50);
         // Items are appended because the list runs newest first, so this page belongs below the
         // current last one.
@@ -155,9 +155,9 @@ public partial class TaskDetailViewModel : SheetViewModel
     /// <summary>Shows the comment being sent, marked as sending, before the server confirms it.</summary>
     private CommentItemViewModel ShowSending(string body)
     {
-        // The author's name and avatar come from the people editor when eai is among them.
+        // The author's name and avatar come from the people editor when _userId is among them.
         // Otherwise a placeholder name is used.
-        var mine = PeopleEditor.People.FirstOrDefault(p => p.Person.UserId == eai);
+        var mine = PeopleEditor.People.FirstOrDefault(p => p.Person.UserId == _userId);
         var name = mine?.Person.Name ?? L.T("Você (enviando…)");
         // The Id is a fresh Guid and not the server's, so the item is matched later through its
         // SentId.
@@ -165,7 +165,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         {
             Id = Guid.NewGuid(),
             TaskId = Card.Task.Id,
-            AuthorUserId = eai,
+            AuthorUserId = _userId,
             AuthorName = name,
             Body = body.Trim(),
             CreatedAt = DateTime.UtcNow
@@ -239,7 +239,7 @@ public partial class TaskDetailViewModel : SheetViewModel
                 {
                     status(L.T("Enviando {0}", file.Name));
                     await using var data = await file.Open();
-                    await eae.UploadAsync(Card.Task.Id, commentId, file.Name, data,
+                    await _attachments.UploadAsync(Card.Task.Id, commentId, file.Name, data,
                         status, cancellation);
                     // The count grows only after an upload completes; a failed or cancelled upload
                     // is caught inside RunTransferAsync and skipped.
@@ -302,7 +302,7 @@ public partial class TaskDetailViewModel : SheetViewModel
             status(L.T("Enviando {0}", name));
             await using var data = await open();
             // A null comment id uploads the image without tying it to a comment.
-            uploaded = await eae.UploadAsync(Card.Task.Id, null, name, data);
+            uploaded = await _attachments.UploadAsync(Card.Task.Id, null, name, data);
         });
         // A failed or cancelled upload leaves uploaded null, because RunTransferAsync catches the
         // error, so no markdown is returned.
@@ -333,7 +333,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         try
         {
             using var bytes = new MemoryStream();
-            await eae.DownloadAsync(attachmentId, bytes);
+            await _attachments.DownloadAsync(attachmentId, bytes);
             bytes.Position = 0;
             var bitmap = new Bitmap(bytes);
             // The height is scaled by the same ratio in integer arithmetic. A 3200×2000 image
@@ -376,13 +376,13 @@ public partial class TaskDetailViewModel : SheetViewModel
             ? L.T("Apagar este comentário e os arquivos dele? Na conversa fica \"comentário removido\".")
             : L.T("Apagar este comentário? Na conversa fica \"comentário removido\".");
         // Declining the confirmation ends the command with no change.
-        if (!await DeleteConfirmation.ConfirmDeleteAsync(eaj, question, L.T("Apagar"))) return;
+        if (!await DeleteConfirmation.ConfirmDeleteAsync(_dialogs, question, L.T("Apagar"))) return;
 
         // The note appears as the comment goes; a refused request puts the comment back.
         var undo = ShowChanged(item, c => { c.Body = null; c.DeletedAt = DateTime.UtcNow; });
         // The delete is sent only after the note is shown, so the row changes at once instead of
         // when the server answers.
-        try { await ead.DeleteAsync(item.Comment.Id); }
+        try { await _comments.DeleteAsync(item.Comment.Id); }
         // Any failure puts the comment back.
         catch { undo(); throw; }
         // After a successful delete, comments, attachments and history are reloaded, because the
@@ -403,29 +403,29 @@ public partial class TaskDetailViewModel : SheetViewModel
     {
         // The file list and the size limit are requested together and awaited as a pair, so
         // reading Result afterwards does not block.
-        var listTask = eae.GetAsync(Card.Task.Id);
-        var spaceTask = eae.GetMaxSizeAsync(Card.Task.Id);
+        var listTask = _attachments.GetAsync(Card.Task.Id);
+        var spaceTask = _attachments.GetMaxSizeAsync(Card.Task.Id);
         // Without the server the files kept last time show, and the outage goes on to the caller.
         try { await Task.WhenAll(listTask, spaceTask); }
-        catch (ServerUnavailableException) when (eam?.Attachments(Card.Task.Id) is { } kept) { ShowAttachments(kept); throw; }
+        catch (ServerUnavailableException) when (_cache?.Attachments(Card.Task.Id) is { } kept) { ShowAttachments(kept); throw; }
         // The limit is stored before the list is shown, so size checks and the limit text match
         // the files now on screen.
         AttachmentLimit = spaceTask.Result;
-        // Caching happens only when eam exists, and it happens before display, so ShowCached later
+        // Caching happens only when _cache exists, and it happens before display, so ShowCached later
         // sees this same list.
-        eam?.RememberAttachments(Card.Task.Id, listTask.Result);
+        _cache?.RememberAttachments(Card.Task.Id, listTask.Result);
         ShowAttachments(listTask.Result);
     }
 
     private void ShowAttachments(List<TaskAttachment> list)
     {
-        // Remove rights are fixed when an item is created: only an uploader equal to eai or the
+        // Remove rights are fixed when an item is created: only an uploader equal to _userId or the
         // task owner gets them.
         CollectionSync.SyncBy(
             Attachments, list,
             a => a.Attachment.Id, a => a.Id,
             // Only the uploader and the task owner may remove a file.
-            a => new AttachmentItemViewModel(a, a.UploadedByUserId == eai || IsTaskOwner),
+            a => new AttachmentItemViewModel(a, a.UploadedByUserId == _userId || IsTaskOwner),
             (old, attachment) => CollectionSync.SameData(old.Attachment, attachment));
         // FilesHeader and HasFiles are computed from Attachments, so they are announced by hand
         // after each sync.
@@ -448,7 +448,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         // Only user-facing errors become AttachmentError; any other exception reaches the caller.
         try
         {
-            var url = await eae.GetDownloadUrlAsync(item.Attachment.Id);
+            var url = await _attachments.GetDownloadUrlAsync(item.Attachment.Id);
             await download(url, item.FileName);
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
@@ -462,7 +462,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         // The destination stream belongs to the caller, and cancelling the transfer stops the
         // download through the token.
         await RunTransferAsync("Baixando " + item.FileName,
-            (_, cancellation) => eae.DownloadAsync(item.Attachment.Id, destination, cancellation));
+            (_, cancellation) => _attachments.DownloadAsync(item.Attachment.Id, destination, cancellation));
     }
 
     /// <summary>
@@ -476,7 +476,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     [RelayCommand(AllowConcurrentExecutions = true)]
     private async Task DeleteAttachmentAsync(AttachmentItemViewModel item)
     {
-        if (!await DeleteConfirmation.ConfirmDeleteAsync(eaj,
+        if (!await DeleteConfirmation.ConfirmDeleteAsync(_dialogs,
                 L.T("Remover o anexo \"{0}\"?", item.FileName),
                 L.T("Remover")))
         {
@@ -486,7 +486,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         // There is no change shown before the server answers here. The lists are reloaded only
         // after the delete succeeds, and a failure propagates with the list unchanged; the
         // comments too, since a comment shows its files.
-        await eae.DeleteAsync(item.Attachment.Id);
+        await _attachments.DeleteAsync(item.Attachment.Id);
         await Task.WhenAll(LoadAttachmentsAsync(), LoadCommentsAsync(), LoadHistoryAsync());
     }
 
@@ -533,16 +533,16 @@ public partial class TaskDetailViewModel : SheetViewModel
 
     private CommentItemViewModel ToItem(TaskComment comment)
     {
-        // Delete and edit follow the same rule: the author equals eai, or the viewer is the task
+        // Delete and edit follow the same rule: the author equals _userId, or the viewer is the task
         // owner.
         var item = new CommentItemViewModel(
             comment,
-            eah.Avatar(comment.AuthorUserId, comment.AuthorName, comment.AuthorPhotoUpdatedAt),
-            isMine: comment.AuthorUserId == eai,
-            canDelete: comment.AuthorUserId == eai || IsTaskOwner,
-            canEdit: comment.AuthorUserId == eai || IsTaskOwner);
-        // Reactions are drawn relative to eai.
-        item.ShowReactions(eai);
+            _photos.Avatar(comment.AuthorUserId, comment.AuthorName, comment.AuthorPhotoUpdatedAt),
+            isMine: comment.AuthorUserId == _userId,
+            canDelete: comment.AuthorUserId == _userId || IsTaskOwner,
+            canEdit: comment.AuthorUserId == _userId || IsTaskOwner);
+        // Reactions are drawn relative to _userId.
+        item.ShowReactions(_userId);
         return item;
     }
 

@@ -139,7 +139,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         // Drafts are saved only while the description editor is open. They are keyed by
         // "description" and the task id, so each task keeps its own draft.
         if (IsEditingDescription)
-            eam?.SaveDraft("description", Card!.Task.Id, value);
+            _cache?.SaveDraft("description", Card!.Task.Id, value);
     }
 
     /// <summary>A picked blocker: add it as a blocker.</summary>
@@ -167,7 +167,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     {
         // Saved on every change, including an empty box, so the stored draft always tracks the
         // text. Only non-blank text triggers TellTyping.
-        eam?.SaveDraft("comment", Card!.Task.Id, value);
+        _cache?.SaveDraft("comment", Card!.Task.Id, value);
         if (!string.IsNullOrWhiteSpace(value))
             TellTyping();
     }

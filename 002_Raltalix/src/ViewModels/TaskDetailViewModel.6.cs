@@ -25,17 +25,17 @@ public partial class TaskDetailViewModel : SheetViewModel
 {
     private readonly ITaskService _tasks;
     /// <summary>The task and its history.</summary>
-    private readonly ITaskQueries eac;
-    private readonly ICommentService ead;
-    private readonly HttpAttachmentService eae;
-    private readonly UserPhotos eah;
+    private readonly ITaskQueries _queries;
+    private readonly ICommentService _comments;
+    private readonly HttpAttachmentService _attachments;
+    private readonly UserPhotos _photos;
     /// <summary>Who is signed in.</summary>
-    private readonly Guid eai;
-    private readonly IDialogService eaj;
+    private readonly Guid _userId;
+    private readonly IDialogService _dialogs;
     /// <summary>The boards' columns and labels as last read (the offline cache).</summary>
-    private readonly StoredBoards eak;
+    private readonly StoredBoards _storedBoards;
     /// <summary>The task's conversation as last read, and the drafts (the offline cache); null keeps none.</summary>
-    private readonly OfflineCache? eam;
+    private readonly OfflineCache? _cache;
     private readonly IBoardQueries _boardQueries;
     private readonly IChecklistService _checklists;
     private readonly ITaskLinkService _links;
@@ -75,19 +75,19 @@ public partial class TaskDetailViewModel : SheetViewModel
         OfflineCache? cache = null)
     {
         _card = card;
-        eam = cache;
-        eak = new StoredBoards(cache);
+        _cache = cache;
+        _storedBoards = new StoredBoards(cache);
         _tasks = tasks;
-        eac = queries;
+        _queries = queries;
         _boardQueries = boardQueries;
         _checklists = checklists;
-        ead = comments;
-        eae = attachments;
+        _comments = comments;
+        _attachments = attachments;
         _links = links;
         _actions = actions;
-        eah = photos;
-        eai = userId;
-        eaj = dialogs;
+        _photos = photos;
+        _userId = userId;
+        _dialogs = dialogs;
         _boards = boards;
         _openTask = openTask;
         _fields = card.BoardFields;
@@ -105,7 +105,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     public Guid? TaskId => Card.Task.Id;
     /// <summary>The badge: the first eight characters of the task's id.</summary>
     public string TaskBadge => "#" + Card.Task.Id.ToString()[..8];
-    public bool IsTaskOwner => Card.Task.OwnerUserId == eai;
+    public bool IsTaskOwner => Card.Task.OwnerUserId == _userId;
     public bool IsArchived => Card.IsArchived;
     public bool IsActive => !Card.IsArchived;
     public bool IsDone => Card.IsDone;
@@ -210,7 +210,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     [ObservableProperty] private string? _transferStatus;
     [ObservableProperty] private bool _isTransferring;
 
-    private ICommentService CommentService => ead;
+    private ICommentService CommentService => _comments;
 
     partial void OnCardChanged(TaskCardViewModel value)
     {
@@ -285,7 +285,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     {
         var scope = BoardScope;
         var columns = _boardQueries.GetColumnsAsync(scope);
-        var candidates = eac.GetTasksAsync(scope, TaskListFilter.Active, DateOnly.FromDateTime(DateTime.Now));
+        var candidates = _queries.GetTasksAsync(scope, TaskListFilter.Active, DateOnly.FromDateTime(DateTime.Now));
         await Task.WhenAll(columns, candidates);
         ShowColumns(columns.Result);
         LinkCandidates.Clear();
@@ -381,7 +381,7 @@ public partial class TaskDetailViewModel : SheetViewModel
 
     private async Task LoadPinnedAsync()
     {
-        var pinned = await ead.GetPinnedAsync(Card.Task.Id);
+        var pinned = await _comments.GetPinnedAsync(Card.Task.Id);
         PinnedComments.Clear();
         foreach (var comment in pinned) PinnedComments.Add(ToItem(comment));
         OnPropertyChanged(nameof(HasPinned));
@@ -394,12 +394,12 @@ public partial class TaskDetailViewModel : SheetViewModel
     private void RestoreDrafts()
     {
         var id = Card.Task.Id;
-        if (NewComment.Length == 0 && eam?.Draft("comment", id) is { } comment)
+        if (NewComment.Length == 0 && _cache?.Draft("comment", id) is { } comment)
         {
             NewComment = comment;
             DraftRestored = true;
         }
-        if (eam?.Draft("description", id) is { } description)
+        if (_cache?.Draft("description", id) is { } description)
         {
             DescriptionDraft = description;
             IsEditingDescription = true;
@@ -447,7 +447,7 @@ public partial class TaskDetailViewModel : SheetViewModel
 
         async Task TellTypingAsync()
         {
-            try { await ead.TypingAsync(Card.Task.Id); }
+            try { await _comments.TypingAsync(Card.Task.Id); }
             catch (Exception ex) when (ErrorReporter.IsUserFacing(ex)) { }
         }
     }
@@ -478,7 +478,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     /// </summary>
     private async Task RefreshCardAsync()
     {
-        var task = await eac.GetTaskAsync(Card.Task.Id);
+        var task = await _queries.GetTaskAsync(Card.Task.Id);
         if (task is null)
         {
             Close();
@@ -501,7 +501,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         foreach (var person in task.People) names[person.UserId] = person.Name;
         if (Card.Owner is { } owner) names.TryAdd(Card.Task.OwnerUserId, owner.Name);
         if (Card.Assignee is { } assignee && Card.Task.AssignedToUserId is { } assigneeId) names.TryAdd(assigneeId, assignee.Name);
-        AvatarViewModel? Avatar(Guid? id) => id is { } userId && names.TryGetValue(userId, out var name) ? eah.Avatar(userId, name, null) : null;
+        AvatarViewModel? Avatar(Guid? id) => id is { } userId && names.TryGetValue(userId, out var name) ? _photos.Avatar(userId, name, null) : null;
 
         var board = _boards.FirstOrDefault(b => !b.IsAllBoards && b.BoardId == task.BoardId);
         return new TaskCardViewModel(
@@ -512,7 +512,7 @@ public partial class TaskDetailViewModel : SheetViewModel
                 .OfType<Label>().ToList(),
             _fields,
             Avatar(task.AssignedToUserId),
-            task.People.Where(p => !p.ViaBoard && p.UserId != task.AssignedToUserId).Select(p => eah.Avatar(p.UserId, p.Name, null)).ToList(),
+            task.People.Where(p => !p.ViaBoard && p.UserId != task.AssignedToUserId).Select(p => _photos.Avatar(p.UserId, p.Name, null)).ToList(),
             Avatar(task.OwnerUserId),
             Card.ShowColumnTag,
             DateOnly.FromDateTime(DateTime.Now));

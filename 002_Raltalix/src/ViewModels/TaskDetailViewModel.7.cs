@@ -57,7 +57,7 @@ public partial class TaskDetailViewModel : SheetViewModel
 
     partial void OnDescriptionDraftChanged(string value)
     {
-        if (IsEditingDescription) eam?.SaveDraft("description", Card.Task.Id, value);
+        if (IsEditingDescription) _cache?.SaveDraft("description", Card.Task.Id, value);
     }
 
     partial void OnSelectedAssigneeChanged(AssigneeOption? value)
@@ -80,7 +80,7 @@ public partial class TaskDetailViewModel : SheetViewModel
 
     partial void OnNewCommentChanged(string value)
     {
-        eam?.SaveDraft("comment", Card.Task.Id, value);
+        _cache?.SaveDraft("comment", Card.Task.Id, value);
         if (!string.IsNullOrWhiteSpace(value)) TellTyping();
     }
 
@@ -139,7 +139,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     private void CancelDescription()
     {
         IsEditingDescription = false;
-        eam?.SaveDraft("description", Card.Task.Id, string.Empty);
+        _cache?.SaveDraft("description", Card.Task.Id, string.Empty);
     }
 
     [RelayCommand]
@@ -147,7 +147,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     {
         var description = DescriptionDraft;
         IsEditingDescription = false;
-        eam?.SaveDraft("description", Card.Task.Id, string.Empty);
+        _cache?.SaveDraft("description", Card.Task.Id, string.Empty);
         await UpdateAsync(c => c with { Description = description });
     }
 
@@ -283,7 +283,7 @@ public partial class TaskDetailViewModel : SheetViewModel
     [RelayCommand]
     private async Task DeleteAsync()
     {
-        if (!await eaj.ConfirmDeleteAsync(L.T("Apagar a tarefa \"{0}\"?", Card.Title), L.T("Apagar"))) return;
+        if (!await _dialogs.ConfirmDeleteAsync(L.T("Apagar a tarefa \"{0}\"?", Card.Title), L.T("Apagar"))) return;
         Error = null;
         try
         {
@@ -474,7 +474,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         CommentError = null;
         try
         {
-            await ead.EditAsync(item.Comment.Id, WithMentionTokens(body));
+            await _comments.EditAsync(item.Comment.Id, WithMentionTokens(body));
             item.IsEditing = false;
         }
         catch (Exception ex) when (ErrorReporter.IsUserFacing(ex))
@@ -496,7 +496,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         CommentError = null;
         try
         {
-            var changed = await ead.SetPinnedAsync(item.Comment.Id, pinned);
+            var changed = await _comments.SetPinnedAsync(item.Comment.Id, pinned);
             var index = Comments.IndexOf(Comments.FirstOrDefault(c => c.Comment.Id == changed.Id)!);
             if (index >= 0) Comments[index] = ToItem(changed);
             await LoadPinnedAsync();
@@ -521,7 +521,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         item.IsHistoryOpen = true;
         try
         {
-            var revisions = await ead.GetRevisionsAsync(item.Comment.Id);
+            var revisions = await _comments.GetRevisionsAsync(item.Comment.Id);
             item.Revisions.Clear();
             foreach (var revision in revisions) item.Revisions.Add(new CommentRevisionItem(revision));
         }
@@ -537,7 +537,7 @@ public partial class TaskDetailViewModel : SheetViewModel
         CommentError = null;
         try
         {
-            var changed = await ead.ToggleReactionAsync(item.Comment.Id, emoji);
+            var changed = await _comments.ToggleReactionAsync(item.Comment.Id, emoji);
             var index = Comments.IndexOf(item);
             if (index < 0) index = Comments.IndexOf(Comments.FirstOrDefault(c => c.Comment.Id == changed.Id)!);
             if (index >= 0) Comments[index] = ToItem(changed);
