@@ -3,7 +3,7 @@
  * a column tag and the task details, both drawn from named resources. Clicking a card runs the
  * view model's SelectTaskCommand with the card's own view model. Press-and-hold sets CurrentTask and
  * runs ShowTaskPropertiesCommand, and a right-click selects the card (and opens its context menu, if it
- * has one). The kanban's cards (MainView.9) are Borders and take the same handlers. Every handler
+ * has one). The kanban's cards (MainView.Kanban) are Borders and take the same handlers. Every handler
  * needs the UserControl's DataContext to be a MainViewModel and does nothing otherwise.
  */
 using Avalonia;
