@@ -1,7 +1,7 @@
 /*
  * Builds a single task card's visual tree in code and ties each part to properties of the
  * inherited data context through bindings, so the card follows its view model with no event
- * handlers. Build_14 assembles a vertical stack: header chips, a title row, a field strip and a
+ * handlers. BuildTaskCardBody assembles a vertical stack: header chips, a title row, a field strip and a
  * row of badges. Most parts bind IsVisible to a Has or Is flag and disappear when their data is
  * absent. Three helpers do the shared work: Resource resolves keyed resources through the given
  * service provider, CreateIcon makes uniformly scaled 14 by 14 path icons, and Assign sends each
@@ -27,7 +27,7 @@ namespace Raltalix.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlClosure_17
+    private partial class Builders
     {
         /// <summary>
         /// Returns the root panel typed as object, so callers that need the control must cast it.
@@ -35,7 +35,7 @@ public partial class MainView : UserControl
         /// ProvideValue calls need. The bindings carry only a path and resolve against whatever
         /// DataContext the root ends up with.
         /// </summary>
-        public static object Build_14(IServiceProvider services)
+        public static object BuildTaskCardBody(IServiceProvider services)
         {
             // Spacing of 8 separates the header, title row, fields and footer vertically.
             var root = new StackPanel { Spacing = 8 };
@@ -168,12 +168,12 @@ public partial class MainView : UserControl
             membersPanel.Children.Add(members);
             members.Bind(ItemsControl.ItemsSourceProperty, new Binding("Members"));
             // These templates are not taken from keyed resources. They are set directly from
-            // factories that call Build_15 and Build_16 with the same services each time a panel
+            // factories that call BuildMembersPanel and BuildMemberAvatar with the same services each time a panel
             // or item is created.
-            members.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel?)Build_15(services));
+            members.ItemsPanel = new FuncTemplate<Panel?>(() => (Panel?)BuildMembersPanel(services));
             // This typed data template matches only AvatarViewModel items. Both lambda arguments
-            // are discarded, so Build_16 receives nothing but services.
-            members.ItemTemplate = new FuncDataTemplate<AvatarViewModel>((_, _) => (Control?)Build_16(services));
+            // are discarded, so BuildMemberAvatar receives nothing but services.
+            members.ItemTemplate = new FuncDataTemplate<AvatarViewModel>((_, _) => (Control?)BuildMemberAvatar(services));
 
             var moreMembers = new Border { Width = 24, Height = 24 };
             membersPanel.Children.Add(moreMembers);

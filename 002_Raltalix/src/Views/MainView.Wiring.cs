@@ -1,7 +1,7 @@
 /*
  * Joins MainView's code builders to its markup: the spacing the builders share, the templates
  * registered as resources under the keys the markup and the builders look up, the service
- * provider the XAML-style builders (XamlClosure_17) resolve resources through, the focus of the
+ * provider the XAML-style builders (the nested Builders class) resolve resources through, the focus of the
  * quick-add box, the click of a bulk choice, the bulk field editor, pull-to-refresh, and dragging a card. A card pressed and moved past DragDistance is being dragged; let go
  * over a column or a card, it is placed there (before the card when let go on its upper half,
  * after it otherwise); let go elsewhere, the calendar day it was dragged from takes the drop
@@ -52,14 +52,14 @@ public partial class MainView
 
     private void RegisterTemplates()
     {
-        Resources["TaskCardBody"] = XamlClosure_17.Build_13(Services);
+        Resources["TaskCardBody"] = Builders.BuildTaskCardBodyTemplate(Services);
         Resources["ColumnTag"] = new FuncDataTemplate<TaskCardViewModel>((_, _) => BuildColumnTag());
         Resources["LabelChip"] = CreateLabelTemplate();
         Resources["FieldChip"] = CreateFieldChipTemplate();
         Resources["TaskCard"] = CreateCardItemTemplate();
         Resources["TaskCardButton"] = CreateTaskCardTemplate();
         Resources["TaskRow"] = CreateTaskRowTemplate();
-        Resources["BulkChoiceItem"] = XamlClosure_17.Build_11(Services);
+        Resources["BulkChoiceItem"] = Builders.BuildBulkChoiceTemplate(Services);
         Resources["BulkFieldEditor"] = new FuncDataTemplate<FieldEditor>((editor, _) => BuildBulkFieldEditor(editor));
         Resources["KindChoice"] = new FuncDataTemplate<ColumnKindChoice>((_, _) => BuildKindChoiceItem());
         Resources["SwatchChoice"] = new FuncDataTemplate<ColumnColorChoice>((_, _) => BuildSwatchItem());

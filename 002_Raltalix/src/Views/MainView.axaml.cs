@@ -139,5 +139,5 @@ public partial class MainView : UserControl
     /// Field chips follow the same pattern for FieldChip items.
     /// </summary>
     private IDataTemplate CreateFieldChipTemplate() =>
-        new FuncDataTemplate<FieldChip>((_, _) => (Control)XamlClosure_17.Build_10(Services));
+        new FuncDataTemplate<FieldChip>((_, _) => (Control)Builders.BuildFieldChip(Services));
 }

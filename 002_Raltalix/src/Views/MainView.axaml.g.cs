@@ -17,9 +17,9 @@ namespace Raltalix.Views
 
     public partial class MainView : global::Avalonia.Controls.UserControl
     {
-        private partial class XamlClosure_17
+        private partial class Builders
         {
-            public static global::System.Object Build_10(global::System.IServiceProvider prov)
+            public static global::System.Object BuildFieldChip(global::System.IServiceProvider prov)
             {
                 var border = new Border();
                 border.Classes.Add("chip");
@@ -55,12 +55,12 @@ namespace Raltalix.Views
                 return border;
             }
 
-            public static global::System.Object Build_11(global::System.IServiceProvider prov)
+            public static global::System.Object BuildBulkChoiceTemplate(global::System.IServiceProvider prov)
             {
-                return new FuncDataTemplate<BulkChoice>((_, _) => (Control)Build_12(prov));
+                return new FuncDataTemplate<BulkChoice>((_, _) => (Control)BuildBulkChoice(prov));
             }
 
-            public static global::System.Object Build_12(global::System.IServiceProvider prov)
+            public static global::System.Object BuildBulkChoice(global::System.IServiceProvider prov)
             {
                 var button = new Button();
                 button.Classes.Add("ghost");
@@ -109,19 +109,19 @@ namespace Raltalix.Views
                 return button;
             }
 
-            public static global::System.Object Build_13(global::System.IServiceProvider prov)
+            public static global::System.Object BuildTaskCardBodyTemplate(global::System.IServiceProvider prov)
             {
-                return new FuncDataTemplate<TaskCardViewModel>((_, _) => (Control)Build_14(prov));
+                return new FuncDataTemplate<TaskCardViewModel>((_, _) => (Control)BuildTaskCardBody(prov));
             }
 
             /// <summary>The panel of a card's member avatars: one row.</summary>
-            public static global::System.Object Build_15(global::System.IServiceProvider prov)
+            public static global::System.Object BuildMembersPanel(global::System.IServiceProvider prov)
             {
                 return BuildHorizontalItemsPanel();
             }
 
             /// <summary>One member avatar on a card, stacked over the one before.</summary>
-            public static global::System.Object Build_16(global::System.IServiceProvider prov)
+            public static global::System.Object BuildMemberAvatar(global::System.IServiceProvider prov)
             {
                 var root = (MainView)((IRootObjectProvider)prov.GetService(typeof(IRootObjectProvider))).RootObject;
                 return root.BuildStackedAvatar();

@@ -25,9 +25,9 @@ namespace Raltalix.Views;
 
 public partial class TaskDetailView : UserControl
 {
-    private partial class XamlClosure_23
+    private partial class Builders
     {
-        public static object Build_19(IServiceProvider serviceProvider)
+        public static object BuildChecklistItem(IServiceProvider serviceProvider)
         {
             // Both grids go into one Panel, so they share the same area and the opposite IsVisible
             // bindings swap one for the other.

@@ -1,5 +1,5 @@
 /*
- * Builds the visual tree for one discussion comment in code and returns its root grid. Build_33
+ * Builds the visual tree for one discussion comment in code and returns its root grid. BuildComment
  * lays out an avatar column and a body stack. Each part of the body binds to a member of whatever
  * data context the grid receives, and most parts show or hide themselves through boolean bindings.
  * Action buttons reach commands on an enclosing UserControl's data context through
@@ -23,17 +23,17 @@ namespace Raltalix.Views;
 
 public partial class TaskDetailView : UserControl
 {
-    private partial class XamlClosure_23
+    private partial class Builders
     {
         /// <summary>
         /// Every call builds a new tree, and nothing is cached, so each comment gets its own
         /// controls. Plain bindings below have no source, so their paths name members of the data
         /// context the grid receives.
         /// </summary>
-        public static object Build_33(IServiceProvider serviceProvider)
+        public static object BuildComment(IServiceProvider serviceProvider)
         {
             // The context is kept because the item templates further down capture it and hand it
-            // to Build_34, Build_35 and Build_36 each time they create a control.
+            // to BuildReactionsPanel, BuildReaction and BuildRevision each time they create a control.
             var context = CreateContext(serviceProvider);
             // The root view is used here only to look up resources by key.
             TaskDetailView view = context.RootObject;
@@ -177,14 +177,14 @@ public partial class TaskDetailView : UserControl
             attachments.Bind(Visual.IsVisibleProperty, new Binding("HasAttachments"));
             body.Children.Add(attachments);
 
-            // The panel comes from Build_34 and each chip from Build_35, both built with the
+            // The panel comes from BuildReactionsPanel and each chip from BuildReaction, both built with the
             // captured context. FuncDataTemplate<ReactionChip> matches only items of type
             // ReactionChip.
             var reactions = new ItemsControl
             {
                 Margin = new Thickness(0, 2, 0, 0),
-                ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)Build_34(context)),
-                ItemTemplate = new FuncDataTemplate<ReactionChip>((_, _) => (Control)Build_35(context)),
+                ItemsPanel = new FuncTemplate<Panel?>(() => (Panel)BuildReactionsPanel(context)),
+                ItemTemplate = new FuncDataTemplate<ReactionChip>((_, _) => (Control)BuildReaction(context)),
             };
             reactions.Bind(ItemsControl.ItemsSourceProperty, new Binding("Reactions"));
             reactions.Bind(Visual.IsVisibleProperty, new Binding("HasReactions"));
@@ -300,7 +300,7 @@ public partial class TaskDetailView : UserControl
             historyItems.Children.Add(historyError);
             var revisions = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<CommentRevisionItem>((_, _) => (Control)Build_36(context)),
+                ItemTemplate = new FuncDataTemplate<CommentRevisionItem>((_, _) => (Control)BuildRevision(context)),
             };
             revisions.Bind(ItemsControl.ItemsSourceProperty, new Binding("Revisions"));
             historyItems.Children.Add(revisions);

@@ -1,7 +1,7 @@
 /*
  * Joins TaskDetailView's code builders to its markup: the templates registered as resources under
  * the keys the markup and the builders look up (registered before the markup loads), the
- * service provider the XAML-style builders (XamlClosure_23) resolve resources through, the
+ * service provider the XAML-style builders (the nested Builders class) resolve resources through, the
  * reaction button's emoji picker, and the sheet's image loader and task opener that the rich
  * text, inline images and attachment previews below it inherit.
  */
@@ -25,8 +25,8 @@ public partial class TaskDetailView
 
     private void RegisterTemplates()
     {
-        Resources["ChecklistItem"] = new FuncDataTemplate<ChecklistItemViewModel>((_, _) => (Control)XamlClosure_23.Build_19(Services));
-        Resources["CommentItem"] = new FuncDataTemplate<CommentItemViewModel>((_, _) => (Control)XamlClosure_23.Build_33(Services));
+        Resources["ChecklistItem"] = new FuncDataTemplate<ChecklistItemViewModel>((_, _) => (Control)Builders.BuildChecklistItem(Services));
+        Resources["CommentItem"] = new FuncDataTemplate<CommentItemViewModel>((_, _) => (Control)Builders.BuildComment(Services));
         Resources["PinnedComment"] = new FuncDataTemplate<CommentItemViewModel>((_, _) => BuildPinnedCommentCard());
         Resources["LinkedTaskRow"] = new FuncDataTemplate<LinkedTask>((_, _) => BuildLinkedTaskButton());
         Resources["BlockerRow"] = new FuncDataTemplate<LinkedTask>((_, _) => BuildBlockerEntry());
@@ -47,7 +47,7 @@ public partial class TaskDetailView
     private void RegisterFeedTemplates()
     {
         Resources["AttachmentRow"] = DataTemplates[0];
-        DataTemplates.Add(new FuncDataTemplate(typeof(CommentItemViewModel), (_, _) => (Control)XamlClosure_23.Build_33(Services)));
+        DataTemplates.Add(new FuncDataTemplate(typeof(CommentItemViewModel), (_, _) => (Control)Builders.BuildComment(Services)));
     }
 
     protected override void OnDataContextChanged(EventArgs e)
@@ -120,18 +120,18 @@ public partial class TaskDetailView
         return grid;
     }
 
-    private partial class XamlClosure_23
+    private partial class Builders
     {
         private static BuilderServices CreateContext(IServiceProvider services) => (BuilderServices)services;
 
         /// <summary>A comment's reactions flow onto new lines.</summary>
-        private static object Build_34(BuilderServices context) => CreateReactionsPanelTemplate().Build()!;
+        private static object BuildReactionsPanel(BuilderServices context) => CreateReactionsPanelTemplate().Build()!;
 
         /// <summary>One reaction chip.</summary>
-        private static object Build_35(BuilderServices context) => CreateReactionTemplate().Build(null)!;
+        private static object BuildReaction(BuilderServices context) => CreateReactionTemplate().Build(null)!;
 
         /// <summary>One earlier wording of a comment.</summary>
-        private static object Build_36(BuilderServices context) => CreateEntryTemplate().Build(null)!;
+        private static object BuildRevision(BuilderServices context) => CreateEntryTemplate().Build(null)!;
     }
 
     /// <summary>

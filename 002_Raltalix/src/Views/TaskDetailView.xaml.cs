@@ -18,9 +18,9 @@ namespace Raltalix.Views;
 
 public partial class TaskDetailView : UserControl
 {
-    private partial class XamlClosure_23
+    private partial class Builders
     {
-        public static object Build_32(System.IServiceProvider serviceProvider)
+        public static object BuildBulletRow(System.IServiceProvider serviceProvider)
         {
             // Every BindText call below receives this context, so it has to exist before any
             // binding is built.
