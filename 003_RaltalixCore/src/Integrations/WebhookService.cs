@@ -1,5 +1,7 @@
 namespace Raltalix.Core.Integrations;
 
+using System.Net;
+using System.Net.Sockets;
 using Raltalix.Core.Exceptions;
 using Raltalix.Core.Interfaces;
 using Raltalix.Core.Localization;
@@ -72,8 +74,9 @@ public class WebhookService(
     }
 }
 
-// O que fica de fora: loopback, a não ser que http esteja liberado, o que evita
-// que o webhook seja usado como ponteiro contra serviços da própria máquina.
+// O que fica de fora: loopback, a rede interna (privada, link-local) e nomes que
+// apontam pra elas, a não ser que http esteja liberado, o que evita que o webhook
+// seja usado como ponteiro contra serviços da própria máquina ou da rede dela.
 public class WebhookUrlPolicy(bool allowHttp)
 {
     public string Validate(string? url)
@@ -82,10 +85,22 @@ public class WebhookUrlPolicy(bool allowHttp)
             throw new DomainException(L.T("Informe o endereço (URL) do webhook."));
         if (uri.Scheme != Uri.UriSchemeHttps && !(allowHttp && uri.Scheme == Uri.UriSchemeHttp))
             throw new DomainException("O endereço do webhook precisa começar com https://.");
-        if (uri.IsLoopback || uri.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase))
+        if (uri.IsLoopback || uri.Host.Equals("localhost", StringComparison.OrdinalIgnoreCase) || !allowHttp && IsInternal(uri))
             if (!allowHttp)
                 throw new DomainException(L.T("Esse endereço não é acessível de fora."));
         return uri.ToString();
+    }
+
+    private static bool IsInternal(Uri uri)
+    {
+        IPAddress[] addresses;
+        try { addresses = IPAddress.TryParse(uri.DnsSafeHost, out var ip) ? [ip] : Dns.GetHostAddresses(uri.DnsSafeHost); }
+        catch (SocketException) { return false; }
+        return addresses.Select(a => a.IsIPv4MappedToIPv6 ? a.MapToIPv4() : a).Any(a =>
+            IPAddress.IsLoopback(a) || a.IsIPv6LinkLocal || a.IsIPv6SiteLocal || a.IsIPv6UniqueLocal
+            || a.Equals(IPAddress.Any) || a.Equals(IPAddress.IPv6Any)
+            || a.AddressFamily == AddressFamily.InterNetwork && a.GetAddressBytes() is var b
+               && (b[0] is 0 or 10 || b[0] == 172 && b[1] is >= 16 and < 32 || b[0] == 192 && b[1] == 168 || b[0] == 169 && b[1] == 254));
     }
 }
 

@@ -11,6 +11,9 @@ public class IntegrationTests
     [InlineData("http://hooks.example.com/x", false, false)]
     [InlineData("https://localhost/x", false, false)]
     [InlineData("https://127.0.0.1:8443/x", false, false)]
+    [InlineData("https://10.0.0.5/x", false, false)]
+    [InlineData("https://169.254.169.254/latest/meta-data", false, false)]
+    [InlineData("https://[::ffff:192.168.0.1]/x", false, false)]
     [InlineData("http://127.0.0.1:5000/hook", true, true)]
     [InlineData("ftp://hooks.example.com/x", true, false)]
     [InlineData("não é endereço", false, false)]
@@ -24,6 +27,10 @@ public class IntegrationTests
         else
             Assert.Throws<DomainException>(() => policy.Validate(url));
     }
+
+    [Fact]
+    public void WebhookUrlPolicy_RefusesANameThatPointsAtThisMachine() =>
+        Assert.Throws<DomainException>(() => new WebhookUrlPolicy(false).Validate($"https://{System.Net.Dns.GetHostName()}/x"));
 
     [Fact]
     public void ApiTokens_NewTokenIsRecognizedHashedAndShortened()
