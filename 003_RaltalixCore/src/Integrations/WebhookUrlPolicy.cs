@@ -30,7 +30,7 @@ public class WebhookUrlPolicy(bool allowHttp)
         catch (SocketException) { return false; }
         return addresses.Select(a => a.IsIPv4MappedToIPv6 ? a.MapToIPv4() : a).Any(a =>
             IPAddress.IsLoopback(a) || a.IsIPv6LinkLocal || a.IsIPv6SiteLocal || a.IsIPv6UniqueLocal
-            || a.Equals(IPAddress.Any) || a.Equals(IPAddress.IPv6Any)
+            || a.Equals(IPAddress.IPv6Any)
             || a.AddressFamily == AddressFamily.InterNetwork && a.GetAddressBytes() is var b
                && (b[0] is 0 or 10 || b[0] == 172 && b[1] is >= 16 and < 32 || b[0] == 192 && b[1] == 168 || b[0] == 169 && b[1] == 254));
     }
